@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SyneRel : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

@@ -1,0 +1,36 @@
+using TalneLin.Content.Equipment.ImpulseFrostShield;
+using R2API.Networking.Interfaces;
+using RoR2;
+using UnityEngine;
+using UnityEngine.Networking;
+
+namespace TalneLin.Networking
+{
+    public class IFSACtivateEquipmentNetworkMessage : INetMessage, ISerializableObject
+    {
+        public NetworkIdentity targeterInstance;
+        public bool isValid;
+        public void Deserialize(NetworkReader reader)
+        {
+            isValid = reader.ReadBoolean();
+            targeterInstance = reader.ReadNetworkIdentity();
+        }
+
+        public void OnReceived()
+        {
+            if (NetworkServer.active && targeterInstance != null && targeterInstance.GetComponent<ImpulseFrostTargeter>())
+            {
+                ImpulseFrostTargeter component = targeterInstance.GetComponent<ImpulseFrostTargeter>();
+                component.targetIsValid = isValid;
+                component.forceTargetIsValid = isValid;
+                targeterInstance.GetComponent<EquipmentSlot>().ExecuteIfReady();
+            }
+        }
+
+        public void Serialize(NetworkWriter writer)
+        {
+            writer.Write(isValid);
+            writer.Write(targeterInstance);
+        }
+    }
+}
