@@ -1,6 +1,6 @@
 using BepInEx.Logging;
 
-namespace ExamplePlugin
+namespace Spikestrip2_0
 {
     internal static class Log
     {
@@ -16,10 +16,10 @@ namespace ExamplePlugin
         /// or it throws.
         /// </summary>
         internal static void LogDebug(object data) => _logSource.LogDebug(data);
-        internal static void LogError(object data) => _logSource.LogError(data);
+        internal static void Error(object data) => _logSource.LogError(data);
         internal static void LogFatal(object data) => _logSource.LogFatal(data);
         internal static void LogInfo(object data) => _logSource.LogInfo(data);
         internal static void LogMessage(object data) => _logSource.LogMessage(data);
-        internal static void LogWarning(object data) => _logSource.LogWarning(data);
+        internal static void Warning(object data) => _logSource.LogWarning(data);
     }
 }

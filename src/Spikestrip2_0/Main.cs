@@ -9,7 +9,7 @@
 using System.IO;
 using BepInEx;
 using BepInEx.Configuration;
-using R2API.SoundAPI;
+using static R2API.SoundAPI;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Spikestrip2_0.Core;

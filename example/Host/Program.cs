@@ -1,0 +1,43 @@
+// The loader's part: the stand-in BepInEx chainloader loads the R2API stand-in's plug-ins and the
+// built plug-in from a folder (by default this program's own), the game finishes its content load,
+// and the program prints what the plug-in registered, read from the stand-in's catalogs.
+// Usage: Host [plug-in folder] [config folder]
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Loader;
+using BepInEx;
+using BepInEx.Bootstrap;
+using RoR2.ContentManagement;
+using RoR2.ExpansionManagement;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var pluginFolder = args.Length > 0 ? Path.GetFullPath(args[0]) : AppContext.BaseDirectory;
+            var configFolder = args.Length > 1 ? Path.GetFullPath(args[1]) : Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
+            Start(pluginFolder, configFolder);
+            Print();
+        }
+
+        /// <summary>Loads the plug-ins as BepInEx does and lets the game finish its content load.</summary>
+        public static void Start(string pluginFolder, string configFolder)
+        {
+            Paths.ConfigPath = configFolder;
+            var loader = AssemblyLoadContext.GetLoadContext(typeof(Program).Assembly);
+            var plugin = loader.LoadFromAssemblyPath(Path.Combine(pluginFolder, "Spikestrip2_0.dll"));
+            Chainloader.Start(typeof(R2API.R2APIPlugin).Assembly.GetTypes().Concat(plugin.GetTypes()));
+            ContentManager.LoadContent();
+        }
+
+        static void Print()
+        {
+            Console.WriteLine("Expansions:");
+            foreach (var expansion in ExpansionCatalog.expansionDefs)
+                Console.WriteLine($"  {expansion.name} ({RoR2.Language.GetString(expansion.nameToken)})");
+        }
+    }
+}

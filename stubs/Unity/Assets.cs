@@ -1,0 +1,281 @@
+// Stand-in for Unity's assets and logging: Debug, AssetBundle (reading the plug-in's JSON
+// placeholder bundle files), Resources, Addressables, and the blank art types (Sprite, Texture,
+// Material, Shader, Mesh). Game assets are blank placeholders, one per key, the same object each time.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public enum LogType { Error, Assert, Warning, Log, Exception }
+
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine("[Info   : Unity Log] " + message);
+        public static void Log(object message, Object context) => Log(message);
+        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
+        public static void LogWarning(object message) => Console.WriteLine("[Warning: Unity Log] " + message);
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
+        public static void LogError(object message) => Console.WriteLine("[Error  : Unity Log] " + message);
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
+        public static void LogException(Exception exception) => Console.WriteLine("[Error  : Unity Log] " + exception);
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+    }
+
+    public class Texture : Object
+    {
+        public int width, height;
+        public TextureWrapMode wrapMode;
+        public FilterMode filterMode;
+    }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public class Texture2D : Texture
+    {
+        public Texture2D() { }
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+        public static Texture2D whiteTexture => new Texture2D(4, 4);
+        public void SetPixel(int x, int y, Color color) { }
+        public void Apply() { }
+    }
+    public class RenderTexture : Texture { }
+    public class Cubemap : Texture { }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture;
+        public Rect rect;
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
+    }
+
+    public class Mesh : Object { }
+
+    public sealed class Shader : Object
+    {
+        public static Shader Find(string name) => PlaceholderAssets.Get<Shader>(name);
+        public static int PropertyToID(string name) => name.GetHashCode();
+        public int renderQueue;
+    }
+
+    public class Material : Object
+    {
+        [SerializeField] Shader materialShader;
+        [SerializeField] internal List<string> keywords = new List<string>();
+        [NonSerialized] internal Dictionary<string, object> properties = new Dictionary<string, object>();
+
+        public Material() { }
+        public Material(Shader shader) { materialShader = shader; }
+        public Material(Material source)
+        {
+            name = source.name;
+            materialShader = source.materialShader;
+            keywords = new List<string>(source.keywords);
+            properties = new Dictionary<string, object>(source.properties);
+        }
+        public Shader shader { get => materialShader; set => materialShader = value; }
+        public int renderQueue { get; set; }
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public string[] shaderKeywords { get => keywords.ToArray(); set => keywords = new List<string>(value ?? new string[0]); }
+        public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
+        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
+        public bool HasProperty(string name) => properties.ContainsKey(name);
+        public void SetFloat(string name, float value) => properties[name] = value;
+        public void SetFloat(int id, float value) => properties[id.ToString()] = value;
+        public void SetInt(string name, int value) => properties[name] = (float)value;
+        public void SetColor(string name, Color value) => properties[name] = value;
+        public void SetColor(int id, Color value) => properties[id.ToString()] = value;
+        public void SetVector(string name, Vector4 value) => properties[name] = value;
+        public void SetTexture(string name, Texture value) => properties[name] = value;
+        public void SetTextureScale(string name, Vector2 value) => properties[name + "_ST"] = value;
+        public void SetTextureOffset(string name, Vector2 value) => properties[name + "_Offset"] = value;
+        public float GetFloat(string name) => properties.TryGetValue(name, out var v) && v is float f ? f : 0f;
+        public int GetInt(string name) => (int)GetFloat(name);
+        public Color GetColor(string name) => properties.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
+        public Texture GetTexture(string name) => properties.TryGetValue(name, out var v) ? v as Texture : null;
+        public Vector4 GetVector(string name) => properties.TryGetValue(name, out var v) && v is Vector4 c ? c : Vector4.zero;
+        public void CopyPropertiesFromMaterial(Material other) => properties = new Dictionary<string, object>(other.properties);
+    }
+
+    public class TextAsset : Object { public string text = ""; }
+
+    /// <summary>The blank game assets, one per key and type, the same object each time.</summary>
+    internal static class PlaceholderAssets
+    {
+        static readonly Dictionary<(string, Type), Object> assets = new Dictionary<(string, Type), Object>();
+        /// <summary>For a key whose list the plug-in indexes: how many of a component it holds.</summary>
+        static readonly Dictionary<string, Dictionary<Type, int>> counts = new Dictionary<string, Dictionary<Type, int>>();
+        /// <summary>Game content the stand-in builds for a key instead of a blank object.</summary>
+        static readonly Dictionary<string, Func<Object>> builders = new Dictionary<string, Func<Object>>();
+
+        internal static void SetCount(string key, Type component, int count)
+        {
+            if (!counts.TryGetValue(key, out var table)) counts[key] = table = new Dictionary<Type, int>();
+            table[component] = count;
+        }
+
+        internal static void Build(string key, Func<Object> builder) => builders[key] = builder;
+
+        internal static string NameOf(string key) => Path.GetFileNameWithoutExtension(key.Replace('\\', '/'));
+
+        internal static T Get<T>(string key) where T : Object => (T)Get(key, typeof(T));
+        internal static Object Get(string key, Type type)
+        {
+            var canonical = type == typeof(Object) ? typeof(GameObject) : type;
+            if (assets.TryGetValue((key, canonical), out var existing)) return existing;
+            Object asset;
+            if (builders.TryGetValue(key, out var build) && canonical.IsInstanceOfType(asset = build())) { }
+            else asset = Blank(NameOf(key), canonical);
+            if (asset is GameObject go && counts.TryGetValue(key, out var table)) go.placeholderCounts = table;
+            return assets[(key, canonical)] = asset;
+        }
+
+        internal static Object Blank(string name, Type type)
+        {
+            Object asset;
+            if (type == typeof(GameObject)) asset = new GameObject(name, false) { placeholder = true };
+            else if (typeof(Component).IsAssignableFrom(type)) return ((GameObject)Blank(name, typeof(GameObject))).GetComponent(type);
+            else if (typeof(ScriptableObject).IsAssignableFrom(type)) asset = ScriptableObject.CreateInstance(type);
+            else if (type == typeof(Material)) asset = new Material(Shader.Find(name));
+            else asset = (Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+    }
+
+    public static class Resources
+    {
+        public static T Load<T>(string path) where T : Object => PlaceholderAssets.Get<T>(path);
+        public static Object Load(string path) => PlaceholderAssets.Get(path, typeof(GameObject));
+        public static Object Load(string path, Type type) => PlaceholderAssets.Get(path, type);
+    }
+
+    /// <summary>Reads a placeholder bundle file: JSON {"assets": [{"name", "type", "fields"}]}.</summary>
+    public class AssetBundle : Object
+    {
+        readonly Dictionary<string, JsonElement> entries = new Dictionary<string, JsonElement>();
+        readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+        public static AssetBundle LoadFromFile(string path)
+        {
+            var bundle = new AssetBundle { name = Path.GetFileName(path) };
+            using (var doc = JsonDocument.Parse(File.ReadAllText(path)))
+                foreach (var entry in doc.RootElement.GetProperty("assets").EnumerateArray())
+                    bundle.entries[entry.GetProperty("name").GetString()] = entry.Clone();
+            return bundle;
+        }
+
+        public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
+        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
+        public Object LoadAsset(string name, Type type)
+        {
+            if (!entries.ContainsKey(name)) return null;
+            var asset = Load(name);
+            return type.IsInstanceOfType(asset) ? asset : asset is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
+        }
+        public T[] LoadAllAssets<T>() where T : Object => entries.Keys.Select(Load).OfType<T>().ToArray();
+        public Object[] LoadAllAssets() => entries.Keys.Select(Load).ToArray();
+        public string[] GetAllAssetNames() => entries.Keys.ToArray();
+        public bool Contains(string name) => entries.ContainsKey(name);
+        public void Unload(bool unloadAllLoadedObjects) { }
+
+        Object Load(string name)
+        {
+            if (loaded.TryGetValue(name, out var asset)) return asset;
+            var entry = entries[name];
+            var type = FindType(entry.GetProperty("type").GetString());
+            asset = PlaceholderAssets.Blank(name, type);
+            loaded[name] = asset;
+            if (entry.TryGetProperty("fields", out var fields))
+                foreach (var field in fields.EnumerateObject()) SetMember(asset, field.Name, field.Value);
+            return asset;
+        }
+
+        internal static Type FindType(string fullName) =>
+            AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null)
+            ?? throw new TypeLoadException("No type " + fullName);
+
+        void SetMember(object target, string member, JsonElement value)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            var type = target.GetType();
+            var field = type.GetField(member, flags);
+            if (field != null) field.SetValue(target, Convert(value, field.FieldType));
+            else type.GetProperty(member, flags).SetValue(target, Convert(value, type.GetProperty(member, flags).PropertyType));
+        }
+
+        object Convert(JsonElement value, Type type)
+        {
+            if (value.ValueKind == JsonValueKind.Null) return null;
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                var text = value.GetString();
+                return text.StartsWith("@") ? LoadAsset(text.Substring(1), type) : PlaceholderAssets.Get(text, type);
+            }
+            if (type == typeof(string)) return value.GetString();
+            if (type.IsEnum) return value.ValueKind == JsonValueKind.String ? Enum.Parse(type, value.GetString()) : Enum.ToObject(type, value.GetInt32());
+            if (type == typeof(bool)) return value.GetBoolean();
+            if (type.IsPrimitive) return System.Convert.ChangeType(value.GetDouble(), type);
+            if (type == typeof(Type)) return FindType(value.GetString());
+            if (type.IsArray)
+            {
+                var items = value.EnumerateArray().ToArray();
+                var array = Array.CreateInstance(type.GetElementType(), items.Length);
+                for (int i = 0; i < items.Length; i++) array.SetValue(Convert(items[i], type.GetElementType()), i);
+                return array;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in value.EnumerateArray()) list.Add(Convert(item, type.GetGenericArguments()[0]));
+                return list;
+            }
+            var instance = Activator.CreateInstance(type, true);
+            foreach (var member in value.EnumerateObject()) SetMember(instance, member.Name, member.Value);
+            return instance;
+        }
+    }
+}
+
+namespace UnityEngine.ResourceManagement.AsyncOperations
+{
+    public enum AsyncOperationStatus { None, Succeeded, Failed }
+
+    public struct AsyncOperationHandle<TObject>
+    {
+        readonly TObject result;
+        internal AsyncOperationHandle(TObject result) { this.result = result; }
+        public TObject Result => result;
+        public bool IsDone => true;
+        public AsyncOperationStatus Status => AsyncOperationStatus.Succeeded;
+        public TObject WaitForCompletion() => result;
+        public event Action<AsyncOperationHandle<TObject>> Completed { add => value(this); remove { } }
+    }
+}
+
+namespace UnityEngine.AddressableAssets
+{
+    using UnityEngine.ResourceManagement.AsyncOperations;
+
+    public static class Addressables
+    {
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
+            new AsyncOperationHandle<TObject>((TObject)(object)PlaceholderAssets.Get(key.ToString(), typeof(TObject)));
+    }
+
+    public class AssetReference
+    {
+        public AssetReference(string guid) { AssetGUID = guid; }
+        public string AssetGUID { get; }
+    }
+}
