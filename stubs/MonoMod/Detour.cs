@@ -1,0 +1,11 @@
+// Stand-in for the MonoMod and MonoMod.RuntimeDetour namespaces, which the plug-in imports but
+// whose members it does not call.
+namespace MonoMod
+{
+    public class MonoModIgnore : System.Attribute { }
+}
+
+namespace MonoMod.RuntimeDetour
+{
+    public class Hook { }
+}
