@@ -117,6 +117,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Dictionary<Type, int>> counts = new Dictionary<string, Dictionary<Type, int>>();
         /// <summary>Game content the stand-in builds for a key instead of a blank object.</summary>
         static readonly Dictionary<string, Func<Object>> builders = new Dictionary<string, Func<Object>>();
+        static PlaceholderAssets() => UnityAssetShapes.Register();
 
         internal static void SetCount(string key, Type component, int count)
         {

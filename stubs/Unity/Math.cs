@@ -282,6 +282,14 @@ namespace UnityEngine
             var (r, g, b) = hp < 1 ? (c, x, 0f) : hp < 2 ? (x, c, 0f) : hp < 3 ? (0f, c, x) : hp < 4 ? (0f, x, c) : hp < 5 ? (x, 0f, c) : (c, 0f, x);
             return new Color(r + m, g + m, b + m, 1);
         }
+        public static void RGBToHSV(Color rgb, out float H, out float S, out float V)
+        {
+            float max = Mathf.Max(rgb.r, rgb.g, rgb.b), d = max - Mathf.Min(rgb.r, rgb.g, rgb.b);
+            float h = d == 0 ? 0 : max == rgb.r ? (rgb.g - rgb.b) / d : max == rgb.g ? (rgb.b - rgb.r) / d + 2 : (rgb.r - rgb.g) / d + 4;
+            H = Mathf.Repeat(h / 6, 1);
+            S = max == 0 ? 0 : d / max;
+            V = max;
+        }
         public override bool Equals(object o) => o is Color c && this == c;
         public override int GetHashCode() => r.GetHashCode() ^ g.GetHashCode() << 2 ^ b.GetHashCode() >> 2 ^ a.GetHashCode() >> 1;
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
@@ -354,6 +362,7 @@ namespace UnityEngine
         public static void InitState(int seed) => generator = new System.Random(seed);
         public static float value => (float)generator.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
+        public static float RandomRange(float min, float max) => Range(min, max);
         public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
         public static Vector3 onUnitSphere
         {
