@@ -9,7 +9,7 @@ using System.Runtime.Loader;
 using BepInEx;
 using BepInEx.Bootstrap;
 using RoR2.ContentManagement;
-using RoR2.ExpansionManagement;
+using RoR2;
 
 namespace Host
 {
@@ -35,9 +35,13 @@ namespace Host
 
         static void Print()
         {
+            var added = ContentManager.allLoadedContentPacks.Single(pack => pack.identifier == "R2API");
             Console.WriteLine("Expansions:");
-            foreach (var expansion in ExpansionCatalog.expansionDefs)
-                Console.WriteLine($"  {expansion.name} ({RoR2.Language.GetString(expansion.nameToken)})");
+            foreach (var expansion in added.expansionDefs)
+                Console.WriteLine($"  {expansion.name} ({Language.GetString(expansion.nameToken)})");
+            Console.WriteLine("Items:");
+            foreach (var item in added.itemDefs)
+                Console.WriteLine($"  {item.name} ({Language.GetString(item.nameToken)}), {item.tier}");
         }
     }
 }

@@ -5,12 +5,30 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RoR2.ExpansionManagement;
+using UnityEngine;
 
 namespace RoR2.ContentManagement
 {
+    /// <summary>One source's content: the game's own, or what the plug-ins added through R2API.</summary>
+    public class ContentPack
+    {
+        public string identifier;
+        public readonly List<ExpansionDef> expansionDefs = new List<ExpansionDef>();
+        public readonly List<ItemDef> itemDefs = new List<ItemDef>();
+        public readonly List<BuffDef> buffDefs = new List<BuffDef>();
+        public readonly List<EquipmentDef> equipmentDefs = new List<EquipmentDef>();
+        public readonly List<GameObject> effectPrefabs = new List<GameObject>();
+        public readonly List<GameObject> networkedObjectPrefabs = new List<GameObject>();
+        public readonly List<ItemRelationshipProvider> itemRelationshipProviders = new List<ItemRelationshipProvider>();
+        public readonly List<GameObject> bodyPrefabs = new List<GameObject>();
+        public readonly List<GameObject> masterPrefabs = new List<GameObject>();
+    }
+
     public static class ContentManager
     {
-        internal static readonly List<ExpansionDef> expansionDefs = new List<ExpansionDef>();
+        internal static readonly ContentPack added = new ContentPack { identifier = "R2API" };
+        static readonly ContentPack game = new ContentPack { identifier = "RoR2.BaseContent" };
+        public static IReadOnlyList<ContentPack> allLoadedContentPacks { get; private set; } = new ContentPack[0];
         public static bool loaded { get; private set; }
 
         internal static bool Add<T>(List<T> list, T item)
@@ -23,7 +41,19 @@ namespace RoR2.ContentManagement
         /// <summary>Finishes the game's content load: fills every catalog with the game's and the plug-ins' content.</summary>
         public static void LoadContent()
         {
-            ExpansionCatalog.Init(expansionDefs);
+            game.itemDefs.AddRange(RoR2Content.Items.all);
+            game.buffDefs.AddRange(RoR2Content.Buffs.all);
+            allLoadedContentPacks = new[] { game, added };
+            IEnumerable<T> All<T>(Func<ContentPack, List<T>> kind) => allLoadedContentPacks.SelectMany(kind);
+            ExpansionCatalog.Init(All(p => p.expansionDefs));
+            ItemCatalog.Init(All(p => p.itemDefs));
+            BuffCatalog.Init(All(p => p.buffDefs));
+            EquipmentCatalog.Init(All(p => p.equipmentDefs));
+            EffectCatalog.effects = All(p => p.effectPrefabs).ToArray();
+            ContagiousItemManager.providers = All(p => p.itemRelationshipProviders).ToArray();
+            PickupCatalog.Init();
+            BodyCatalog.Init(All(p => p.bodyPrefabs));
+            MasterCatalog.Init(All(p => p.masterPrefabs));
             loaded = true;
         }
     }

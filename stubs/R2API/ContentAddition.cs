@@ -1,13 +1,18 @@
 // Stand-in for R2API's ContentAddition: collects the plug-in's content, which the game's content
 // load (RoR2.ContentManagement.ContentManager.LoadContent) then puts in its catalogs.
-using System.Collections.Generic;
+using RoR2;
 using RoR2.ContentManagement;
 using RoR2.ExpansionManagement;
+using UnityEngine;
 
 namespace R2API
 {
-    public static class ContentAddition
+    public static partial class ContentAddition
     {
-        public static bool AddExpansionDef(ExpansionDef expansionDef) => ContentManager.Add(ContentManager.expansionDefs, expansionDef);
+        public static bool AddExpansionDef(ExpansionDef expansionDef) => ContentManager.Add(ContentManager.added.expansionDefs, expansionDef);
+        public static bool AddBuffDef(BuffDef buffDef) => ContentManager.Add(ContentManager.added.buffDefs, buffDef);
+        public static bool AddEffect(GameObject effect) => ContentManager.Add(ContentManager.added.effectPrefabs, effect);
+        public static bool AddItemRelationshipProvider(ItemRelationshipProvider provider) => ContentManager.Add(ContentManager.added.itemRelationshipProviders, provider);
+        public static bool AddNetworkedObject(GameObject networkedObject) => ContentManager.Add(ContentManager.added.networkedObjectPrefabs, networkedObject);
     }
 }

@@ -36,6 +36,8 @@ namespace Spikestrip2_0.Core
             LanguageAPI.Add(ExpansionDef.descriptionToken, "Adds the content of " + Main.PluginName + " to the game.");
             ContentAddition.AddExpansionDef(ExpansionDef);
 
+            BuffBehaviours.Init();
+
             // Pieces are created in a fixed order, by full type name.
             var pieces = LoadableTypes()
                 .Where(t => typeof(ContentBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)

@@ -1,0 +1,79 @@
+/*
+ * Shared helpers for content pieces: stack scaling, colours from 0-255 values, synchronous game
+ * asset loads, shader and renderer set-up for bundle prefabs, empty prefabs, and array edits.
+ * Members are called as extension methods too.
+ */
+using System;
+using System.Linq;
+using R2API;
+using RoR2;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+namespace Spikestrip2_0.Core
+{
+    public static class SpikestripUtil
+    {
+        /// <summary>The game's standard shader.</summary>
+        public static Shader hopoothegames => AddressablesLoad<Shader>("RoR2/Base/Shaders/HGStandard.shader");
+
+        // The value at one stack is baseValue, and each further stack adds stackValue.
+        public static int StackScaling(int baseValue, int stackValue, int stacks) => baseValue + stackValue * (stacks - 1);
+        public static float StackScaling(float baseValue, float stackValue, int stacks) => baseValue + stackValue * (stacks - 1);
+
+        public static Color ColorRGB(float r, float g, float b, float a = 1f) => new Color(r / 255f, g / 255f, b / 255f, a);
+
+        public static T AddressablesLoad<T>(string key) => Addressables.LoadAssetAsync<T>(key).WaitForCompletion();
+        public static T LegacyLoad<T>(string path) where T : UnityEngine.Object => LegacyResourcesAPI.Load<T>(path);
+
+        /// <summary>
+        /// Puts the game's standard shader on every material of the prefab's renderers. With additive
+        /// set, the material's emission is kept as the shader's emission colour.
+        /// </summary>
+        public static GameObject UpdateGameObjectShader(this GameObject gameObject, bool additive = false)
+        {
+            foreach (var renderer in gameObject.GetComponentsInChildren<Renderer>(true))
+            {
+                foreach (var material in renderer.sharedMaterials.Where(m => m))
+                {
+                    material.shader = hopoothegames;
+                    if (additive && material.HasProperty("_EmissionColor"))
+                    {
+                        material.SetColor("_EmColor", material.GetColor("_EmissionColor"));
+                    }
+                }
+            }
+            return gameObject;
+        }
+
+        public static CharacterModel.RendererInfo[] GenerateRendererInfos(this GameObject gameObject, bool ignoreOverlays = false) =>
+            gameObject.GetComponentsInChildren<Renderer>(true).Select(renderer => new CharacterModel.RendererInfo
+            {
+                renderer = renderer,
+                defaultMaterial = renderer.sharedMaterial,
+                defaultShadowCastingMode = renderer.shadowCastingMode,
+                ignoreOverlays = ignoreOverlays,
+            }).ToArray();
+
+        public static GameObject EmptyPrefab(string name, bool registerNetwork = true)
+        {
+            var temporary = new GameObject(name);
+            var prefab = PrefabAPI.InstantiateClone(temporary, name, registerNetwork);
+            UnityEngine.Object.Destroy(temporary);
+            return prefab;
+        }
+
+        public static void AppendArrayIfMissing<T>(ref T[] array, T value)
+        {
+            if (Array.IndexOf(array, value) >= 0) return;
+            Array.Resize(ref array, array.Length + 1);
+            array[array.Length - 1] = value;
+        }
+
+        public static void RemoveFromArray<T>(ref T[] array, T value)
+        {
+            int index = Array.IndexOf(array, value);
+            if (index >= 0) array = array.Where((_, i) => i != index).ToArray();
+        }
+    }
+}
