@@ -55,7 +55,7 @@ namespace RoR2
 
         static GameObject BuildBody(Info info)
         {
-            var go = (GameObject)PlaceholderAssets.Blank(info.name, typeof(GameObject));
+            var go = new GameObject(info.name, false);
             go.AddComponent<NetworkIdentity>();
             var body = go.AddComponent<CharacterBody>();
             body.baseNameToken = info.token;
@@ -78,7 +78,7 @@ namespace RoR2
 
         static GameObject BuildMaster(string name, string bodyName)
         {
-            var go = (GameObject)PlaceholderAssets.Blank(name, typeof(GameObject));
+            var go = new GameObject(name, false);
             go.AddComponent<NetworkIdentity>();
             go.AddComponent<Inventory>();
             var master = go.AddComponent<CharacterMaster>();

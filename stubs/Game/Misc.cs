@@ -279,12 +279,3 @@ namespace RoR2
         public LimbFlags limbMask;
     }
 }
-
-/// <summary>Stand-in for the bone physics component the game ships: its settings only.</summary>
-public class DynamicBone : MonoBehaviour
-{
-    public Transform m_Root;
-    public float m_UpdateRate = 60, m_Damping = 0.1f, m_Elasticity = 0.1f, m_Stiffness = 0.1f, m_Inert, m_Radius, m_EndLength;
-    public Vector3 m_Gravity, m_Force, m_EndOffset;
-    public List<Transform> m_Exclusions = new List<Transform>();
-}

@@ -238,7 +238,8 @@ namespace UnityEngine
         Component GetOrAdd(Type type)
         {
             var found = FindComponent(type);
-            if (found is null && placeholder && typeof(Component).IsAssignableFrom(type) && (!type.IsAbstract || concreteTypes.ContainsKey(type)))
+            // A blank game asset lacks only parts of the game's own (stand-in) types, never the plug-in's.
+            if (found is null && placeholder && type.Assembly == typeof(GameObject).Assembly && typeof(Component).IsAssignableFrom(type) && (!type.IsAbstract || concreteTypes.ContainsKey(type)))
                 found = AddComponent(type);
             return found;
         }

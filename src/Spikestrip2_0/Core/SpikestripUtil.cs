@@ -1,7 +1,8 @@
 /*
  * Shared helpers for content pieces: stack scaling, colours from 0-255 values, synchronous game
  * asset loads, shader and renderer set-up for bundle prefabs, empty prefabs, and array edits.
- * Members are called as extension methods too.
+ * UpdateGameObjectShader and GenerateRendererInfos are also called as extension methods, through
+ * SpikestripUtilExtensions.
  */
 using System;
 using System.Linq;
@@ -30,7 +31,7 @@ namespace Spikestrip2_0.Core
         /// Puts the game's standard shader on every material of the prefab's renderers. With additive
         /// set, the material's emission is kept as the shader's emission colour.
         /// </summary>
-        public static GameObject UpdateGameObjectShader(this GameObject gameObject, bool additive = false)
+        public static GameObject UpdateGameObjectShader(GameObject gameObject, bool additive = false)
         {
             foreach (var renderer in gameObject.GetComponentsInChildren<Renderer>(true))
             {
@@ -46,7 +47,7 @@ namespace Spikestrip2_0.Core
             return gameObject;
         }
 
-        public static CharacterModel.RendererInfo[] GenerateRendererInfos(this GameObject gameObject, bool ignoreOverlays = false) =>
+        public static CharacterModel.RendererInfo[] GenerateRendererInfos(GameObject gameObject, bool ignoreOverlays = false) =>
             gameObject.GetComponentsInChildren<Renderer>(true).Select(renderer => new CharacterModel.RendererInfo
             {
                 renderer = renderer,
@@ -75,5 +76,12 @@ namespace Spikestrip2_0.Core
             int index = Array.IndexOf(array, value);
             if (index >= 0) array = array.Where((_, i) => i != index).ToArray();
         }
+    }
+
+    // Extension forms; "using static SpikestripUtil" imports only the plain forms above.
+    public static class SpikestripUtilExtensions
+    {
+        public static GameObject UpdateGameObjectShader(this GameObject gameObject, bool additive = false) => SpikestripUtil.UpdateGameObjectShader(gameObject, additive);
+        public static CharacterModel.RendererInfo[] GenerateRendererInfos(this GameObject gameObject, bool ignoreOverlays = false) => SpikestripUtil.GenerateRendererInfos(gameObject, ignoreOverlays);
     }
 }

@@ -1,0 +1,11 @@
+// Stand-in for game namespaces that the plug-in imports: their first types, which later parts of
+// the stand-in fill in.
+namespace RoR2.Networking
+{
+    public static partial class NetworkManagerSystem { }
+}
+
+namespace RoR2.CharacterAI
+{
+    public partial class BaseAI : UnityEngine.MonoBehaviour { }
+}
