@@ -119,13 +119,17 @@ namespace UnityEngine
         static readonly Dictionary<string, Func<Object>> builders = new Dictionary<string, Func<Object>>();
         static PlaceholderAssets() => UnityAssetShapes.Register();
 
+        // Game asset keys are matched as Resources paths are: ignoring case and slash direction.
+        static string Canonical(string key) => key.Replace('\\', '/').ToLowerInvariant();
+
         internal static void SetCount(string key, Type component, int count)
         {
+            key = Canonical(key);
             if (!counts.TryGetValue(key, out var table)) counts[key] = table = new Dictionary<Type, int>();
             table[component] = count;
         }
 
-        internal static void Build(string key, Func<Object> builder) => builders[key] = builder;
+        internal static void Build(string key, Func<Object> builder) => builders[Canonical(key)] = builder;
 
         internal static string NameOf(string key) => Path.GetFileNameWithoutExtension(key.Replace('\\', '/'));
 
@@ -133,12 +137,14 @@ namespace UnityEngine
         internal static Object Get(string key, Type type)
         {
             var canonical = type == typeof(Object) ? typeof(GameObject) : type;
-            if (assets.TryGetValue((key, canonical), out var existing)) return existing;
+            if (typeof(Component).IsAssignableFrom(canonical)) return ((GameObject)Get(key, typeof(GameObject))).GetComponent(canonical);
+            var id = Canonical(key);
+            if (assets.TryGetValue((id, canonical), out var existing)) return existing;
             Object asset;
-            if (builders.TryGetValue(key, out var build) && canonical.IsInstanceOfType(asset = build())) { }
+            if (builders.TryGetValue(id, out var build) && canonical.IsInstanceOfType(asset = build())) { }
             else asset = Blank(NameOf(key), canonical);
-            if (asset is GameObject go && counts.TryGetValue(key, out var table)) go.placeholderCounts = table;
-            return assets[(key, canonical)] = asset;
+            if (asset is GameObject go && counts.TryGetValue(id, out var table)) go.placeholderCounts = table;
+            return assets[(id, canonical)] = asset;
         }
 
         internal static Object Blank(string name, Type type)
@@ -167,9 +173,10 @@ namespace UnityEngine
         readonly Dictionary<string, JsonElement> entries = new Dictionary<string, JsonElement>();
         readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static AssetBundle LoadFromFile(string path)
         {
-            var bundle = new AssetBundle { name = Path.GetFileName(path) };
+            var bundle = new AssetBundle { name = Path.GetFileName(path), owner = Assembly.GetCallingAssembly() };
             using (var doc = JsonDocument.Parse(File.ReadAllText(path)))
                 foreach (var entry in doc.RootElement.GetProperty("assets").EnumerateArray())
                     bundle.entries[entry.GetProperty("name").GetString()] = entry.Clone();
@@ -202,7 +209,10 @@ namespace UnityEngine
             return asset;
         }
 
-        internal static Type FindType(string fullName) =>
+        // Types are looked up in the stand-in, then in the assembly that loaded the bundle.
+        Assembly owner;
+        Type FindType(string fullName) =>
+            typeof(AssetBundle).Assembly.GetType(fullName) ?? owner.GetType(fullName) ??
             AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(fullName)).FirstOrDefault(t => t != null)
             ?? throw new TypeLoadException("No type " + fullName);
 

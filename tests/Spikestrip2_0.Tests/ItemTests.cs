@@ -57,6 +57,7 @@ namespace Spikestrip2_0.Tests
             Assert.Equal(0, holder.GetBuffCount(BloodyMask.bloody));
             Assert.True(holder.HasBuff(BloodyMask.bloodycd));
             GameLoop.Run(4.9f);
+            Hit(enemy, holder, 1);
             Assert.Equal(0, holder.GetBuffCount(BloodyMask.bloody));
             GameLoop.Run(0.2f);
             Assert.Equal(1, holder.GetBuffCount(BloodyMask.bloody));
