@@ -6,6 +6,7 @@ using R2API;
 using R2API.Networking;
 using R2API.Networking.Interfaces;
 using RoR2;
+using RoR2.UI;
 using Spikestrip2_0;
 using Spikestrip2_0.Core;
 using System;
