@@ -22,6 +22,9 @@ namespace RoR2.ContentManagement
         public readonly List<ItemRelationshipProvider> itemRelationshipProviders = new List<ItemRelationshipProvider>();
         public readonly List<GameObject> bodyPrefabs = new List<GameObject>();
         public readonly List<GameObject> masterPrefabs = new List<GameObject>();
+        public readonly List<Skills.SkillDef> skillDefs = new List<Skills.SkillDef>();
+        public readonly List<Skills.SkillFamily> skillFamilies = new List<Skills.SkillFamily>();
+        public readonly List<Type> entityStateTypes = new List<Type>();
     }
 
     public static class ContentManager
@@ -54,6 +57,7 @@ namespace RoR2.ContentManagement
             PickupCatalog.Init();
             BodyCatalog.Init(All(p => p.bodyPrefabs));
             MasterCatalog.Init(All(p => p.masterPrefabs));
+            Skills.SkillCatalog.Init(All(p => p.skillDefs), All(p => p.skillFamilies));
             loaded = true;
         }
     }

@@ -13,6 +13,13 @@ namespace R2API
         public static bool AddBuffDef(BuffDef buffDef) => ContentManager.Add(ContentManager.added.buffDefs, buffDef);
         public static bool AddEffect(GameObject effect) => ContentManager.Add(ContentManager.added.effectPrefabs, effect);
         public static bool AddItemRelationshipProvider(ItemRelationshipProvider provider) => ContentManager.Add(ContentManager.added.itemRelationshipProviders, provider);
+        public static bool AddSkillDef(RoR2.Skills.SkillDef skillDef) => ContentManager.Add(ContentManager.added.skillDefs, skillDef);
+        public static bool AddSkillFamily(RoR2.Skills.SkillFamily skillFamily) => ContentManager.Add(ContentManager.added.skillFamilies, skillFamily);
+        public static EntityStates.SerializableEntityStateType AddEntityState(System.Type entityStateType, out bool wasAdded)
+        {
+            wasAdded = ContentManager.Add(ContentManager.added.entityStateTypes, entityStateType);
+            return new EntityStates.SerializableEntityStateType(entityStateType);
+        }
         public static bool AddNetworkedObject(GameObject networkedObject) => ContentManager.Add(ContentManager.added.networkedObjectPrefabs, networkedObject);
     }
 }
