@@ -42,6 +42,9 @@ namespace Host
             Console.WriteLine("Items:");
             foreach (var item in added.itemDefs)
                 Console.WriteLine($"  {item.name} ({Language.GetString(item.nameToken)}), {item.tier}");
+            Console.WriteLine("Equipment:");
+            foreach (var equipment in added.equipmentDefs)
+                Console.WriteLine($"  {equipment.name} ({Language.GetString(equipment.nameToken)}), cooldown {equipment.cooldown} s");
         }
     }
 }

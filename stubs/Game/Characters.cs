@@ -71,10 +71,12 @@ namespace RoR2
             go.AddComponent<HealthComponent>();
             go.AddComponent<TeamComponent>();
             BuildBodyParts(go, info);
+            BuildModel(go, info);
             return go;
         }
 
         static partial void BuildBodyParts(GameObject body, Info info);
+        static partial void BuildModel(GameObject body, Info info);
 
         static GameObject BuildMaster(string name, string bodyName)
         {

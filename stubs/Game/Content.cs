@@ -25,6 +25,7 @@ namespace RoR2.ContentManagement
         public readonly List<Skills.SkillDef> skillDefs = new List<Skills.SkillDef>();
         public readonly List<Skills.SkillFamily> skillFamilies = new List<Skills.SkillFamily>();
         public readonly List<Type> entityStateTypes = new List<Type>();
+        public readonly List<GameObject> projectilePrefabs = new List<GameObject>();
     }
 
     public static class ContentManager

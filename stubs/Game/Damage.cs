@@ -250,7 +250,6 @@ namespace RoR2
     {
         public HealthComponent healthComponent;
         public bool isBullseye;
-        public TeamIndex teamIndex = TeamIndex.None;
     }
 
     /// <summary>A victim's damage over time: each stack deals the attacker's damage times its coefficient every interval until it expires.</summary>

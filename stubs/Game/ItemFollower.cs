@@ -6,7 +6,7 @@ namespace RoR2
 {
     public class ItemFollower : MonoBehaviour
     {
-        public GameObject followerPrefab, targetObject;
+        public GameObject followerPrefab, targetObject, followerInstance;
         public float distanceDampTime, distanceMaxSpeed;
     }
 }

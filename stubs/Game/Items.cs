@@ -215,7 +215,7 @@ namespace RoR2
         public static IEnumerable<PickupDef> allPickups => pickups;
     }
 
-    public class GenericPickupController : MonoBehaviour
+    public partial class GenericPickupController : MonoBehaviour
     {
         public static void SendPickupMessage(CharacterMaster master, UniquePickup pickup) =>
             Chat.AddMessage($"PICKUP:{master.name}:{PickupCatalog.GetPickupDef(pickup.pickupIndex)?.internalName}");

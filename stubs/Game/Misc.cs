@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 
 namespace RoR2
 {
-    public static class Util
+    public static partial class Util
     {
         /// <summary>Rolls percentChance out of 100; the master's luck rerolls, keeping the better (positive) or worse (negative) roll.</summary>
         public static bool CheckRoll(float percentChance, float luck = 0f, CharacterMaster effectOriginMaster = null)
@@ -55,6 +55,7 @@ namespace RoR2
         public NetworkInstanceId rootObjectId;
         public void SetNetworkedObjectReference(GameObject networkedObject) => rootObject = networkedObject;
         public void SetHurtBoxReference(GameObject gameObject) => rootObject = gameObject;
+        public void SetHurtBoxReference(HurtBox hurtBox) => rootObject = hurtBox ? hurtBox.gameObject : null;
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
 

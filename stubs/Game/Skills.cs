@@ -247,7 +247,7 @@ namespace RoR2
             }
         }
 
-        public ButtonState skill1, skill2, skill3, skill4;
+        public ButtonState skill1, skill2, skill3, skill4, activateEquipment;
         Vector3 aim;
         public Vector3 aimDirection { get => aim; set => aim = value.normalized; }
         public Vector3 aimOrigin => gameObject.FindComponent<CharacterBody>() is CharacterBody body ? body.aimOrigin : transform.position;

@@ -106,12 +106,19 @@ namespace UnityEngine
 
     public static class Physics
     {
+        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
+
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
             SphereCast(origin, 0, direction, out hitInfo, maxDistance, layerMask);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
             Cast(ray.origin, 0, ray.direction, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) =>
             Cast(origin, radius, direction, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
+
+        // Every shape along the ray, as SphereCast finds each one.
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance, int layerMask) =>
+            Candidates(layerMask, QueryTriggerInteraction.UseGlobal).Select(c => Trace(c, origin, radius, direction.normalized, maxDistance, out var hit) ? hit : (RaycastHit?)null)
+                .Where(h => h.HasValue).Select(h => h.Value).ToArray();
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) =>
             Candidates(layerMask, QueryTriggerInteraction.UseGlobal).Where(c => (c.Closest(position).Value - position).magnitude <= radius).ToArray();
