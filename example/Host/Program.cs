@@ -45,6 +45,23 @@ namespace Host
             Console.WriteLine("Equipment:");
             foreach (var equipment in added.equipmentDefs)
                 Console.WriteLine($"  {equipment.name} ({Language.GetString(equipment.nameToken)}), cooldown {equipment.cooldown} s");
+            Console.WriteLine("Interactables:");
+            foreach (var prefab in added.networkedObjectPrefabs)
+                if (prefab.TryGetComponent(out PurchaseInteraction purchase))
+                    Console.WriteLine($"  {prefab.name} ({Language.GetString(purchase.displayNameToken)})");
+            // The spawn cards are read from every stage's spawn pools, as the game builds them when the stage loads.
+            Console.WriteLine("Spawn cards:");
+            var prefabs = added.masterPrefabs.Concat(added.networkedObjectPrefabs).ToList();
+            var stages = SceneCatalog.allSceneDefs.SelectMany(scene =>
+            {
+                (Run.instance ? Run.instance : Run.Begin(0)).AdvanceStage(scene);
+                var info = ClassicStageInfo.instance;
+                return new[] { info.monsterDccsPool, info.interactableDccsPool }.SelectMany(pool => pool.poolCategories).SelectMany(c => c.alwaysIncluded)
+                    .SelectMany(entry => entry.dccs.categories).SelectMany(c => c.cards.Where(card => prefabs.Contains(card.spawnCard.prefab))
+                    .Select(card => (card: $"{card.spawnCard.name} ({c.name})", scene: scene.cachedName))).ToList();
+            }).ToList();
+            foreach (var card in stages.GroupBy(s => s.card, s => s.scene))
+                Console.WriteLine($"  {card.Key}: {(card.Count() == SceneCatalog.allSceneDefs.Count() ? "every stage" : string.Join(", ", card))}");
         }
     }
 }

@@ -68,6 +68,7 @@ namespace RoR2
             body.baseRegen = info.regen;
             body.levelRegen = info.regen * 0.2f;
             body.isPlayerControlled = info.player;
+            if (info.player) go.AddComponent<Interactor>();
             go.AddComponent<HealthComponent>();
             go.AddComponent<TeamComponent>();
             BuildBodyParts(go, info);

@@ -20,6 +20,8 @@ namespace R2API
             wasAdded = ContentManager.Add(ContentManager.added.entityStateTypes, entityStateType);
             return new EntityStates.SerializableEntityStateType(entityStateType);
         }
+        public static bool AddBody(GameObject bodyPrefab) => ContentManager.Add(ContentManager.added.bodyPrefabs, bodyPrefab);
+        public static bool AddMaster(GameObject masterPrefab) => ContentManager.Add(ContentManager.added.masterPrefabs, masterPrefab);
         public static bool AddNetworkedObject(GameObject networkedObject) => ContentManager.Add(ContentManager.added.networkedObjectPrefabs, networkedObject);
     }
 }
