@@ -1,6 +1,6 @@
 // Stand-in for the game's own characters: their body and master prefabs are the blank assets under
-// their keys, given the components and base stats of the game's bodies when first loaded; and the
-// body and master catalogs.
+// their keys, given the components and base stats of the game's bodies (monsters: death rewards
+// naming their log) when first loaded; and the body and master catalogs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,6 +71,8 @@ namespace RoR2
             if (info.player) go.AddComponent<Interactor>();
             go.AddComponent<HealthComponent>();
             go.AddComponent<TeamComponent>();
+            // A monster's death rewards name its monster log.
+            if (!info.player) go.AddComponent<DeathRewards>().logUnlockableDef = LogUnlockable(info.name);
             BuildBodyParts(go, info);
             BuildModel(go, info);
             return go;
@@ -78,6 +80,13 @@ namespace RoR2
 
         static partial void BuildBodyParts(GameObject body, Info info);
         static partial void BuildModel(GameObject body, Info info);
+
+        static UnlockableDef LogUnlockable(string bodyName)
+        {
+            var def = ScriptableObject.CreateInstance<UnlockableDef>();
+            def.cachedName = "Logs." + bodyName;
+            return def;
+        }
 
         static GameObject BuildMaster(string name, string bodyName)
         {
@@ -89,6 +98,11 @@ namespace RoR2
             if (name == "PlayerMaster") go.AddComponent<PlayerCharacterMasterController>();
             return go;
         }
+    }
+
+    public class DeathRewards : MonoBehaviour
+    {
+        public UnlockableDef logUnlockableDef;
     }
 
     public static partial class BodyCatalog

@@ -111,6 +111,15 @@ namespace RoR2
 
 namespace HG
 {
+    public static partial class ArrayUtils
+    {
+        public static void ArrayAppend<T>(ref T[] array, ref T value)
+        {
+            System.Array.Resize(ref array, array.Length + 1);
+            array[array.Length - 1] = value;
+        }
+    }
+
     /// <summary>A read-only view of an array, as the game's HG.ReadOnlyArray.</summary>
     public readonly struct ReadOnlyArray<T> : IEnumerable<T>
     {

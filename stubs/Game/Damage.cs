@@ -54,7 +54,7 @@ namespace RoR2
         public DamageTypeCombo damageType;
         public DamageColorIndex damageColorIndex;
         public ProcChainMask procChainMask;
-        public DotController.DotIndex? dotIndex;
+        public DotController.DotIndex dotIndex = DotController.DotIndex.None;
     }
 
     public class DamageReport
@@ -114,6 +114,8 @@ namespace RoR2
         public float combinedHealthFraction => fullCombinedHealth > 0 ? combinedHealth / fullCombinedHealth : 0;
         public bool alive => health > 0;
         public float missingCombinedHealth => fullCombinedHealth - (health + shield);
+        public float Networkhealth { get => health; set => health = value; }
+        public float Networkshield { get => shield; set => shield = value; }
 
         protected void Awake()
         {
@@ -255,7 +257,7 @@ namespace RoR2
     /// <summary>A victim's damage over time: each stack deals the attacker's damage times its coefficient every interval until it expires.</summary>
     public partial class DotController : NetworkBehaviour
     {
-        public enum DotIndex { None = -1, Bleed, Burn, PercentBurn, Poison, Blight, SuperBleed, Helfire, Count }
+        public enum DotIndex { None = -1, Bleed, Burn, PercentBurn, Poison, Blight, SuperBleed, Helfire, Fracture, Count }
 
         public class DotDef
         {
@@ -276,7 +278,8 @@ namespace RoR2
             public DamageTypeCombo damageType;
         }
 
-        internal static readonly List<DotDef> dotDefs = new List<DotDef>
+        // The game's DoTs by index; R2API's DotAPI appends the plug-in's after them.
+        public static DotDef[] dotDefs =
         {
             new DotDef { interval = 0.25f, damageCoefficient = 0.2f, damageColorIndex = DamageColorIndex.Bleed, associatedBuff = RoR2Content.Buffs.Bleeding },
             new DotDef { interval = 0.2f, damageCoefficient = 0.1f, damageColorIndex = DamageColorIndex.Item },
@@ -285,8 +288,9 @@ namespace RoR2
             new DotDef { interval = 0.333f, damageCoefficient = 0.2f, damageColorIndex = DamageColorIndex.Poison },
             new DotDef { interval = 0.25f, damageCoefficient = 0.333f, damageColorIndex = DamageColorIndex.Bleed },
             new DotDef { interval = 0.2f, damageCoefficient = 0.01f, damageColorIndex = DamageColorIndex.Item },
+            new DotDef { interval = 3f, damageCoefficient = 4f, damageColorIndex = DamageColorIndex.Void },
         };
-        public static DotDef GetDotDef(DotIndex dotIndex) => dotIndex >= 0 && (int)dotIndex < dotDefs.Count ? dotDefs[(int)dotIndex] : null;
+        public static DotDef GetDotDef(DotIndex dotIndex) => dotIndex >= 0 && (int)dotIndex < dotDefs.Length ? dotDefs[(int)dotIndex] : null;
 
         static readonly Dictionary<GameObject, DotController> controllers = new Dictionary<GameObject, DotController>();
         public GameObject victimObject;
@@ -385,7 +389,7 @@ namespace RoR2
             foreach (var key in intervalTimers.Keys.Where(k => !HasDotActive(k)).ToArray()) intervalTimers.Remove(key);
         }
 
-        /// <summary>One tick of a stack: its damage as a DoT hit from its attacker, with no proc.</summary>
+        /// <summary>One tick of a stack: its damage as a DoT hit from its attacker through this controller, with no proc.</summary>
         protected virtual void EvaluateDotStack(DotStack stack)
         {
             var health = victimHealthComponent;
@@ -393,6 +397,7 @@ namespace RoR2
             var info = new DamageInfo
             {
                 attacker = stack.attackerObject,
+                inflictor = gameObject,
                 damage = stack.damage,
                 position = victimBody ? victimBody.corePosition : victimObject.transform.position,
                 procCoefficient = 0,

@@ -1,8 +1,9 @@
 // Stand-in for the game's health bar (RoR2.UI.HealthBar): each update reads its source's bar values
-// into one bar info per bar and lays the shown bars out as images from a UIElementAllocator; and
-// HealthComponent's bar values and shield recharge.
+// into one bar info per bar, writes the health text, and lays the shown bars out as images from a
+// UIElementAllocator; and HealthComponent's bar values and shield recharge.
 using System.Collections.Generic;
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -17,7 +18,10 @@ namespace RoR2
         }
 
         /// <summary>The curse takes 1 - 1/cursePenalty of the bar; health and shield share the rest by their part of full combined health.</summary>
-        public HealthBarValues GetHealthBarValues()
+        public HealthBarValues GetHealthBarValues() => global::On.RoR2.HealthComponent.getHealthBarValues.Chain<global::On.RoR2.HealthComponent.orig_GetHealthBarValues>(
+            self => self.GetHealthBarValuesBody(), (h, o) => s => h(o, s))(this);
+
+        HealthBarValues GetHealthBarValuesBody()
         {
             float curse = body ? 1f - 1f / body.cursePenalty : 0f, scale = fullCombinedHealth > 0 ? (1f - curse) / fullCombinedHealth : 0f;
             return new HealthBarValues { curseFraction = curse, healthFraction = health * scale, shieldFraction = shield * scale };
@@ -85,13 +89,14 @@ namespace RoR2.UI
 
         public struct BarInfoCollection
         {
-            public BarInfo healthBarInfo, shieldBarInfo;
+            public BarInfo healthBarInfo, shieldBarInfo, trailingOverHealthbarInfo, lowHealthOverBarInfo;
         }
 
         public HealthComponent source;
         public HealthBarStyle style;
         public UIElementAllocator<Image> barAllocator;
         public BarInfoCollection barInfoCollection;
+        public TextMeshProUGUI currentHealthText;
 
         protected void Awake()
         {
@@ -102,6 +107,8 @@ namespace RoR2.UI
             element.AddComponent<Image>();
             element.SetActive(false);
             barAllocator = new UIElementAllocator<Image>((RectTransform)container.transform, element);
+            currentHealthText = new GameObject("CurrentHealthText").AddComponent<TextMeshProUGUI>();
+            currentHealthText.transform.SetParent(transform, false);
         }
 
         protected void Update() => UpdateHealthbar(Time.deltaTime);
@@ -109,12 +116,15 @@ namespace RoR2.UI
         public void UpdateHealthbar(float deltaTime) => global::On.RoR2.UI.HealthBar.updateHealthbar.Chain<global::On.RoR2.UI.HealthBar.orig_UpdateHealthbar>(
             (self, dt) => self.UpdateHealthbarBody(), (h, o) => (s, dt) => h(o, s, dt))(this, deltaTime);
 
-        /// <summary>Health fills the bar from the left, shield follows it.</summary>
+        /// <summary>Health fills the bar from the left, shield follows it; the over-health bars lie on the health (the low-health one below a quarter); the text shows the health.</summary>
         void UpdateHealthbarBody()
         {
             var values = source ? source.GetHealthBarValues() : default;
             barInfoCollection.healthBarInfo = Bar(style.healthBarStyle, 0, values.healthFraction);
             barInfoCollection.shieldBarInfo = Bar(style.shieldBarStyle, values.healthFraction, values.healthFraction + values.shieldFraction);
+            barInfoCollection.trailingOverHealthbarInfo = Bar(default, 0, values.healthFraction);
+            barInfoCollection.lowHealthOverBarInfo = Bar(new HealthBarStyle.BarStyle { enabled = values.healthFraction < 0.25f, baseColor = Color.red }, 0, values.healthFraction);
+            if (currentHealthText) currentHealthText.text = source ? Mathf.CeilToInt(source.health).ToString() : "";
             ApplyBars();
         }
 
@@ -124,9 +134,12 @@ namespace RoR2.UI
         };
 
         /// <summary>One allocated image per enabled bar, spanning its part of the container.</summary>
-        public void ApplyBars()
+        public void ApplyBars() => global::On.RoR2.UI.HealthBar.applyBars.Chain<global::On.RoR2.UI.HealthBar.orig_ApplyBars>(self => self.ApplyBarsBody(), (h, o) => s => h(o, s))(this);
+
+        void ApplyBarsBody()
         {
-            var bars = new[] { barInfoCollection.healthBarInfo, barInfoCollection.shieldBarInfo }.Where(b => b.enabled).ToArray();
+            var c = barInfoCollection;
+            var bars = new[] { c.healthBarInfo, c.shieldBarInfo, c.trailingOverHealthbarInfo, c.lowHealthOverBarInfo }.Where(b => b.enabled).ToArray();
             barAllocator.AllocateElements(bars.Length);
             for (int i = 0; i < bars.Length; i++)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the game's small helpers: Util (rolls on the one seedable generator, sounds,
-// network lookups), effects (EffectManager spawning effect prefabs, EffectComponent, DestroyOnTimer),
-// body attachments, local users and profiles, equipment definitions, unlockables, display parts.
+// network lookups), the run's fixed time stamps, effects (EffectManager spawning effect prefabs,
+// EffectComponent, DestroyOnTimer), body attachments, local users and profiles, equipment
+// definitions, unlockables, display parts.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -41,6 +42,21 @@ namespace RoR2
         public static bool HasEffectiveAuthority(GameObject gameObject) => gameObject;
         public static float ConvertAmplificationPercentageIntoReductionPercentage(float amplificationPercentage) =>
             (1f - 100f / (100f + amplificationPercentage)) * 100f;
+        public static uint IntToUintPlusOne(int value) => (uint)(value + 1);
+        public static int UintToIntMinusOne(uint value) => (int)value - 1;
+        public static Quaternion QuaternionSafeLookRotation(Vector3 forward) => forward.sqrMagnitude > 1e-10f ? Quaternion.LookRotation(forward) : Quaternion.identity;
+    }
+
+    public partial class Run : NetworkBehaviour
+    {
+        /// <summary>A moment on the game's fixed clock.</summary>
+        public struct FixedTimeStamp
+        {
+            public readonly float t;
+            FixedTimeStamp(float t) { this.t = t; }
+            public static FixedTimeStamp now => new FixedTimeStamp(Time.fixedTime);
+            public float timeSince => Time.fixedTime - t;
+        }
     }
 
     public class EffectData
@@ -250,6 +266,18 @@ namespace RoR2
     public class ItemDisplay : MonoBehaviour
     {
         public CharacterModel.RendererInfo[] rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
+    }
+
+    [Serializable]
+    public struct Wave
+    {
+        public float amplitude, frequency;
+    }
+
+    public class FlickerLight : MonoBehaviour
+    {
+        public Light light;
+        public Wave[] sinWaves = Array.Empty<Wave>();
     }
 
     public partial class CharacterModel : MonoBehaviour

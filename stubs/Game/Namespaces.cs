@@ -5,6 +5,16 @@ namespace RoR2.Networking
     public static partial class NetworkManagerSystem { }
 }
 
+namespace RoR2.Items
+{
+    internal static class NamespaceAnchor { }
+}
+
+namespace RoR2.Orbs
+{
+    internal static class NamespaceAnchor { }
+}
+
 namespace RoR2.CharacterAI
 {
     public partial class BaseAI : UnityEngine.MonoBehaviour { }

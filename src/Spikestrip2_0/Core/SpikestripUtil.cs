@@ -18,6 +18,11 @@ namespace Spikestrip2_0.Core
         /// <summary>The game's standard shader.</summary>
         public static Shader hopoothegames => AddressablesLoad<Shader>("RoR2/Base/Shaders/HGStandard.shader");
 
+        // The game's glass of the Infusion item, and the distortion shells of the wisp and of the artifact shell.
+        public static Material infusionGlassMaterial => AddressablesLoad<Material>("RoR2/Base/Infusion/matInfusionGlass.mat");
+        public static Material wispGlassDistortionMaterial => AddressablesLoad<Material>("RoR2/Base/Wisp/matWispGlassDistortion.mat");
+        public static Material artifactShellDistortionMaterial => AddressablesLoad<Material>("RoR2/Base/ArtifactShell/matArtifactShellDistortion.mat");
+
         // The value at one stack is baseValue, and each further stack adds stackValue.
         public static int StackScaling(int baseValue, int stackValue, int stacks) => baseValue + stackValue * (stacks - 1);
         public static float StackScaling(float baseValue, float stackValue, int stacks) => baseValue + stackValue * (stacks - 1);
