@@ -84,7 +84,6 @@ namespace RoR2
         public bool hasEffectiveAuthority => true;
         public bool isLocalPlayer => isPlayerControlled;
         public Run.FixedTimeStamp localStartTime { get; private set; } = Run.FixedTimeStamp.now;
-        public bool RollCrit() => Util.CheckRoll(crit, master);
 
         public string GetDisplayName() => Language.GetString(baseNameToken);
         public string GetUserName() => master && master.playerCharacterMasterController ? master.name : GetDisplayName();

@@ -44,7 +44,6 @@ namespace RoR2
             (1f - 100f / (100f + amplificationPercentage)) * 100f;
         public static uint IntToUintPlusOne(int value) => (uint)(value + 1);
         public static int UintToIntMinusOne(uint value) => (int)value - 1;
-        public static Quaternion QuaternionSafeLookRotation(Vector3 forward) => forward.sqrMagnitude > 1e-10f ? Quaternion.LookRotation(forward) : Quaternion.identity;
     }
 
     public partial class Run : NetworkBehaviour

@@ -10,11 +10,6 @@ namespace RoR2.Items
     internal static class NamespaceAnchor { }
 }
 
-namespace RoR2.Orbs
-{
-    internal static class NamespaceAnchor { }
-}
-
 namespace RoR2.CharacterAI
 {
     public partial class BaseAI : UnityEngine.MonoBehaviour { }
