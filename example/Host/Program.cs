@@ -61,7 +61,7 @@ namespace Host
                     .Select(card => (card: $"{card.spawnCard.name} ({c.name})", scene: scene.cachedName))).ToList();
             }).ToList();
             foreach (var card in stages.GroupBy(s => s.card, s => s.scene))
-                Console.WriteLine($"  {card.Key}: {(card.Count() == SceneCatalog.allSceneDefs.Count() ? "every stage" : string.Join(", ", card))}");
+                Console.WriteLine($"  {card.Key}: {(card.Count() == SceneCatalog.allSceneDefs.Count() ? "every stage" : string.Join(", ", card.Distinct()))}");
         }
     }
 }

@@ -17,6 +17,7 @@ namespace RoR2
             public string name, token;
             public float health, levelHealth, damage, levelDamage, armor, speed = 7, regen = 1;
             public bool player;
+            public string[] modelChildren = Array.Empty<string>();
         }
 
         internal static readonly Info[] bodies =
@@ -29,7 +30,7 @@ namespace RoR2
             new Info { name = "RailgunnerBody", token = "RAILGUNNER_BODY_NAME", health = 110, levelHealth = 33, damage = 12, levelDamage = 2.4f, player = true },
             new Info { name = "LemurianBody", token = "LEMURIAN_BODY_NAME", health = 80, levelHealth = 24, damage = 11, levelDamage = 2.2f, speed = 6, regen = 0 },
             new Info { name = "BeetleBody", token = "BEETLE_BODY_NAME", health = 80, levelHealth = 24, damage = 12, levelDamage = 2.4f, speed = 6, regen = 0 },
-            new Info { name = "GolemBody", token = "GOLEM_BODY_NAME", health = 480, levelHealth = 144, damage = 20, levelDamage = 4, armor = 20, speed = 5, regen = 0 },
+            new Info { name = "GolemBody", token = "GOLEM_BODY_NAME", health = 480, levelHealth = 144, damage = 20, levelDamage = 4, armor = 20, speed = 5, regen = 0, modelChildren = new[] { "Eye" } },
         };
 
         static readonly Dictionary<string, string> masters = new Dictionary<string, string>

@@ -75,7 +75,13 @@ namespace RoR2
             var model = new GameObject("mdl" + info.name.Replace("Body", ""), false);
             model.transform.SetParent(modelBase, false);
             model.AddComponent<CharacterModel>().body = body.FindComponent<CharacterBody>();
-            model.AddComponent<ChildLocator>();
+            // The model's named children are blank parts of the game's model.
+            model.AddComponent<ChildLocator>().transformPairs = info.modelChildren.Select(name =>
+            {
+                var child = new GameObject(name, false) { placeholder = true };
+                child.transform.SetParent(model.transform, false);
+                return new ChildLocator.NameTransformPair { name = name, transform = child.transform };
+            }).ToArray();
             var box = new GameObject("HurtBox", false) { layer = LayerIndex.entityPrecise.intVal };
             box.transform.SetParent(model.transform, false);
             box.AddComponent<CapsuleCollider>();

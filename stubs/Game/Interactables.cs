@@ -1,6 +1,7 @@
 // Stand-in for the game's interactables and their pickups: an interactor using a purchase
 // interaction (hookable interactability, purchase event), chance shrines, drop tables, shop terminals,
-// availability indicators, display parts, the objective panel's sources and expansion requirements.
+// availability indicators, display parts, the objective panel's sources, expansion requirements,
+// the network state machine, the string builder helpers and the lunar golem shell's effect values.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,6 +108,21 @@ namespace RoR2
         }
     }
 
+    public class NetworkStateMachine : NetworkBehaviour
+    {
+        public EntityStateMachine[] stateMachines;
+    }
+
+    public static class StringBuilderExtensions
+    {
+        // Zero-padded to minDigits, keeping at most the last maxDigits digits.
+        public static System.Text.StringBuilder AppendUint(this System.Text.StringBuilder stringBuilder, uint value, uint minDigits, uint maxDigits)
+        {
+            var digits = value.ToString().PadLeft((int)minDigits, '0');
+            return stringBuilder.Append(digits.Substring(Math.Max(0, digits.Length - (int)maxDigits)));
+        }
+    }
+
     public class PickupDisplay : MonoBehaviour
     {
         public float spinSpeed;
@@ -197,5 +213,29 @@ namespace RoR2.UI
                 return tracker.GenerateString();
             }).ToList();
         }
+    }
+}
+
+namespace EntityStates.LunarGolem
+{
+    public class Shell : BaseState
+    {
+        public static string preShieldSoundString, shieldActivateSoundString;
+        public static UnityEngine.GameObject preShieldEffect;
+    }
+}
+
+// The plug-in imports this namespace without using any of its types.
+namespace EntityStates.MajorConstruct
+{
+    internal class Marker { }
+}
+
+namespace HG
+{
+    public static class StringBuilderPool
+    {
+        public static System.Text.StringBuilder RentStringBuilder() => new System.Text.StringBuilder();
+        public static void ReturnStringBuilder(System.Text.StringBuilder stringBuilder) => stringBuilder.Clear();
     }
 }

@@ -1,6 +1,7 @@
 /*
  * Shared helpers for content pieces: stack scaling, colours from 0-255 values, synchronous game
- * asset loads, shader and renderer set-up for bundle prefabs, empty prefabs, and array edits.
+ * asset loads, shader and renderer set-up for bundle prefabs, expansion requirements, empty prefabs,
+ * and array edits.
  * UpdateGameObjectShader and GenerateRendererInfos are also called as extension methods, through
  * SpikestripUtilExtensions.
  */
@@ -8,6 +9,7 @@ using System;
 using System.Linq;
 using R2API;
 using RoR2;
+using RoR2.ExpansionManagement;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 
@@ -60,6 +62,10 @@ namespace Spikestrip2_0.Core
                 defaultShadowCastingMode = renderer.shadowCastingMode,
                 ignoreOverlays = ignoreOverlays,
             }).ToArray();
+
+        /// <summary>Ties the prefab to the plug-in's expansion.</summary>
+        public static void RequireExpansion(GameObject prefab) =>
+            (prefab.GetComponent<ExpansionRequirementComponent>() ?? prefab.AddComponent<ExpansionRequirementComponent>()).requiredExpansion = SpikestripContent.ExpansionDef;
 
         public static GameObject EmptyPrefab(string name, bool registerNetwork = true)
         {
