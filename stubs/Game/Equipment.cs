@@ -55,15 +55,21 @@ namespace RoR2
         }
     }
 
-    /// <summary>Shows its visualizer at the target while active.</summary>
+    /// <summary>Shows its visualizer on the target (parented to it, so it follows) while active.</summary>
     public class Indicator
     {
-        public Transform targetTransform;
         public GameObject visualizerInstance;
         GameObject prefab;
+        Transform target;
         bool shown;
 
         public Indicator(GameObject owner, GameObject visualizerPrefab) => prefab = visualizerPrefab;
+
+        public Transform targetTransform
+        {
+            get => target;
+            set { target = value; if (visualizerInstance) visualizerInstance.transform.SetParent(value, false); }
+        }
 
         public GameObject visualizerPrefab
         {
@@ -80,7 +86,7 @@ namespace RoR2
         void Refresh()
         {
             if (visualizerInstance) Object.Destroy(visualizerInstance);
-            visualizerInstance = shown && prefab ? Object.Instantiate(prefab, targetTransform ? targetTransform.position : Vector3.zero, Quaternion.identity) : null;
+            visualizerInstance = shown && prefab ? Object.Instantiate(prefab, target) : null;
         }
     }
 
