@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
 using DralaTo.Content;
+using EntityStates;
+using R2API.Networking;
 using RoR2;
 using RoR2.PostProcessing;
+using RoR2.Skills;
 using RoR2.UI;
 using Spikestrip2_0.Core;
 using UnityEngine;
@@ -151,6 +154,52 @@ namespace Spikestrip2_0.Tests
             float before = enemy.healthComponent.health;
             GameLoop.Run(4);
             Assert.Equal(12 * 6 * 2, before - enemy.healthComponent.health, 3);
+        }
+
+        class Windup : EntityState
+        {
+            public override void FixedUpdate()
+            {
+                base.FixedUpdate();
+                if (fixedAge >= 1) outer.SetNextStateToMain();
+            }
+        }
+
+        /// <summary>Gives the special slot a skill with the state and cooldown, and presses it.</summary>
+        static void UseSpecial(CharacterBody body, Type state, float cooldown, bool cooldownOnEnd = false)
+        {
+            var skill = ScriptableObject.CreateInstance<SkillDef>();
+            skill.activationState = new SerializableEntityStateType(state);
+            skill.baseRechargeInterval = cooldown;
+            skill.beginSkillCooldownOnSkillEnd = cooldownOnEnd;
+            body.skillLocator.special.SetSkillOverride(body, skill, GenericSkill.SkillOverridePriority.Replacement);
+            body.inputBank.skill4.PushState(true);
+            GameLoop.Tick();
+            body.inputBank.skill4.PushState(false);
+        }
+
+        [Fact]
+        public void SmoothieHealsOnSkillsWithCooldownsOverHalfASecond()
+        {
+            var holder = Spawn("CommandoBody", TeamIndex.Player, new Vector3(3000, 0, 5000));
+            holder.baseMaxHealth = 500;
+            holder.baseRegen = 0;
+            Give(holder, Def<HealOnSkillUse>(), 2);
+            Hit(holder, null, 200);
+            var health = holder.healthComponent;
+
+            UseSpecial(holder, typeof(Idle), 4);
+            Assert.Equal(314, health.health, 3);
+            UseSpecial(holder, typeof(Idle), 0.5f);
+            Assert.Equal(314, health.health, 3);
+            UseSpecial(holder, typeof(Windup), 4, cooldownOnEnd: true);
+            GameLoop.Run(0.9f);
+            Assert.Equal(314, health.health, 3);
+            GameLoop.Run(0.2f);
+            Assert.Equal(328, health.health, 3);
+
+            new HealOnSkillUse.HealOnSkillUseBehaviour.SkillUseHealServer(1000, holder.netId).Send(NetworkDestination.Server);
+            Assert.Equal(342, health.health, 3);
         }
     }
 }
