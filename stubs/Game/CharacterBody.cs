@@ -38,7 +38,7 @@ namespace RoR2
         public Transform coreTransform, aimOriginTransform;
         public Texture portraitIcon;
         public Color bodyColor = Color.white;
-        [NonSerialized] public BodyIndex bodyIndex = BodyIndex.None;
+        public BodyIndex bodyIndex = BodyIndex.None;
 
         public float level { get; set; } = 1;
         public float maxHealth { get; set; }

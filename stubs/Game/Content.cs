@@ -26,6 +26,7 @@ namespace RoR2.ContentManagement
         public readonly List<Skills.SkillFamily> skillFamilies = new List<Skills.SkillFamily>();
         public readonly List<Type> entityStateTypes = new List<Type>();
         public readonly List<GameObject> projectilePrefabs = new List<GameObject>();
+        public readonly List<UnlockableDef> unlockableDefs = new List<UnlockableDef>();
     }
 
     public static class ContentManager
@@ -50,6 +51,7 @@ namespace RoR2.ContentManagement
             allLoadedContentPacks = new[] { game, added };
             IEnumerable<T> All<T>(Func<ContentPack, List<T>> kind) => allLoadedContentPacks.SelectMany(kind);
             ExpansionCatalog.Init(All(p => p.expansionDefs));
+            RuleCatalog.Init();
             ItemCatalog.Init(All(p => p.itemDefs));
             BuffCatalog.Init(All(p => p.buffDefs));
             EquipmentCatalog.Init(All(p => p.equipmentDefs));
@@ -59,6 +61,8 @@ namespace RoR2.ContentManagement
             BodyCatalog.Init(All(p => p.bodyPrefabs));
             MasterCatalog.Init(All(p => p.masterPrefabs));
             Skills.SkillCatalog.Init(All(p => p.skillDefs), All(p => p.skillFamilies));
+            UnlockableCatalog.Init(All(p => p.unlockableDefs));
+            AchievementManager.Init(R2API.UnlockableAPI.achievements);
             loaded = true;
         }
     }
@@ -75,6 +79,7 @@ namespace RoR2.ExpansionManagement
         public EntitlementManagement.EntitlementDef requiredEntitlement;
         public UnityEngine.GameObject runBehaviorPrefab;
         [NonSerialized] public ExpansionIndex expansionIndex = ExpansionIndex.None;
+        [NonSerialized] public RuleChoiceDef enabledChoice;
     }
 
     public enum ExpansionIndex { None = -1 }

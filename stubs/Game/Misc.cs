@@ -157,7 +157,7 @@ namespace RoR2
         }
     }
 
-    public class UserProfile
+    public partial class UserProfile
     {
         public string name = "";
         public readonly List<string> unlockables = new List<string>();
