@@ -10,6 +10,7 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using RoR2.ContentManagement;
 using RoR2;
+using RoR2.Skills;
 
 namespace Host
 {
@@ -45,6 +46,9 @@ namespace Host
             Console.WriteLine("Equipment:");
             foreach (var equipment in added.equipmentDefs)
                 Console.WriteLine($"  {equipment.name} ({Language.GetString(equipment.nameToken)}), cooldown {equipment.cooldown} s");
+            Console.WriteLine("Skills:");
+            foreach (var skill in added.skillDefs)
+                Console.WriteLine($"  {skill.skillName} ({Language.GetString(skill.skillNameToken)}) in {string.Join(", ", SkillCatalog.allSkillFamilies.Where(f => f.variants.Any(v => v.skillDef == skill)).Select(f => f.name))}");
             Console.WriteLine("Interactables:");
             foreach (var prefab in added.networkedObjectPrefabs)
                 if (prefab.TryGetComponent(out PurchaseInteraction purchase))

@@ -8,7 +8,7 @@ using Spikestrip2_0.Core;
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using static DralaTo.SpikestripPlugin;
+using static Spikestrip2_0.Main;
 
 namespace DralaTo
 {

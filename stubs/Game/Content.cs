@@ -60,7 +60,7 @@ namespace RoR2.ContentManagement
             PickupCatalog.Init();
             BodyCatalog.Init(All(p => p.bodyPrefabs));
             MasterCatalog.Init(All(p => p.masterPrefabs));
-            Skills.SkillCatalog.Init(All(p => p.skillDefs), All(p => p.skillFamilies));
+            Skills.SkillCatalog.Init(All(p => p.skillFamilies));
             UnlockableCatalog.Init(All(p => p.unlockableDefs));
             AchievementManager.Init(R2API.UnlockableAPI.achievements);
             loaded = true;
@@ -118,9 +118,9 @@ namespace HG
 {
     public static partial class ArrayUtils
     {
-        public static void ArrayAppend<T>(ref T[] array, ref T value)
+        public static void ArrayAppend<T>(ref T[] array, in T value)
         {
-            System.Array.Resize(ref array, array.Length + 1);
+            Array.Resize(ref array, array.Length + 1);
             array[array.Length - 1] = value;
         }
     }

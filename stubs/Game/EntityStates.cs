@@ -18,7 +18,6 @@ namespace EntityStates
         [SerializeField] string _typeName;
         public SerializableEntityStateType(Type stateType) { _typeName = stateType?.AssemblyQualifiedName; }
         public SerializableEntityStateType(string typeName) { _typeName = typeName; }
-        public string typeName => _typeName;
         public Type stateType { get => string.IsNullOrEmpty(_typeName) ? null : Type.GetType(_typeName); set => _typeName = value?.AssemblyQualifiedName; }
     }
 

@@ -19,9 +19,9 @@ namespace RoR2
         public readonly List<RuleChoiceDef> choices = new List<RuleChoiceDef>();
         public RuleDef(string globalName) { this.globalName = globalName; }
 
-        public RuleChoiceDef AddChoice(string choiceName, object extraData = null)
+        public RuleChoiceDef AddChoice(string choiceName)
         {
-            var choice = new RuleChoiceDef { ruleDef = this, globalName = globalName + "." + choiceName, localIndex = choices.Count, extraData = extraData };
+            var choice = new RuleChoiceDef { ruleDef = this, globalName = globalName + "." + choiceName, localIndex = choices.Count };
             choices.Add(choice);
             return choice;
         }
@@ -32,7 +32,6 @@ namespace RoR2
         public RuleDef ruleDef;
         public string globalName;
         public int localIndex, globalIndex;
-        public object extraData;
     }
 
     public static class RuleCatalog
@@ -47,8 +46,8 @@ namespace RoR2
             rules = ExpansionCatalog.expansionDefs.Select(expansion =>
             {
                 var rule = new RuleDef("Expansions." + expansion.name);
-                expansion.enabledChoice = rule.AddChoice("On", expansion);
-                rule.AddChoice("Off", expansion);
+                expansion.enabledChoice = rule.AddChoice("On");
+                rule.AddChoice("Off");
                 return rule;
             }).ToArray();
             for (int i = 0; i < rules.Length; i++) rules[i].globalIndex = i;
@@ -68,7 +67,6 @@ namespace RoR2
 
         public void ApplyChoice(RuleChoiceDef choiceDef) => ruleValues[choiceDef.ruleDef.globalIndex] = choiceDef.localIndex;
         public bool IsChoiceActive(RuleChoiceDef choiceDef) => ruleValues[choiceDef.ruleDef.globalIndex] == choiceDef.localIndex;
-        public RuleChoiceDef GetRuleChoice(RuleDef ruleDef) => ruleDef.choices[ruleValues[ruleDef.globalIndex]];
         public void Copy(RuleBook src) => Array.Copy(src.ruleValues, ruleValues, ruleValues.Length);
     }
 
@@ -98,17 +96,21 @@ namespace RoR2
         }
     }
 
-    public partial class Run : NetworkBehaviour
+    public partial class Run
     {
-        public static Run instance { get; private set; }
         public static event Action<Run, RunReport> onClientGameOverGlobal;
         [NonSerialized] readonly RuleBook ruleBookBuffer = new RuleBook();
         public RuleBook ruleBook => ruleBookBuffer;
 
-        protected void OnEnable() => instance = this;
-        protected void OnDisable() { if (instance == this) instance = null; }
-
         public void SetRuleBook(RuleBook newRuleBook) => ruleBookBuffer.Copy(newRuleBook);
+
+        // The run takes the lobby's rule book, and the lobby closes.
+        partial void OnBegin()
+        {
+            if (!PreGameController.instance) return;
+            SetRuleBook(PreGameController.instance.readOnlyRuleBook);
+            DestroyImmediate(PreGameController.instance.gameObject);
+        }
 
         /// <summary>Ends the run with the ending; every client hears of it with the run's report.</summary>
         public void BeginGameOver(GameEndingDef gameEndingDef) => onClientGameOverGlobal?.Invoke(this, new RunReport { gameEnding = gameEndingDef });
@@ -119,24 +121,13 @@ namespace RoR2
         public GameEndingDef gameEnding;
     }
 
-    public class GameEndingDef : ScriptableObject
-    {
-        public bool isWin;
-    }
+    public class GameEndingDef : ScriptableObject { }
 
     public static partial class DLC1Content
     {
         public static class GameEndings
         {
-            public static readonly GameEndingDef VoidEnding = Ending("VoidEnding");
-        }
-
-        static GameEndingDef Ending(string name)
-        {
-            var ending = ScriptableObject.CreateInstance<GameEndingDef>();
-            ending.name = name;
-            ending.isWin = true;
-            return ending;
+            public static readonly GameEndingDef VoidEnding = (GameEndingDef)PlaceholderAssets.Blank("VoidEnding", typeof(GameEndingDef));
         }
     }
 
@@ -149,6 +140,7 @@ namespace RoR2
 
         public void BeginNextWave()
         {
+            if (waveController) Destroy(waveController.gameObject);
             waveIndex++;
             waveController = new GameObject("Wave " + waveIndex).AddComponent<InfiniteTowerWaveController>();
         }
@@ -264,14 +256,11 @@ namespace RoR2
             if (localUser != null) localUser.userProfile.onLoadoutChanged -= PullLoadoutFromUserProfile;
         }
 
-        /// <summary>The network copy takes the profile's loadout without the variants the profile may not use, and the listeners hear of a change.</summary>
+        /// <summary>The network copy takes the profile's loadout without the variants the profile may not use, and the listeners hear of it.</summary>
         public void PullLoadoutFromUserProfile()
         {
-            var loadout = new Loadout();
-            localUser.userProfile.CopyLoadout(loadout);
-            loadout.EnforceUnlockables(localUser.userProfile);
-            if (loadout.ValueEquals(networkLoadout)) return;
-            loadout.Copy(networkLoadout);
+            localUser.userProfile.CopyLoadout(networkLoadout);
+            networkLoadout.EnforceUnlockables(localUser.userProfile);
             onLoadoutChangedGlobal?.Invoke(this);
         }
     }

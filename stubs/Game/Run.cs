@@ -65,11 +65,12 @@ namespace RoR2
         public List<PickupIndex> availableTier1DropList, availableTier2DropList, availableTier3DropList;
 
         /// <summary>Stand-in entry point: ends the current run, starts a new one with the seed and enters its first stage.</summary>
-        public static Run Begin(ulong seed, string firstStage = "golemplains")
+        public static Run Begin(ulong seed, string firstStage = "golemplains") => Begin<Run>(seed, firstStage);
+        public static T Begin<T>(ulong seed, string firstStage = "golemplains") where T : Run
         {
             if (instance) DestroyImmediate(instance.gameObject);
             if (Stage.instance) DestroyImmediate(Stage.instance.gameObject);
-            instance = new GameObject("Run").AddComponent<Run>();
+            instance = new GameObject("Run").AddComponent<T>();
             instance.seed = seed;
             instance.runRNG = new Xoroshiro128Plus(seed);
             instance.treasureRng = new Xoroshiro128Plus(instance.runRNG.nextUlong);
@@ -79,7 +80,7 @@ namespace RoR2
             instance.availableTier3DropList = Drops(ItemTier.Tier3);
             instance.OnBegin();
             instance.AdvanceStage(SceneCatalog.FindSceneDef(firstStage));
-            return instance;
+            return (T)instance;
         }
 
         partial void OnBegin();

@@ -63,13 +63,11 @@ namespace RoR2.UI
 
         public class Row
         {
-            public readonly LoadoutPanelController owner;
             public readonly RectTransform rowPanelTransform, buttonContainerTransform;
             public Color primaryColor = Color.white;
 
             Row(LoadoutPanelController owner)
             {
-                this.owner = owner;
                 rowPanelTransform = (RectTransform)new GameObject("Row").transform;
                 rowPanelTransform.SetParent(owner.transform, false);
                 buttonContainerTransform = (RectTransform)new GameObject("ButtonContainer").transform;

@@ -16,7 +16,6 @@ namespace RoR2.Skills
         public class BaseSkillInstanceData { }
 
         public string skillName, skillNameToken, skillDescriptionToken;
-        public string[] keywordTokens = Array.Empty<string>();
         public Sprite icon;
         public SerializableEntityStateType activationState;
         public string activationStateMachineName = "Weapon";
@@ -24,7 +23,6 @@ namespace RoR2.Skills
         public float baseRechargeInterval = 1;
         public int baseMaxStock = 1, rechargeStock = 1, requiredStock = 1, stockToConsume = 1;
         public bool beginSkillCooldownOnSkillEnd, cancelSprintingOnActivation = true, isCombatSkill = true, mustKeyPress, fullRestockOnAssign = true;
-        [NonSerialized] public int skillIndex = -1;
 
         public virtual BaseSkillInstanceData OnAssigned(GenericSkill skillSlot) => null;
 
@@ -67,23 +65,16 @@ namespace RoR2.Skills
 
         public Variant[] variants = Array.Empty<Variant>();
         public uint defaultVariantIndex;
-        [NonSerialized] public int catalogIndex = -1;
         public SkillDef defaultSkillDef => variants[defaultVariantIndex].skillDef;
     }
 
     public static class SkillCatalog
     {
-        public static SkillDef[] allSkillDefs { get; private set; } = Array.Empty<SkillDef>();
         public static SkillFamily[] allSkillFamilies { get; private set; } = Array.Empty<SkillFamily>();
 
-        /// <summary>The game's families (those its bodies carry) and the added ones, with every variant's skill.</summary>
-        internal static void Init(IEnumerable<SkillDef> skillDefs, IEnumerable<SkillFamily> skillFamilies)
-        {
+        /// <summary>The game's families (those its bodies carry) and the added ones.</summary>
+        internal static void Init(IEnumerable<SkillFamily> skillFamilies) =>
             allSkillFamilies = BodyCatalog.allBodyPrefabs.SelectMany(b => b.GetComponents<GenericSkill>()).Select(s => s.skillFamily).Where(f => f).Concat(skillFamilies).Distinct().ToArray();
-            allSkillDefs = allSkillFamilies.SelectMany(f => f.variants).Select(v => v.skillDef).Where(d => d).Concat(skillDefs).Distinct().ToArray();
-            for (int i = 0; i < allSkillFamilies.Length; i++) allSkillFamilies[i].catalogIndex = i;
-            for (int i = 0; i < allSkillDefs.Length; i++) allSkillDefs[i].skillIndex = i;
-        }
     }
 }
 
@@ -239,7 +230,6 @@ namespace RoR2
         {
             public bool down, wasDown;
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
             public void PushState(bool newState)
             {
                 wasDown = down;

@@ -12,12 +12,9 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public enum UnlockableIndex { None = -1 }
-
     public partial class UnlockableDef
     {
         public Sprite achievementIcon;
-        [NonSerialized] public UnlockableIndex index = UnlockableIndex.None;
     }
 
     public static class UnlockableCatalog
@@ -28,7 +25,6 @@ namespace RoR2
         internal static void Init(IEnumerable<UnlockableDef> all)
         {
             unlockableDefs = all.Distinct().ToArray();
-            for (int i = 0; i < unlockableDefs.Length; i++) unlockableDefs[i].index = (UnlockableIndex)i;
             GenerateUnlockableMetaData(unlockableDefs);
         }
 
@@ -55,7 +51,6 @@ namespace RoR2
 
         internal static void Init(IEnumerable<AchievementDef> defs) => achievementDefs = defs.ToArray();
         public static AchievementDef GetAchievementDef(string achievementIdentifier) => achievementDefs.FirstOrDefault(d => d.identifier == achievementIdentifier);
-        public static UserAchievementManager GetUserAchievementManager(LocalUser user) => managers.TryGetValue(user, out var manager) ? manager : null;
 
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void ListenForUsers()
@@ -122,7 +117,6 @@ namespace RoR2.Achievements
         bool meetsBodyRequirement;
         BaseServerAchievement serverAchievement;
 
-        public UserProfile userProfile => localUser.userProfile;
         public virtual BodyIndex LookUpRequiredBodyIndex() => BodyIndex.None;
         public virtual void OnBodyRequirementMet() { }
         public virtual void OnBodyRequirementBroken() { }
@@ -169,7 +163,6 @@ namespace RoR2.Achievements
             {
                 serverAchievement = (BaseServerAchievement)Activator.CreateInstance(achievementDef.serverTrackerType);
                 serverAchievement.achievementDef = achievementDef;
-                serverAchievement.networkUser = localUser.currentNetworkUser;
                 serverAchievement.client = this;
                 serverAchievement.OnInstall();
                 return;
@@ -185,7 +178,6 @@ namespace RoR2.Achievements
     /// <summary>The server's side of an achievement: granting it grants the user's achievement.</summary>
     public class BaseServerAchievement
     {
-        public NetworkUser networkUser;
         public AchievementDef achievementDef;
         internal BaseAchievement client;
 

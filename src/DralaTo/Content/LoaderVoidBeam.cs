@@ -1,5 +1,5 @@
 using EntityStates;
-using DralaTo.BaseStates;
+using DralaTo;
 using R2API;
 using RoR2;
 using RoR2.Audio;
@@ -8,7 +8,7 @@ using Spikestrip2_0.Core;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using static DralaTo.BaseStates.SpikestripVoidAltSkillsBase<LoaderVoidBeam>;
+using static DralaTo.SpikestripVoidAltSkillsBase<DralaTo.Content.LoaderVoidBeam>;
 
 namespace DralaTo.Content;
 

@@ -29,6 +29,12 @@ namespace Spikestrip2_0.Core
         public static int StackScaling(int baseValue, int stackValue, int stacks) => baseValue + stackValue * (stacks - 1);
         public static float StackScaling(float baseValue, float stackValue, int stacks) => baseValue + stackValue * (stacks - 1);
 
+        /// <summary>The game's empty model, shown where an unlockable has no model of its own.</summary>
+        public static GameObject nullModel => LegacyLoad<GameObject>("Prefabs/NullModel");
+
+        // A coefficient as a percentage for descriptions: 0.75 gives 75.
+        public static float Percent(float coefficient) => (float)Math.Round(coefficient * 100, 2);
+
         public static Color ColorRGB(float r, float g, float b, float a = 1f) => new Color(r / 255f, g / 255f, b / 255f, a);
 
         public static T AddressablesLoad<T>(string key) => Addressables.LoadAssetAsync<T>(key).WaitForCompletion();
