@@ -118,7 +118,8 @@ namespace HG
 {
     public static partial class ArrayUtils
     {
-        public static void ArrayAppend<T>(ref T[] array, in T value)
+        public static void ArrayAppend<T>(ref T[] array, ref T value) => ArrayAppend(ref array, value);
+        public static void ArrayAppend<T>(ref T[] array, T value)
         {
             Array.Resize(ref array, array.Length + 1);
             array[array.Length - 1] = value;
