@@ -97,8 +97,11 @@ namespace RoR2
             var master = go.AddComponent<CharacterMaster>();
             master.bodyPrefab = BodyPrefab(bodyName);
             if (name == "PlayerMaster") go.AddComponent<PlayerCharacterMasterController>();
+            BuildMasterParts(go, name);
             return go;
         }
+
+        static partial void BuildMasterParts(GameObject master, string name);
     }
 
     public class DeathRewards : MonoBehaviour

@@ -119,12 +119,13 @@ namespace EntityStates
 
     public class Idle : EntityState { }
 
-    /// <summary>The body machine's main state: executes each skill whose button is held (or just pressed, for skills that need a press).</summary>
+    /// <summary>The body machine's main state: moves the body as its input asks and executes each skill whose button is held (or just pressed, for skills that need a press).</summary>
     public class GenericCharacterMain : BaseState
     {
         public override void FixedUpdate()
         {
             base.FixedUpdate();
+            if (characterMotor && inputBank) characterMotor.moveDirection = inputBank.moveVector;
             if (!isAuthority || !inputBank || !skillLocator) return;
             Use(skillLocator.primary, inputBank.skill1);
             Use(skillLocator.secondary, inputBank.skill2);

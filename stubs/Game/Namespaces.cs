@@ -9,8 +9,3 @@ namespace RoR2.Items
 {
     internal static class NamespaceAnchor { }
 }
-
-namespace RoR2.CharacterAI
-{
-    public partial class BaseAI : UnityEngine.MonoBehaviour { }
-}

@@ -238,6 +238,7 @@ namespace RoR2
         }
 
         public ButtonState skill1, skill2, skill3, skill4, activateEquipment;
+        public Vector3 moveVector;
         Vector3 aim;
         public Vector3 aimDirection { get => aim; set => aim = value.normalized; }
         public Vector3 aimOrigin => gameObject.FindComponent<CharacterBody>() is CharacterBody body ? body.aimOrigin : transform.position;
@@ -246,18 +247,18 @@ namespace RoR2
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
     }
 
-    /// <summary>Moves the body by its velocity; forces change the velocity by force / mass, and the body's acceleration brings it back to rest.</summary>
+    /// <summary>Moves the body by its velocity plus its move direction at the body's speed; forces change the velocity by force / mass, and the body's acceleration brings it back to rest.</summary>
     public class CharacterMotor : MonoBehaviour
     {
         public float mass = 100;
-        public Vector3 velocity;
+        public Vector3 velocity, moveDirection;
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false) => velocity += force / mass;
 
         protected void FixedUpdate()
         {
-            transform.position += velocity * Time.fixedDeltaTime;
             var body = gameObject.FindComponent<CharacterBody>();
+            transform.position += (velocity + moveDirection * (body ? body.moveSpeed : 0)) * Time.fixedDeltaTime;
             velocity = Vector3.MoveTowards(velocity, Vector3.zero, (body ? body.acceleration : 0) * Time.fixedDeltaTime);
         }
     }
