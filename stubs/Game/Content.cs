@@ -27,6 +27,7 @@ namespace RoR2.ContentManagement
         public readonly List<Type> entityStateTypes = new List<Type>();
         public readonly List<GameObject> projectilePrefabs = new List<GameObject>();
         public readonly List<UnlockableDef> unlockableDefs = new List<UnlockableDef>();
+        public readonly List<ArtifactDef> artifactDefs = new List<ArtifactDef>();
     }
 
     public static class ContentManager

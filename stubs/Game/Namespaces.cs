@@ -9,3 +9,8 @@ namespace RoR2.Items
 {
     internal static class NamespaceAnchor { }
 }
+
+namespace RoR2.EntityLogic
+{
+    internal static class NamespaceAnchor { }
+}
