@@ -214,6 +214,8 @@ namespace RoR2
             maxHealth -= blueShare;
             maxShield = maxShield + blueShare;
             regen = (baseRegen + levelRegen * levels + args.baseRegenAdd + args.levelRegenAdd * levels) * (1 + args.regenMultAdd);
+            // Each stack of the regenerative buff heals 10% of max health a second.
+            regen += maxHealth * 0.1f * GetBuffCount(RoR2Content.Buffs.CrocoRegen);
             moveSpeed = (baseMoveSpeed + levelMoveSpeed * levels + args.baseMoveSpeedAdd + args.levelMoveSpeedAdd * levels) * (1 + args.moveSpeedMultAdd) / (1 + args.moveSpeedReductionMultAdd);
             if (isSprinting) moveSpeed *= sprintingSpeedMultiplier;
             acceleration = baseMoveSpeed > 0 ? baseAcceleration * moveSpeed / baseMoveSpeed : baseAcceleration;

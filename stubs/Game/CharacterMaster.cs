@@ -114,6 +114,8 @@ namespace RoR2
         public static TeamMask all => new TeamMask { a = (byte)((1 << (int)TeamIndex.Count) - 1) };
         public static TeamMask allButNeutral { get { var m = all; m.RemoveTeam(TeamIndex.Neutral); return m; } }
         public static TeamMask AllExcept(TeamIndex team) { var m = all; m.RemoveTeam(team); return m; }
+        // The teams a team's attacks may hurt: all but its own.
+        public static TeamMask GetUnprotectedTeams(TeamIndex team) => AllExcept(team);
         public static TeamMask GetEnemyTeams(TeamIndex team) { var m = allButNeutral; m.RemoveTeam(team); return m; }
         public bool HasTeam(TeamIndex team) => team >= 0 && team < TeamIndex.Count && (a & (1 << (int)team)) != 0;
         public void AddTeam(TeamIndex team) { if (team >= 0) a |= (byte)(1 << (int)team); }

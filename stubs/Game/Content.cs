@@ -28,6 +28,7 @@ namespace RoR2.ContentManagement
         public readonly List<GameObject> projectilePrefabs = new List<GameObject>();
         public readonly List<UnlockableDef> unlockableDefs = new List<UnlockableDef>();
         public readonly List<ArtifactDef> artifactDefs = new List<ArtifactDef>();
+        public readonly List<NetworkSoundEventDef> networkSoundEventDefs = new List<NetworkSoundEventDef>();
     }
 
     public static class ContentManager

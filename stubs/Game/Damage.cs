@@ -174,6 +174,13 @@ namespace RoR2
             return healed;
         }
 
+        // A push on the body: through its motor, or else its rigidbody.
+        public void TakeDamageForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false)
+        {
+            if (body && body.characterMotor) body.characterMotor.ApplyForce(force, alwaysApply, disableAirControlUntilCollision);
+            else if (body && body.rigidbody) body.rigidbody.AddForce(force, ForceMode.Impulse);
+        }
+
         public void AddBarrier(float value) => barrier = Mathf.Min(barrier + value, fullBarrier);
         public void Suicide(GameObject killerOverride = null, GameObject inflictorOverride = null, DamageTypeCombo damageType = default) =>
             TakeDamage(new DamageInfo { damage = combinedHealth + 1, attacker = killerOverride, inflictor = inflictorOverride, damageType = damageType | DamageType.BypassArmor, procCoefficient = 0 });

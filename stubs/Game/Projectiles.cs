@@ -80,6 +80,7 @@ namespace RoR2.Projectile
         public float procCoefficient = 1;
         public ProcChainMask procChainMask;
         public string startSound = "";
+        public RoR2.Audio.LoopSoundDef flightSoundLoop;
         public TeamFilter teamFilter => gameObject.FindComponent<TeamFilter>();
 
         protected void Start()

@@ -1,7 +1,7 @@
 /*
  * Shared helpers for content pieces: stack scaling, colours from 0-255 values, synchronous game
  * asset loads, shader and renderer set-up for bundle prefabs, expansion requirements, empty prefabs,
- * and array edits.
+ * array edits, networked sound events, and skin baking.
  * UpdateGameObjectShader and GenerateRendererInfos are also called as extension methods, through
  * SpikestripUtilExtensions.
  */
@@ -79,6 +79,16 @@ namespace Spikestrip2_0.Core
             var prefab = PrefabAPI.InstantiateClone(temporary, name, registerNetwork);
             UnityEngine.Object.Destroy(temporary);
             return prefab;
+        }
+
+        /// <summary>A networked sound event for the sound's name, registered with the content.</summary>
+        public static NetworkSoundEventDef nseFromString(string eventName)
+        {
+            var def = ScriptableObject.CreateInstance<NetworkSoundEventDef>();
+            def.name = "nse" + eventName;
+            def.eventName = eventName;
+            ContentAddition.AddNetworkSoundEventDef(def);
+            return def;
         }
 
         public static void AppendArrayIfMissing<T>(ref T[] array, T value)
