@@ -49,6 +49,9 @@ namespace Host
             Console.WriteLine("Skills:");
             foreach (var skill in added.skillDefs)
                 Console.WriteLine($"  {skill.skillName} ({Language.GetString(skill.skillNameToken)}) in {string.Join(", ", SkillCatalog.allSkillFamilies.Where(f => f.variants.Any(v => v.skillDef == skill)).Select(f => f.name))}");
+            Console.WriteLine("Bodies:");
+            foreach (var master in added.masterPrefabs.Select(m => m.GetComponent<CharacterMaster>()))
+                Console.WriteLine($"  {master.bodyPrefab.name} ({Language.GetString(master.bodyPrefab.GetComponent<CharacterBody>().baseNameToken)}), master {master.name}");
             Console.WriteLine("Interactables:");
             foreach (var prefab in added.networkedObjectPrefabs)
                 if (prefab.TryGetComponent(out PurchaseInteraction purchase))

@@ -207,7 +207,9 @@ namespace RoR2
             float oldMaxHealth = maxHealth, oldMaxShield = maxShield;
             var args = R2API.RecalculateStatsAPI.Collect(this);
             float levels = level - 1;
-            maxHealth = (baseMaxHealth + levelMaxHealth * levels + args.baseHealthAdd + args.levelHealthAdd * levels) * (1 + args.healthMultAdd);
+            // The game's hidden boost items add 10% health or damage each.
+            int boostHp = inventory ? inventory.GetItemCountEffective(RoR2Content.Items.BoostHp) : 0, boostDamage = inventory ? inventory.GetItemCountEffective(RoR2Content.Items.BoostDamage) : 0;
+            maxHealth = (baseMaxHealth + levelMaxHealth * levels + args.baseHealthAdd + args.levelHealthAdd * levels) * (1 + args.healthMultAdd + 0.1f * boostHp);
             maxShield = (baseMaxShield + levelMaxShield * levels + args.baseShieldAdd + args.levelShieldAdd * levels) * (1 + args.shieldMultAdd);
             // The blue affix turns half of max health into shield.
             float blueShare = HasBuff(RoR2Content.Buffs.AffixBlue) ? maxHealth * 0.5f : 0f;
@@ -221,7 +223,7 @@ namespace RoR2
             acceleration = baseMoveSpeed > 0 ? baseAcceleration * moveSpeed / baseMoveSpeed : baseAcceleration;
             jumpPower = (baseJumpPower + levelJumpPower * levels + args.baseJumpPowerAdd + args.levelJumpPowerAdd * levels) * (1 + args.jumpPowerMultAdd);
             maxJumpCount = baseJumpCount + args.jumpCountAdd;
-            damage = (baseDamage + levelDamage * levels + args.baseDamageAdd + args.levelDamageAdd * levels) * (1 + args.damageMultAdd);
+            damage = (baseDamage + levelDamage * levels + args.baseDamageAdd + args.levelDamageAdd * levels) * (1 + args.damageMultAdd + 0.1f * boostDamage);
             attackSpeed = (baseAttackSpeed + levelAttackSpeed * levels + args.baseAttackSpeedAdd + args.levelAttackSpeedAdd * levels) * (1 + args.attackSpeedMultAdd) / (1 + args.attackSpeedReductionMultAdd);
             crit = baseCrit + levelCrit * levels + args.critAdd + args.levelCritAdd * levels;
             critMultiplier = 2 + args.critDamageMultAdd;

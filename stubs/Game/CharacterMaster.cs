@@ -56,6 +56,7 @@ namespace RoR2
         internal void OnBodyDeath(CharacterBody deadBody)
         {
             if (body == deadBody) body = null;
+            if (destroyOnBodyDeath) Destroy(gameObject);
         }
     }
 

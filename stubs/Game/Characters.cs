@@ -28,7 +28,7 @@ namespace RoR2
             new Info { name = "LoaderBody", token = "LOADER_BODY_NAME", health = 160, levelHealth = 48, damage = 12, levelDamage = 2.4f, armor = 20, player = true },
             new Info { name = "CrocoBody", token = "CROCO_BODY_NAME", health = 160, levelHealth = 48, damage = 15, levelDamage = 3, armor = 20, player = true },
             new Info { name = "RailgunnerBody", token = "RAILGUNNER_BODY_NAME", health = 110, levelHealth = 33, damage = 12, levelDamage = 2.4f, player = true },
-            new Info { name = "LemurianBody", token = "LEMURIAN_BODY_NAME", health = 80, levelHealth = 24, damage = 11, levelDamage = 2.2f, speed = 6, regen = 0 },
+            new Info { name = "LemurianBody", token = "LEMURIAN_BODY_NAME", health = 80, levelHealth = 24, damage = 11, levelDamage = 2.2f, speed = 6, regen = 0, modelChildren = new[] { "LemurianMesh" } },
             new Info { name = "BeetleBody", token = "BEETLE_BODY_NAME", health = 80, levelHealth = 24, damage = 12, levelDamage = 2.4f, speed = 6, regen = 0 },
             new Info { name = "GolemBody", token = "GOLEM_BODY_NAME", health = 480, levelHealth = 144, damage = 20, levelDamage = 4, armor = 20, speed = 5, regen = 0, modelChildren = new[] { "Eye" } },
         };
@@ -96,7 +96,11 @@ namespace RoR2
             go.AddComponent<Inventory>();
             var master = go.AddComponent<CharacterMaster>();
             master.bodyPrefab = BodyPrefab(bodyName);
-            if (name == "PlayerMaster") go.AddComponent<PlayerCharacterMasterController>();
+            if (name == "PlayerMaster")
+            {
+                go.AddComponent<PlayerCharacterMasterController>();
+                master.destroyOnBodyDeath = false;
+            }
             BuildMasterParts(go, name);
             return go;
         }

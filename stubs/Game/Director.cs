@@ -58,6 +58,9 @@ namespace RoR2
             var master = result.spawnedInstance.GetComponent<CharacterMaster>();
             master.teamIndex = spawnRequest.summonerBodyObject ? TeamComponent.GetObjectTeam(spawnRequest.summonerBodyObject) : TeamIndex.Monster;
             master.SpawnBody(position, rotation);
+            // A summoned character's AI follows its summoner.
+            var ai = result.spawnedInstance.GetComponent<CharacterAI.BaseAI>();
+            if (ai && spawnRequest.summonerBodyObject) ai.leader.gameObject = spawnRequest.summonerBodyObject;
             return result;
         }
     }

@@ -153,5 +153,47 @@ namespace Spikestrip2_0.Tests
             Object.Destroy(ground);
             foreach (var other in Piles()) Object.Destroy(other.gameObject);
         }
+
+        [Fact]
+        public void CometKeepsOneBoostedAllyThatComesBackTenSecondsAfterDyingAndDropsCoinsOnItsKills()
+        {
+            Run.Begin(5);
+            var origin = new Vector3(6000, 0, 5000);
+            var holder = Spawn("CommandoBody", TeamIndex.Player, origin);
+            Give(holder, Def<BlueLemurian>(), 2);
+            GameLoop.Tick();
+            CharacterMaster Ally() => CharacterMaster.readOnlyInstancesList.SingleOrDefault(m => m.bodyPrefab == BlueLemurian.blueLemurianBodyObject);
+            var ally = Ally().GetBody();
+            GenericPickupController[] Coins() => Object.FindObjectsOfType<GenericPickupController>()
+                .Where(p => p.pickupIndex == PickupCatalog.FindPickupIndex("LunarCoin.Coin0") && (p.transform.position - origin).magnitude < 100).ToArray();
+
+            Assert.Equal(TeamIndex.Player, ally.teamIndex);
+            Assert.Equal(80 * 5, ally.maxHealth, 3);
+            Assert.Equal(11 * 3, ally.damage, 3);
+            Assert.Equal(holder.gameObject, ally.master.GetComponent<RoR2.CharacterAI.BaseAI>().leader.gameObject);
+            Assert.Equal(1, holder.master.GetDeployableCount(BlueLemurian.BlueLemurianDeployableSlot));
+
+            Kill(Target("BeetleBody", TeamIndex.Monster, origin + Vector3.right * 10), ally);
+            Kill(Target("BeetleBody", TeamIndex.Monster, origin + Vector3.left * 10), holder);
+            GameLoop.Run(3);
+            Assert.Single(Coins());
+
+            Kill(ally, null);
+            GameLoop.Run(9.9f);
+            Assert.Null(Ally());
+            GameLoop.Run(0.2f);
+            Assert.Equal(80 * 5, Ally().GetBody().maxHealth, 3);
+            Assert.Equal(1, holder.master.GetDeployableCount(BlueLemurian.BlueLemurianDeployableSlot));
+            // Beyond 100 m its leash brings it back to its owner at its speed of 12.
+            ally = Ally().GetBody();
+            ally.transform.position = origin + Vector3.forward * 150;
+            GameLoop.Run(1);
+            Assert.Equal(138, (ally.transform.position - origin).magnitude, 0);
+
+            holder.inventory.RemoveItemPermanent(Def<BlueLemurian>(), 2);
+            GameLoop.Run(0.1f);
+            Assert.Null(Ally());
+            foreach (var coin in Coins()) Object.Destroy(coin.gameObject);
+        }
     }
 }

@@ -91,6 +91,20 @@ namespace Spikestrip2_0.Core
             return def;
         }
 
+        /// <summary>
+        /// Applies the source model's default skin to the target (a copy of it) for good, and removes
+        /// the target's skin controller so nothing applies a skin to it again.
+        /// </summary>
+        public static void BakeDefaultSkin(GameObject source, GameObject target)
+        {
+            var skins = source.GetComponent<ModelSkinController>();
+            if (skins && skins.skins.Length > 0)
+            {
+                skins.skins[0].Apply(target);
+            }
+            UnityEngine.Object.DestroyImmediate(target.GetComponent<ModelSkinController>());
+        }
+
         public static void AppendArrayIfMissing<T>(ref T[] array, T value)
         {
             if (Array.IndexOf(array, value) >= 0) return;
