@@ -48,7 +48,7 @@ namespace Host
                 Console.WriteLine($"  {equipment.name} ({Language.GetString(equipment.nameToken)}), cooldown {equipment.cooldown} s");
             Console.WriteLine("Skills:");
             foreach (var skill in added.skillDefs)
-                Console.WriteLine($"  {skill.skillName} ({Language.GetString(skill.skillNameToken)}) in {string.Join(", ", SkillCatalog.allSkillFamilies.Where(f => f.variants.Any(v => v.skillDef == skill)).Select(f => f.name))}");
+                Console.WriteLine($"  {skill.skillName ?? skill.activationState.stateType.Name} ({Language.GetString(skill.skillNameToken ?? "")}) in {string.Join(", ", SkillCatalog.allSkillFamilies.Where(f => f.variants.Any(v => v.skillDef == skill)).Select(f => f.name))}");
             Console.WriteLine("Bodies:");
             foreach (var master in added.masterPrefabs.Select(m => m.GetComponent<CharacterMaster>()))
                 Console.WriteLine($"  {master.bodyPrefab.name} ({Language.GetString(master.bodyPrefab.GetComponent<CharacterBody>().baseNameToken)}), master {master.name}");

@@ -76,8 +76,11 @@ namespace RoR2
             if (!info.player) go.AddComponent<DeathRewards>().logUnlockableDef = LogUnlockable(info.name);
             BuildBodyParts(go, info);
             BuildModel(go, info);
+            BuildDeathAndSounds(go);
             return go;
         }
+
+        static partial void BuildDeathAndSounds(GameObject body);
 
         static partial void BuildBodyParts(GameObject body, Info info);
         static partial void BuildModel(GameObject body, Info info);

@@ -66,13 +66,13 @@ namespace RoR2
 
     internal static partial class GameCharacters
     {
-        // A model holding one bullseye hurt box (a capsule on the EntityPrecise layer) in its hurt box
+        // A model (its other parts blank) holding one bullseye hurt box (a capsule on the EntityPrecise layer) in its hurt box
         // group; the body gets its own capsule collider and the equipment slot it uses equipment through.
         static partial void BuildModel(GameObject body, Info info)
         {
             var modelBase = new GameObject("ModelBase", false).transform;
             modelBase.SetParent(body.transform, false);
-            var model = new GameObject("mdl" + info.name.Replace("Body", ""), false);
+            var model = new GameObject("mdl" + info.name.Replace("Body", ""), false) { placeholder = true };
             model.transform.SetParent(modelBase, false);
             model.AddComponent<CharacterModel>().body = body.FindComponent<CharacterBody>();
             // The model's named children are blank parts of the game's model.

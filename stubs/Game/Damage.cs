@@ -200,11 +200,6 @@ namespace RoR2
         }
     }
 
-    public class CharacterDeathBehavior : MonoBehaviour
-    {
-        public virtual void OnDeath() => Destroy(gameObject);
-    }
-
     public partial class GlobalEventManager : MonoBehaviour
     {
         static GlobalEventManager current;

@@ -49,6 +49,7 @@ namespace EntityStates
 
         public T GetComponent<T>() where T : Component => outer.GetComponent<T>();
         public Transform GetModelTransform() => modelLocator ? modelLocator.modelTransform : null;
+        public Transform GetModelBaseTransform() => modelLocator ? modelLocator.modelBaseTransform : null;
         public Animator GetModelAnimator() => GetModelTransform() ? GetModelTransform().GetComponent<Animator>() : null;
         public ChildLocator GetModelChildLocator() => GetModelTransform() ? GetModelTransform().GetComponent<ChildLocator>() : null;
         public Transform FindModelChild(string childName) => GetModelChildLocator() ? GetModelChildLocator().FindChild(childName) : null;

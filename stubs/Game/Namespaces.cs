@@ -14,3 +14,8 @@ namespace RoR2.EntityLogic
 {
     internal static class NamespaceAnchor { }
 }
+
+namespace RoR2.ConVar
+{
+    internal static class NamespaceAnchor { }
+}

@@ -254,6 +254,8 @@ namespace RoR2
         public Vector3 velocity, moveDirection;
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false) => velocity += force / mass;
+        // Standing on a placed world collider: one within a tenth of a metre below the feet.
+        public bool isGrounded => Physics.Raycast(transform.position + Vector3.up * 0.5f, Vector3.down, out _, 0.6f, LayerIndex.world.mask);
 
         protected void FixedUpdate()
         {
