@@ -26,6 +26,9 @@ namespace Spikestrip2_0.Tests
             return body;
         }
 
+        /// <summary>Objects the test made that are removed when it ends.</summary>
+        protected void Track(params GameObject[] objects) => spawned.AddRange(objects);
+
         protected static void Give(CharacterBody body, ItemDef item, int count = 1)
         {
             body.inventory.GiveItemPermanent(item, count);

@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using System.Linq;
+using DralaTo.Content;
+using RoR2;
+using RoR2.CharacterAI;
+using UnityEngine;
+using Xunit;
+
+namespace Spikestrip2_0.Tests
+{
+    [Collection("Game")]
+    public class MonsterTests : GameTest
+    {
+        static SpawnCard Card(string name) => ClassicStageInfo.instance.monsterDccsPool.poolCategories.SelectMany(c => c.alwaysIncluded)
+            .SelectMany(e => e.dccs.categories).SelectMany(c => c.cards).FirstOrDefault(c => c.spawnCard.name == name)?.spawnCard;
+
+        // A stage with the pot's card, a floor at the place, and the monster spawned there from its card.
+        CharacterBody SpawnFromCard(string stage, string card, Vector3 position, float damage)
+        {
+            Run.Begin(1, stage);
+            var floor = new GameObject("Floor") { layer = LayerIndex.world.intVal };
+            floor.AddComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+            floor.transform.position = position + Vector3.down * 0.5f;
+            var master = DirectorCore.instance.TrySpawnObject(new DirectorSpawnRequest(Card(card), new DirectorPlacementRule { position = position }, Run.instance.runRNG));
+            var body = master.GetComponent<CharacterMaster>().GetBody();
+            Track(floor, master, body.gameObject);
+            body.baseDamage = damage;
+            body.RecalculateStats();
+            GameLoop.Tick();
+            return body;
+        }
+
+        // What the monster dealt to the target, with the proc coefficient each hit had.
+        static List<DamageInfo> HitsOn(CharacterBody target)
+        {
+            var hits = new List<DamageInfo>();
+            GlobalEventManager.onServerDamageDealt += report => { if (report.victimBody == target) hits.Add(report.damageInfo); };
+            return hits;
+        }
+
+        [Fact]
+        public void LivelyPotSpawnsOnItsStagesWithItsStatsDriversAndSpawnState()
+        {
+            Run.Begin(1, "golemplains");
+            Assert.Null(Card("cscLivelyPot"));
+            var pot = SpawnFromCard("goolake", "cscLivelyPot", new Vector3(-6000, 0, 6000), 12);
+            pot.level = 10;
+            pot.RecalculateStats();
+            Assert.Equal(444, pot.maxHealth);
+            Assert.Equal(18, pot.moveSpeed);
+            Assert.Equal(new[] { "SuicideLowHealthOffNodeGraph", "BlastJump", "ChaseIgnoreNodeGraph", "SpeedUpMidRange", "PathFromAfar" },
+                pot.master.GetComponent<BaseAI>().skillDrivers.Select(d => d.customName));
+            var machine = EntityStateMachine.FindByCustomName(pot.gameObject, "Body");
+            Assert.IsType<PotMobileSkills.PotMobileSpawn>(machine.state);
+            GameLoop.Run(2.1f);
+            Assert.IsType<EntityStates.GenericCharacterMain>(machine.state);
+        }
+
+        [Fact]
+        public void LivelyPotBelowThreeQuartersHealthBlastJumpsAtItsTarget()
+        {
+            var position = new Vector3(-6200, 0, 6000);
+            var pot = SpawnFromCard("goolake", "cscLivelyPot", position, 12);
+            var target = Spawn("GolemBody", TeamIndex.Player, position + Vector3.right * 0.3f);
+            var hits = HitsOn(target);
+            Hit(pot, null, pot.maxHealth * 0.4f);
+            GameLoop.Run(2.5f);
+            Assert.Equal(36, Assert.Single(hits, h => h.damageType == DamageType.ClayGoo && h.procCoefficient == 1).damage);
+            Assert.True(pot.transform.position.y > 2);
+        }
+
+        [Fact]
+        public void LivelyPotBelowHalfHealthBlowsItselfUpAndItsDeathBlastHitsAround()
+        {
+            var position = new Vector3(-6400, 0, 6000);
+            var pot = SpawnFromCard("goolake", "cscLivelyPot", position, 12);
+            var target = Spawn("GolemBody", TeamIndex.Player, position + Vector3.right * 0.3f);
+            var hits = HitsOn(target);
+            Hit(pot, null, pot.maxHealth * 0.6f);
+            GameLoop.Run(2.1f);
+            Assert.False(pot.healthComponent.alive);
+            Assert.True(pot);
+            GameLoop.Run(EntityStates.Destructible.ExplosivePotDeath.chargeDuration);
+            Assert.Equal(60, Assert.Single(hits, h => h.procCoefficient == 2).damage);
+            Assert.False(pot);
+        }
+
+        [Fact]
+        public void LivelyPotChasingLeavesAGooTrailThatHurtsEveryFifthOfASecond()
+        {
+            var position = new Vector3(-6600, 0, 6000);
+            var pot = SpawnFromCard("goolake", "cscLivelyPot", position, 12);
+            var target = Spawn("GolemBody", TeamIndex.Player, position + Vector3.right * 12);
+            var trailHits = new List<(float time, float damage)>();
+            GlobalEventManager.onServerDamageDealt += report =>
+            {
+                if (report.victimBody == target && report.damageInfo.inflictor != pot.gameObject) trailHits.Add((Time.fixedTime, report.damageInfo.damage));
+            };
+            GameLoop.Run(4);
+            Assert.True(trailHits.Count > 3);
+            Assert.All(trailHits, hit => Assert.Equal(3 * 12 * 0.2f, hit.damage, 3));
+            Assert.All(trailHits.Zip(trailHits.Skip(1), (a, b) => b.time - a.time), gap => Assert.Equal(0.2f, gap, 3));
+        }
+    }
+}
