@@ -1,6 +1,6 @@
 // Stand-in for the game's director: spawn cards and their spawning, director cards, card category
 // selections and their pools, the stage's spawn pools (ClassicStageInfo, built afresh for every
-// stage) and DirectorCore spawning a request where its placement rule puts it.
+// stage), the stage's navigation graphs, and DirectorCore spawning a request where its placement rule puts it.
 using System;
 using System.Linq;
 using RoR2.Navigation;
@@ -14,6 +14,40 @@ namespace RoR2.Navigation
     public class MapNodeGroup : MonoBehaviour
     {
         public enum GraphType { Ground, Air, Rail }
+    }
+
+    /// <summary>A stage's navigation points, each with the largest hull that fits there; the nearest fitting one is found.</summary>
+    public class NodeGraph : ScriptableObject
+    {
+        public struct NodeIndex
+        {
+            public int nodeIndex;
+            public NodeIndex(int nodeIndex) { this.nodeIndex = nodeIndex; }
+            public static readonly NodeIndex invalid = new NodeIndex(-1);
+            public static bool operator ==(NodeIndex a, NodeIndex b) => a.nodeIndex == b.nodeIndex;
+            public static bool operator !=(NodeIndex a, NodeIndex b) => a.nodeIndex != b.nodeIndex;
+            public override bool Equals(object obj) => obj is NodeIndex other && other == this;
+            public override int GetHashCode() => nodeIndex;
+        }
+
+        public Vector3[] positions = Array.Empty<Vector3>();
+        public HullClassification[] hulls = Array.Empty<HullClassification>();
+
+        public NodeIndex FindClosestNode(Vector3 position, HullClassification hullClassification, float maxDistance = float.PositiveInfinity)
+        {
+            var best = NodeIndex.invalid;
+            for (int i = 0; i < positions.Length; i++)
+                if (hulls[i] >= hullClassification && (positions[i] - position).magnitude <= maxDistance && (best == NodeIndex.invalid || (positions[i] - position).magnitude < (positions[best.nodeIndex] - position).magnitude))
+                    best = new NodeIndex(i);
+            return best;
+        }
+
+        public bool GetNodePosition(NodeIndex nodeIndex, out Vector3 position)
+        {
+            bool valid = nodeIndex.nodeIndex >= 0 && nodeIndex.nodeIndex < positions.Length;
+            position = valid ? positions[nodeIndex.nodeIndex] : Vector3.zero;
+            return valid;
+        }
     }
 }
 
@@ -166,6 +200,15 @@ namespace RoR2
             card.sendOverNetwork = true;
             return card;
         }
+    }
+
+    /// <summary>The stage's navigation graphs.</summary>
+    public class SceneInfo : MonoBehaviour
+    {
+        public static SceneInfo instance { get; private set; }
+        public NodeGraph groundNodes, airNodes;
+        protected void OnEnable() => instance = this;
+        protected void OnDisable() { if (instance == this) instance = null; }
     }
 
     public class DirectorPlacementRule

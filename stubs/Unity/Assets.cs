@@ -197,6 +197,10 @@ namespace UnityEngine
         public bool Contains(string name) => entries.ContainsKey(name);
         public void Unload(bool unloadAllLoadedObjects) { }
 
+        // A game object's entry may describe a prefab: its "components" (type and fields) and "children" (name, fields,
+        // components, children) are made first, then every part's fields are filled; "." and "./a/b" name its parts.
+        GameObject root;
+
         Object Load(string name)
         {
             if (loaded.TryGetValue(name, out var asset)) return asset;
@@ -204,9 +208,39 @@ namespace UnityEngine
             var type = FindType(entry.GetProperty("type").GetString());
             asset = PlaceholderAssets.Blank(name, type);
             loaded[name] = asset;
-            if (entry.TryGetProperty("fields", out var fields))
-                foreach (var field in fields.EnumerateObject()) SetMember(asset, field.Name, field.Value);
+            var parts = new List<(object part, JsonElement entry)> { (asset, entry) };
+            if (asset is GameObject go) Build(go, entry, parts);
+            var outer = root;
+            root = asset as GameObject;
+            foreach (var (part, partEntry) in parts)
+                if (partEntry.TryGetProperty("fields", out var fields))
+                    foreach (var field in fields.EnumerateObject()) SetMember(part, field.Name, field.Value);
+            root = outer;
             return asset;
+        }
+
+        void Build(GameObject go, JsonElement entry, List<(object, JsonElement)> parts)
+        {
+            if (entry.TryGetProperty("components", out var components))
+                foreach (var c in components.EnumerateArray())
+                {
+                    var type = FindType(c.GetProperty("type").GetString());
+                    parts.Add((type == typeof(Transform) ? go.transform : go.AddComponent(type), c));
+                }
+            if (entry.TryGetProperty("children", out var children))
+                foreach (var c in children.EnumerateArray())
+                {
+                    var child = new GameObject(c.GetProperty("name").GetString(), false);
+                    child.transform.SetParent(go.transform, false);
+                    parts.Add((child, c));
+                    Build(child, c, parts);
+                }
+        }
+
+        Object Part(string path, Type type)
+        {
+            var part = path == "." ? root : root.transform.Find(path.Substring(2)).gameObject;
+            return type == typeof(GameObject) ? part : type == typeof(Transform) ? part.transform : part.GetComponent(type);
         }
 
         // Types are looked up in the stand-in, then in the assembly that loaded the bundle.
@@ -231,7 +265,7 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type))
             {
                 var text = value.GetString();
-                return text.StartsWith("@") ? LoadAsset(text.Substring(1), type) : PlaceholderAssets.Get(text, type);
+                return text.StartsWith("@") ? LoadAsset(text.Substring(1), type) : text.StartsWith(".") ? Part(text, type) : PlaceholderAssets.Get(text, type);
             }
             if (type == typeof(string)) return value.GetString();
             if (type.IsEnum) return value.ValueKind == JsonValueKind.String ? Enum.Parse(type, value.GetString()) : Enum.ToObject(type, value.GetInt32());
