@@ -50,6 +50,7 @@ namespace RoR2.ContentManagement
         {
             game.itemDefs.AddRange(RoR2Content.Items.all);
             game.buffDefs.AddRange(RoR2Content.Buffs.all);
+            game.equipmentDefs.AddRange(RoR2Content.eliteEquipment);
             allLoadedContentPacks = new[] { game, added };
             IEnumerable<T> All<T>(Func<ContentPack, List<T>> kind) => allLoadedContentPacks.SelectMany(kind);
             ExpansionCatalog.Init(All(p => p.expansionDefs));

@@ -1,8 +1,10 @@
 // Stand-in for the game's monster parts: death (CharacterDeathBehavior putting the body's machine in
 // its death state, GenericCharacterDeath), contact damage through a hit box group, the damage trail's
-// points and the fire trail it comes from, item display rule sets, sound locators and overlays on
-// bodies, and the game's pot body model (its hurt box) that the plug-in reshapes.
+// points and the fire trail it comes from, item display rule sets and the equipment displays they
+// give, the game's elite equipment, sound locators and overlays on bodies, and the game's pot body
+// model (its hurt box) that the plug-in reshapes.
 using System;
+using System.Linq;
 using EntityStates;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -84,6 +86,31 @@ namespace RoR2
     public partial class CharacterModel
     {
         public ItemDisplayRuleSet itemDisplayRuleSet;
+        [NonSerialized] EquipmentIndex shownEquipment = EquipmentIndex.None;
+
+        // Shows what the rule set gives the body's equipment: each parented prefab under the model's named child, placed by the rule.
+        protected void LateUpdate()
+        {
+            var equipment = body && body.inventory ? body.inventory.currentEquipmentIndex : EquipmentIndex.None;
+            if (equipment == shownEquipment || !itemDisplayRuleSet) return;
+            foreach (var display in parentedPrefabDisplays.FindAll(d => d.equipmentIndex == shownEquipment && shownEquipment != EquipmentIndex.None))
+            {
+                Destroy(display.instance);
+                parentedPrefabDisplays.Remove(display);
+            }
+            shownEquipment = equipment;
+            var def = EquipmentCatalog.GetEquipmentDef(equipment);
+            foreach (var rule in def ? itemDisplayRuleSet.FindDisplayRuleGroup(def).rules ?? Array.Empty<ItemDisplayRule>() : Array.Empty<ItemDisplayRule>())
+            {
+                var parent = GetComponent<ChildLocator>()?.FindChild(rule.childName);
+                if (rule.ruleType != ItemDisplayRuleType.ParentedPrefab || !parent || !rule.followerPrefab) continue;
+                var instance = Instantiate(rule.followerPrefab, parent);
+                instance.transform.localPosition = rule.localPos;
+                instance.transform.localEulerAngles = rule.localAngles;
+                instance.transform.localScale = rule.localScale;
+                parentedPrefabDisplays.Add(new ParentedPrefabDisplay { equipmentIndex = equipment, instance = instance });
+            }
+        }
     }
 
     public class SfxLocator : MonoBehaviour
@@ -101,6 +128,14 @@ namespace RoR2
         public AnimationCurve alphaCurve;
         public float duration;
         public CharacterModel inspectorCharacterModel;
+    }
+
+    public static partial class RoR2Content
+    {
+        // The elites' equipment, by the keys the plug-in loads them with (legacy paths, or addresses for the newer ones).
+        internal static EquipmentDef[] eliteEquipment => new[] { "EquipmentDefs/AffixRed", "EquipmentDefs/AffixWhite", "EquipmentDefs/AffixBlue",
+            "EquipmentDefs/AffixPoison", "EquipmentDefs/AffixHaunted", "463f8f6917dd8af40860b023a520f051", "118960de11f213c45806f7f0d2aef4d6" }
+            .Select(PlaceholderAssets.Get<EquipmentDef>).ToArray();
     }
 
     internal static partial class GameCharacters

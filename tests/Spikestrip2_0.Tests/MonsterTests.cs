@@ -39,7 +39,7 @@ namespace Spikestrip2_0.Tests
         }
 
         [Fact]
-        public void LivelyPotSpawnsOnItsStagesWithItsStatsDriversAndSpawnState()
+        public void LivelyPotSpawnsOnItsStagesWithItsStatsDriversSpawnStateAndEliteDisplays()
         {
             Run.Begin(1, "golemplains");
             Assert.Null(Card("cscLivelyPot"));
@@ -54,6 +54,12 @@ namespace Spikestrip2_0.Tests
             Assert.IsType<PotMobileSkills.PotMobileSpawn>(machine.state);
             GameLoop.Run(2.1f);
             Assert.IsType<EntityStates.GenericCharacterMain>(machine.state);
+
+            pot.inventory.SetEquipmentIndex(EquipmentCatalog.FindEquipmentIndex("AffixRed"));
+            GameLoop.Tick();
+            var horns = pot.modelLocator.modelTransform.GetComponent<CharacterModel>().parentedPrefabDisplays;
+            Assert.Equal(2, horns.Count);
+            Assert.All(horns, horn => Assert.Equal("PotMobileBaseMesh", horn.instance.transform.parent.name));
         }
 
         [Fact]
@@ -86,20 +92,22 @@ namespace Spikestrip2_0.Tests
         }
 
         [Fact]
-        public void LivelyPotChasingLeavesAGooTrailThatHurtsEveryFifthOfASecond()
+        public void LivelyPotChasesIntoContactDamageAndLeavesAGooTrailThatHurtsEveryFifthOfASecond()
         {
             var position = new Vector3(-6600, 0, 6000);
             var pot = SpawnFromCard("goolake", "cscLivelyPot", position, 12);
             var target = Spawn("GolemBody", TeamIndex.Player, position + Vector3.right * 12);
-            var trailHits = new List<(float time, float damage)>();
+            var hits = new List<(float time, float damage, bool contact)>();
             GlobalEventManager.onServerDamageDealt += report =>
             {
-                if (report.victimBody == target && report.damageInfo.inflictor != pot.gameObject) trailHits.Add((Time.fixedTime, report.damageInfo.damage));
+                if (report.victimBody == target) hits.Add((Time.fixedTime, report.damageInfo.damage, report.damageInfo.inflictor == pot.gameObject));
             };
             GameLoop.Run(4);
-            Assert.True(trailHits.Count > 3);
-            Assert.All(trailHits, hit => Assert.Equal(3 * 12 * 0.2f, hit.damage, 3));
-            Assert.All(trailHits.Zip(trailHits.Skip(1), (a, b) => b.time - a.time), gap => Assert.Equal(0.2f, gap, 3));
+            var trail = hits.Where(h => !h.contact).ToList();
+            Assert.True(trail.Count > 3);
+            Assert.All(trail, hit => Assert.Equal(3 * 12 * 0.2f, hit.damage, 3));
+            Assert.All(trail.Zip(trail.Skip(1), (a, b) => b.time - a.time), gap => Assert.Equal(0.2f, gap, 3));
+            Assert.Contains(hits, hit => hit.contact && Mathf.Abs(hit.damage - 3 * 12 * 0.25f) < 1e-3f);
         }
     }
 }
