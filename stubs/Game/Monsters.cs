@@ -24,7 +24,7 @@ namespace RoR2
         }
     }
 
-    /// <summary>Every interval, hits what the hit box group overlaps for damage per second times the interval, pushing it away.</summary>
+    /// <summary>Every interval, hits what the hit box group overlaps for damage per second times the interval, with a push along the body's facing.</summary>
     public class ContactDamage : MonoBehaviour
     {
         public float damageInterval = 0.25f, damagePerSecondCoefficient = 1, pushForcePerSecond;
@@ -115,7 +115,7 @@ namespace RoR2
 
     public class SfxLocator : MonoBehaviour
     {
-        public string aliveLoopStart, aliveLoopStop, barkSound, deathSound;
+        public string aliveLoopStart, aliveLoopStop, barkSound;
     }
 
     public class SetStateOnHurt : MonoBehaviour { }
