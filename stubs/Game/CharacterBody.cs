@@ -62,7 +62,7 @@ namespace RoR2
 
         [NonSerialized] int[] buffs = Array.Empty<int>();
         [NonSerialized] public List<TimedBuff> timedBuffs = new List<TimedBuff>();
-        public float outOfCombatStopwatch { get; set; } = float.PositiveInfinity;
+        public float outOfCombatStopwatch = float.PositiveInfinity;
         public float outOfDangerStopwatch { get; set; } = float.PositiveInfinity;
         public bool outOfCombat => outOfCombatStopwatch >= 5f;
         public bool outOfDanger => outOfDangerStopwatch >= 7f;

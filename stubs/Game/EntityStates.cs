@@ -69,6 +69,7 @@ namespace EntityStates
         {
             if (characterBody) characterBody.SetAimTimer(duration);
         }
+        public void AddRecoil(float verticalMin, float verticalMax, float horizontalMin, float horizontalMax) { } // no camera in the stand-in
 
         public static void Destroy(UnityEngine.Object obj) => UnityEngine.Object.Destroy(obj);
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation) => UnityEngine.Object.Instantiate(original, position, rotation);

@@ -19,3 +19,13 @@ namespace RoR2.ConVar
 {
     internal static class NamespaceAnchor { }
 }
+
+namespace EntityStates.Chef
+{
+    internal static class NamespaceAnchor { }
+}
+
+namespace RoR2.HudOverlay
+{
+    internal static class NamespaceAnchor { }
+}

@@ -37,6 +37,7 @@ namespace Spikestrip2_0.Core
             ContentAddition.AddExpansionDef(ExpansionDef);
 
             BuffBehaviours.Init();
+            TalneLin.Core.SyneRelPlugin.Init();
 
             // Pieces are created in a fixed order, by full type name.
             var pieces = LoadableTypes()

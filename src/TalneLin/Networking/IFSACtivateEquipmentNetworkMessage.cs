@@ -1,4 +1,4 @@
-using TalneLin.Content.Equipment.ImpulseFrostShield;
+using static TalneLin.Content.Equipment.ImpulseFrostShield;
 using R2API.Networking.Interfaces;
 using RoR2;
 using UnityEngine;

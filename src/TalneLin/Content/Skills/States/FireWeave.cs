@@ -64,9 +64,9 @@ namespace TalneLin.Content.Skills.States
 				obj.maxSpread = characterBody.spreadBloomAngle;
 				obj.damage = FireWeave.damageCoefficient * this.damageStat;
 				obj.force = force;
-				obj.tracerEffectPrefab = TalneLin.Content.Monsters.Weave.scriptableObject.Effects[0];
+				obj.tracerEffectPrefab = TalneLin.Content.Skills.Weave.scriptableObject.Effects[0];
 				obj.muzzleName = targetMuzzle;
-				obj.hitEffectPrefab = TalneLin.Content.Monsters.Weave.scriptableObject.Effects[2];
+				obj.hitEffectPrefab = TalneLin.Content.Skills.Weave.scriptableObject.Effects[2];
 				obj.isCrit = RoR2.Util.CheckRoll(this.critStat, base.characterBody.master);
 				obj.radius = 0.1f;
 				obj.smartCollision = true;
