@@ -142,7 +142,7 @@ namespace UnityEngine
             if (assets.TryGetValue((id, canonical), out var existing)) return existing;
             Object asset;
             if (builders.TryGetValue(id, out var build) && canonical.IsInstanceOfType(asset = build())) { }
-            else asset = Blank(NameOf(key), canonical);
+            else asset = Blank(canonical == typeof(Shader) ? key : NameOf(key), canonical); // a shader's name is its whole path
             if (asset is GameObject go && counts.TryGetValue(id, out var table)) go.placeholderCounts = table;
             return assets[(id, canonical)] = asset;
         }

@@ -20,6 +20,9 @@ namespace Spikestrip2_0.Tests
         {
             Assert.Same(ImpulseFrostShield.scriptableObject, SyneRelPlugin.equipBaseScriptableObjects["Impulse Frost Shield"]);
             Assert.Same(Weave.scriptableObject, SyneRelPlugin.skillBaseScriptableObjects["「Weave」"]);
+            var clouds = SyneRelPlugin.bundle.LoadAsset<Material>("StubbedShader/fx/hgcloudremap");
+            Assert.Same(UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("bbffe49749c91724d819563daf91445d").WaitForCompletion(), clouds.shader);
+            Assert.True(clouds.IsKeywordEnabled("USE_CLOUDS"));
         }
 
         [Fact]
