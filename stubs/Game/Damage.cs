@@ -231,9 +231,9 @@ namespace RoR2
             if (!attackerBody) return;
             if (!damageInfo.procChainMask.HasProc(ProcType.BleedOnHit) && attackerBody.bleedChance > 0 && Util.CheckRoll(attackerBody.bleedChance * damageInfo.procCoefficient, attackerBody.master))
             {
-                var mask = damageInfo.procChainMask;
-                mask.AddProc(ProcType.BleedOnHit);
-                DotController.InflictDot(victim, damageInfo.attacker, DotController.DotIndex.Bleed, 3f * damageInfo.procCoefficient, 1f);
+                var info = new InflictDotInfo { victimObject = victim, attackerObject = damageInfo.attacker, dotIndex = DotController.DotIndex.Bleed, duration = 3f * damageInfo.procCoefficient, damageMultiplier = 1f, procChainMask = damageInfo.procChainMask };
+                info.procChainMask.AddProc(ProcType.BleedOnHit);
+                DotController.InflictDot(ref info);
             }
         }
 
