@@ -37,6 +37,35 @@ namespace Spikestrip2_0.Tests
         }
 
         [Fact]
+        public void MeteorControllerDropsOneShardOnANodeNearEachPlayerEveryTenSeconds()
+        {
+            Run.Begin(5);
+            var feet = new[] { new Vector3(6000, 0, 0), new Vector3(6000, 0, 1000) };
+            var world = new GameObject("Stage nodes", typeof(SceneInfo));
+            var nodes = world.GetComponent<SceneInfo>().groundNodes = ScriptableObject.CreateInstance<RoR2.Navigation.NodeGraph>();
+            nodes.positions = feet.Select(f => f + new Vector3(3, 0, 0)).ToArray();
+            nodes.hulls = new[] { HullClassification.Human, HullClassification.Human };
+            foreach (var f in feet)
+            {
+                Spawn("CommandoBody", TeamIndex.Player, f, "PlayerMaster");
+                var ground = new GameObject("Ground", typeof(BoxCollider)) { layer = LayerIndex.world.intVal };
+                ground.transform.SetParent(world.transform);
+                ground.transform.position = f + Vector3.down * 0.5f;
+                ground.GetComponent<BoxCollider>().size = new Vector3(40, 1, 40);
+            }
+            ProjectileController[] Shards() => Object.FindObjectsOfType<ProjectileController>().Where(p => p.name.StartsWith("SkyShardProjectile")).ToArray();
+
+            world.AddComponent<TalneLin.Components.WrathMeteorController>();
+            GameLoop.Run(9.9f);
+            Assert.Empty(Shards());
+            GameLoop.Run(0.2f);
+            Assert.Equal(nodes.positions, Shards().Select(p => p.transform.position).OrderBy(p => p.z));
+            Assert.All(Shards(), p => Assert.Equal((world, 150f), (p.owner, p.GetComponent<ProjectileDamage>().damage)));
+            foreach (var shard in Shards()) Object.Destroy(shard.gameObject);
+            Object.Destroy(world);
+        }
+
+        [Fact]
         public void ImpactSpawnerFiresItsPrefabWithTheProjectilesDamageAndOwner()
         {
             var at = new Vector3(-3000, 0, 3000);
