@@ -3,6 +3,7 @@ using System.Linq;
 using DralaTo.Content;
 using RoR2;
 using RoR2.CharacterAI;
+using TalneLin.Content.Monsters.States;
 using UnityEngine;
 using Xunit;
 
@@ -108,6 +109,43 @@ namespace Spikestrip2_0.Tests
             Assert.All(trail, hit => Assert.Equal(3 * 12 * 0.2f, hit.damage, 3));
             Assert.All(trail.Zip(trail.Skip(1), (a, b) => b.time - a.time), gap => Assert.Equal(0.2f, gap, 3));
             Assert.Contains(hits, hit => hit.contact && Mathf.Abs(hit.damage - 3 * 12 * 0.25f) < 1e-3f);
+        }
+
+        [Fact]
+        public void SigmaConstructIsArmouredWhileClosedAndOpensWhenHit()
+        {
+            var construct = SpawnFromCard("golemplains", "cscSigmaConstruct", new Vector3(-6800, 0, 6000), 12);
+            var shell = EntityStateMachine.FindByCustomName(construct.gameObject, "Shell");
+            Assert.IsType<Closed>(shell.state);
+            Assert.Equal(400, construct.armor);
+            Hit(construct, null, 100);
+            Assert.Equal(280, construct.healthComponent.health, 3);
+            GameLoop.Run(0.1f);
+            Assert.IsType<Opened>(shell.state);
+            Hit(construct, null, 100);
+            Assert.Equal(180, construct.healthComponent.health, 3);
+            GameLoop.Run(7.1f);
+            Assert.IsType<Closed>(shell.state);
+        }
+
+        [Fact]
+        public void SigmaBeamHitsAlongEachMuzzleAndItsLaserEndsWhereTheSphereCastStops()
+        {
+            var position = new Vector3(-7000, 0, 6000);
+            var construct = SpawnFromCard("golemplains", "cscSigmaConstruct", position, 20);
+            var muzzle = position + Vector3.up;
+            var wall = new GameObject("Wall") { layer = LayerIndex.world.intVal };
+            wall.AddComponent<BoxCollider>().size = new Vector3(4, 4, 1);
+            wall.transform.position = muzzle + Vector3.forward * 11;
+            Track(wall);
+            var target = Spawn("CommandoBody", TeamIndex.Player, muzzle + Quaternion.Euler(0, 120, 0) * Vector3.forward * 10);
+            var hits = HitsOn(target);
+            GameLoop.Run(2);
+            var beam = Assert.IsType<SigmaBeam>(EntityStateMachine.FindByCustomName(construct.gameObject, "Weapon").state);
+            Assert.NotEmpty(hits);
+            Assert.All(hits, hit => Assert.Equal(16, hit.damage, 3));
+            Assert.Equal(12.5f, beam.laserEffectInstance1.GetComponent<LineRenderer>().GetPosition(1).y, 3);
+            Assert.Equal(40, beam.laserEffectInstance3.GetComponent<LineRenderer>().GetPosition(1).y, 3);
         }
     }
 }
