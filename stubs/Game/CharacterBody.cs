@@ -117,6 +117,7 @@ namespace RoR2
                 RemoveBuff(timed.buffIndex);
             }
             if (statsDirty) RecalculateStats();
+            UpdateAllTemporaryVisualEffects();
         }
 
         public void OnTakeDamage() { outOfCombatStopwatch = 0; outOfDangerStopwatch = 0; }

@@ -29,3 +29,23 @@ namespace RoR2.HudOverlay
 {
     internal static class NamespaceAnchor { }
 }
+
+namespace EntityStates.GlobalSkills.VoidSurvivor
+{
+    internal static class NamespaceAnchor { }
+}
+
+namespace EntityStates.Railgunner.Plasma
+{
+    internal static class NamespaceAnchor { }
+}
+
+namespace HG.GeneralSerializer
+{
+    internal static class NamespaceAnchor { }
+}
+
+namespace On.EntityStates.Huntress
+{
+    internal static class NamespaceAnchor { }
+}

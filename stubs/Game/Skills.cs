@@ -314,16 +314,23 @@ namespace RoR2
         static readonly Dictionary<string, string[]> extraMachines = new Dictionary<string, string[]>
         {
             ["LoaderBody"] = new[] { "Hook" },
+            ["RailgunnerBody"] = new[] { "Scope", "Reload" },
         };
+        /// <summary>Skill slots a body has after the four (no cooldown), with their families under the same keys.</summary>
+        static readonly Dictionary<string, string[]> extraSlots = new Dictionary<string, string[]>
+        {
+            ["CrocoBody"] = new[] { "Passive" },
+        };
+        static string[] SlotNames(Info info) => extraSlots.TryGetValue(info.name, out var extra) ? slotNames.Concat(extra).ToArray() : slotNames;
 
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void RegisterSkillFamilies()
         {
             foreach (var info in bodies)
-                for (int slot = 0; slot < slotNames.Length; slot++)
+                for (int slot = 0; slot < SlotNames(info).Length; slot++)
                 {
-                    string name = info.name + slotNames[slot];
-                    float cooldown = slotCooldowns[slot];
+                    string name = info.name + SlotNames(info)[slot];
+                    float cooldown = slot < slotCooldowns.Length ? slotCooldowns[slot] : 0;
                     PlaceholderAssets.Build($"SkillDefs/{info.name}/{name}Family", () => Family(name, cooldown));
                 }
         }
@@ -348,7 +355,7 @@ namespace RoR2
             AddMachine(body, "Weapon", typeof(Idle));
             if (extraMachines.TryGetValue(info.name, out var names))
                 foreach (var name in names) AddMachine(body, name, typeof(Idle));
-            var slots = slotNames.Select(slot =>
+            var slots = SlotNames(info).Select(slot =>
             {
                 var skill = body.AddComponent<GenericSkill>();
                 skill.skillName = slot;
@@ -360,6 +367,7 @@ namespace RoR2
             locator.secondary = slots[1];
             locator.utility = slots[2];
             locator.special = slots[3];
+            if (info.name == "CrocoBody") body.AddComponent<CrocoDamageTypeController>().passiveSkillSlot = slots[4];
             body.AddComponent<InputBankTest>();
             body.AddComponent<CharacterMotor>();
         }

@@ -230,6 +230,7 @@ namespace UnityEngine
             PlaceholderAssets.SetCount("prefabs/networkedobjects/LogPickup", typeof(Material), 2);
             PlaceholderAssets.SetCount("Prefabs/Effects/MuzzleFlashes/MuzzleflashMageLightningLarge", typeof(ParticleSystemRenderer), 4);
             PlaceholderAssets.SetCount("6d0dc1abdc7493b4d8875a220e487de4", typeof(UI.Image), 8);
+            PlaceholderAssets.SetCount("6d0dc1abdc7493b4d8875a220e487de4", typeof(RoR2.UI.ActiveReloadBarController), 1);
         }
     }
 }

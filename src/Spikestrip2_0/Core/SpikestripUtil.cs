@@ -1,7 +1,7 @@
 /*
  * Shared helpers for content pieces: stack scaling, colours from 0-255 values, synchronous game
  * asset loads, shader and renderer set-up for bundle prefabs, expansion requirements, empty prefabs,
- * array edits, networked sound events, and skin baking.
+ * array edits, networked sound events, skin baking, inert skill defs and unpooled effects.
  * UpdateGameObjectShader and GenerateRendererInfos are also called as extension methods, through
  * SpikestripUtilExtensions.
  */
@@ -116,6 +116,19 @@ namespace Spikestrip2_0.Core
         {
             int index = Array.IndexOf(array, value);
             if (index >= 0) array = array.Where((_, i) => i != index).ToArray();
+        }
+
+        // A skill def from a bundle without an activation state gets the idle state, so using it does nothing.
+        public static void FillInertSkillDef(RoR2.Skills.SkillDef skillDef)
+        {
+            if (skillDef.activationState.stateType == null) skillDef.activationState = new EntityStates.SerializableEntityStateType(typeof(EntityStates.Idle));
+        }
+
+        // Each spawn of the effect is then a new copy, not one reused from the effect pool.
+        public static void DisableEffectPooling(GameObject effect)
+        {
+            if (!effect.TryGetComponent(out VFXAttributes attributes)) attributes = effect.AddComponent<VFXAttributes>();
+            attributes.DoNotPool = true;
         }
     }
 

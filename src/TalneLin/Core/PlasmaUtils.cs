@@ -8,6 +8,7 @@
 using R2API.Networking.Interfaces;
 using RoR2;
 using RoR2.Navigation;
+using RoR2.Skills;
 using System.Diagnostics;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -111,6 +112,15 @@ namespace TalneLin.Core
 					ClientScene.RegisterPrefab(gameObject, NetworkHash128.Parse(PrefabAPIMakeHash(gameObject.name + methodBase.DeclaringType.AssemblyQualifiedName + methodBase.Name)));
 				}
 			}
+		}
+
+		/// <summary>
+		/// Returns the named field or property of the skill def as a string, e.g. "skillNameToken".
+		/// </summary>
+		public static string GetSkillMemberDefName(SkillDef skillDef, string memberName)
+		{
+			object value = skillDef.GetType().GetField(memberName)?.GetValue(skillDef) ?? skillDef.GetType().GetProperty(memberName)?.GetValue(skillDef);
+			return value?.ToString();
 		}
 
 		/// <summary>
