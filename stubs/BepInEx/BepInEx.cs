@@ -55,7 +55,6 @@ namespace BepInEx
     public static class Paths
     {
         public static string ConfigPath { get; set; } = Path.Combine(Environment.CurrentDirectory, "BepInEx", "config");
-        public static string PluginPath { get; set; } = Path.Combine(Environment.CurrentDirectory, "BepInEx", "plugins");
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -81,7 +80,6 @@ namespace BepInEx.Bootstrap
         static readonly ManualLogSource log = new ManualLogSource("BepInEx");
         static GameObject manager;
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
-        public static GameObject ManagerObject => manager;
 
         /// <summary>Loads every plug-in type among the candidates whose hard dependencies are present, dependencies first.</summary>
         public static void Start(IEnumerable<Type> candidates)
@@ -159,11 +157,6 @@ namespace BepInEx.Logging
         public void LogMessage(object data) => Log(LogLevel.Message, data);
         public void LogInfo(object data) => Log(LogLevel.Info, data);
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
-    }
-
-    public static class Logger
-    {
-        public static ManualLogSource CreateLogSource(string sourceName) => new ManualLogSource(sourceName);
     }
 }
 
@@ -251,7 +244,6 @@ namespace BepInEx.Configuration
         }
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public IEnumerable<ConfigDefinition> Keys => entries.Select(e => e.Definition);
 
         public void Reload()
         {
@@ -273,8 +265,6 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null) =>
-            Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
         public ConfigEntry<T> Bind<T>(ConfigDefinition definition, T defaultValue, ConfigDescription configDescription = null)
         {
             var existing = entries.FirstOrDefault(e => e.Definition.Section == definition.Section && e.Definition.Key == definition.Key);

@@ -12,19 +12,14 @@ namespace RoR2
     {
         public Sprite iconSprite;
         public Color buffColor = Color.white;
-        public bool canStack, isDebuff, isCooldown, isHidden, ignoreGrowthNectar, isDOT;
+        public bool canStack, isDebuff, isCooldown, isHidden;
         public EliteDef eliteDef;
-        public NetworkSoundEventDef startSfx;
         [NonSerialized] public BuffIndex buffIndex = BuffIndex.None;
         public bool isElite => eliteDef != null;
     }
 
     public class EliteDef : ScriptableObject
     {
-        public string modifierToken;
-        public EquipmentDef eliteEquipmentDef;
-        public Color color;
-        public float healthBoostCoefficient = 1, damageBoostCoefficient = 1;
     }
 
     public class NetworkSoundEventDef : ScriptableObject
@@ -44,7 +39,6 @@ namespace RoR2
         }
 
         public static BuffDef GetBuffDef(BuffIndex index) => index >= 0 && (int)index < buffDefs.Length ? buffDefs[(int)index] : null;
-        public static BuffIndex FindBuffIndex(string name) => buffDefs.FirstOrDefault(d => d.name == name)?.buffIndex ?? BuffIndex.None;
     }
 
     public static partial class RoR2Content

@@ -25,7 +25,6 @@ namespace RoR2
 
         public static event Action<CharacterBody> onBodyStartGlobal, onBodyDestroyGlobal, onBodyInventoryChangedGlobal;
         static readonly List<CharacterBody> instances = new List<CharacterBody>();
-        public static IReadOnlyList<CharacterBody> readOnlyInstancesList => instances;
 
         public string baseNameToken = "", subtitleNameToken = "";
         public float baseMaxHealth = 100, levelMaxHealth = 30, baseRegen = 1, levelRegen = 0.2f, baseMaxShield, levelMaxShield;
@@ -33,11 +32,9 @@ namespace RoR2
         public float baseDamage = 12, levelDamage = 2.4f, baseAttackSpeed = 1, levelAttackSpeed, baseCrit = 1, levelCrit;
         public float baseArmor, levelArmor, sprintingSpeedMultiplier = 1.45f;
         public int baseJumpCount = 1;
-        public bool isChampion, isPlayerControlled;
-        public HullClassification hullClassification;
+        public bool isPlayerControlled;
         public Transform coreTransform, aimOriginTransform;
         public Texture portraitIcon;
-        public Color bodyColor = Color.white;
         public BodyIndex bodyIndex = BodyIndex.None;
 
         public float level { get; set; } = 1;
@@ -79,14 +76,9 @@ namespace RoR2
         public Vector3 aimOrigin => aimOriginTransform ? aimOriginTransform.position : corePosition;
         public float radius { get; set; } = 1;
         public float bestFitRadius => radius;
-        public bool isElite => buffs.Select((count, i) => count > 0 && BuffCatalog.GetBuffDef((BuffIndex)i)?.isElite == true).Any(e => e);
-        public bool isBoss { get; set; }
-        public bool hasEffectiveAuthority => true;
-        public bool isLocalPlayer => isPlayerControlled;
         public Run.FixedTimeStamp localStartTime { get; private set; } = Run.FixedTimeStamp.now;
 
         public string GetDisplayName() => Language.GetString(baseNameToken);
-        public string GetUserName() => master && master.playerCharacterMasterController ? master.name : GetDisplayName();
 
         protected void Awake()
         {
@@ -162,8 +154,6 @@ namespace RoR2
         public void AddTimedBuff(BuffDef buffDef, float duration, int maxStacks) => global::On.RoR2.CharacterBody.addTimedBuff_BuffDef_float_int.Chain<global::On.RoR2.CharacterBody.orig_AddTimedBuff_BuffDef_float_int>(
             (self, def, time, max) => self.AddTimedBuffBody(def, time, max), (h, o) => (s, d, t, m) => h(o, s, d, t, m))(this, buffDef, duration, maxStacks);
 
-        public void AddTimedBuff(BuffIndex index, float duration) => AddTimedBuff(BuffCatalog.GetBuffDef(index), duration);
-
         /// <summary>A stacking buff gets one more timed stack up to maxStacks, else the shortest timer is renewed; a non-stacking buff's timer is extended.</summary>
         void AddTimedBuffBody(BuffDef def, float duration, int maxStacks)
         {
@@ -181,7 +171,6 @@ namespace RoR2
             renewed.totalDuration = duration;
         }
 
-        public void ClearTimedBuffs(BuffDef def) { if (def) ClearTimedBuffs(def.buffIndex); }
         public void ClearTimedBuffs(BuffIndex index)
         {
             foreach (var timed in timedBuffs.Where(t => t.buffIndex == index).ToArray())

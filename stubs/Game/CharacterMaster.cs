@@ -26,7 +26,6 @@ namespace RoR2
         public PlayerCharacterMasterController playerCharacterMasterController => gameObject.FindComponent<PlayerCharacterMasterController>();
         public bool hasBody => body;
         public CharacterBody GetBody() => body;
-        public GameObject GetBodyObject() => body ? body.gameObject : null;
 
         protected void Awake()
         {

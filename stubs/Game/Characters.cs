@@ -119,9 +119,7 @@ namespace RoR2
     public static partial class BodyCatalog
     {
         static GameObject[] bodyPrefabs = Array.Empty<GameObject>();
-        public static int bodyCount => bodyPrefabs.Length;
         public static IEnumerable<GameObject> allBodyPrefabs => bodyPrefabs;
-        public static IEnumerable<CharacterBody> allBodyPrefabBodyBodyComponents => bodyPrefabs.Select(b => b.FindComponent<CharacterBody>());
         public static readonly ResourceAvailability availability = new ResourceAvailability();
 
         internal static void Init(IEnumerable<GameObject> modBodies)
@@ -132,35 +130,25 @@ namespace RoR2
         }
 
         public static GameObject GetBodyPrefab(BodyIndex index) => index >= 0 && (int)index < bodyPrefabs.Length ? bodyPrefabs[(int)index] : null;
-        public static CharacterBody GetBodyPrefabBodyComponent(BodyIndex index) => GetBodyPrefab(index)?.FindComponent<CharacterBody>();
         public static BodyIndex FindBodyIndex(string bodyName) => (BodyIndex)Array.FindIndex(bodyPrefabs, b => b.name == bodyName);
         public static BodyIndex FindBodyIndex(GameObject bodyObject) => bodyObject && bodyObject.TryGetComponent(out CharacterBody body) ? body.bodyIndex : BodyIndex.None;
-        public static BodyIndex FindBodyIndex(CharacterBody body) => body ? body.bodyIndex : BodyIndex.None;
-        public static GameObject FindBodyPrefab(string bodyName) => GetBodyPrefab(FindBodyIndex(bodyName));
-        public static string GetBodyName(BodyIndex index) => GetBodyPrefab(index)?.name;
     }
 
     public static partial class MasterCatalog
     {
         static GameObject[] masterPrefabs = Array.Empty<GameObject>();
-        public static IEnumerable<CharacterMaster> allMasters => masterPrefabs.Select(m => m.FindComponent<CharacterMaster>());
 
         internal static void Init(IEnumerable<GameObject> modMasters)
         {
             masterPrefabs = new[] { "CommandoMonsterMaster", "LemurianMaster", "BeetleMaster", "GolemMaster", "PlayerMaster" }
                 .Select(GameCharacters.MasterPrefab).Concat(modMasters).Distinct().ToArray();
         }
-
-        public static GameObject FindMasterPrefab(string name) => masterPrefabs.FirstOrDefault(m => m.name == name);
-        public static GameObject GetMasterPrefab(MasterIndex index) => index.i >= 0 && index.i < masterPrefabs.Length ? masterPrefabs[index.i] : null;
-        public static MasterIndex FindMasterIndex(GameObject prefab) => new MasterIndex(Array.IndexOf(masterPrefabs, prefab));
     }
 
     public struct MasterIndex
     {
         public readonly int i;
         public MasterIndex(int i) { this.i = i; }
-        public static readonly MasterIndex none = new MasterIndex(-1);
     }
 
     /// <summary>Calls the callbacks once the resource is available, at once if it already is.</summary>

@@ -78,9 +78,7 @@ namespace RoR2.ExpansionManagement
     public class ExpansionDef : UnityEngine.ScriptableObject
     {
         public string nameToken, descriptionToken;
-        public UnityEngine.Sprite iconSprite, disabledIconSprite;
         public EntitlementManagement.EntitlementDef requiredEntitlement;
-        public UnityEngine.GameObject runBehaviorPrefab;
         [NonSerialized] public ExpansionIndex expansionIndex = ExpansionIndex.None;
         [NonSerialized] public RuleChoiceDef enabledChoice;
     }
@@ -96,7 +94,6 @@ namespace RoR2.ExpansionManagement
             for (int i = 0; i < all.Length; i++) all[i].expansionIndex = (ExpansionIndex)i;
             expansionDefs = all;
         }
-        public static ExpansionDef GetExpansionDef(ExpansionIndex index) => (int)index >= 0 && (int)index < expansionDefs.Length ? expansionDefs[(int)index] : null;
     }
 }
 
@@ -109,11 +106,8 @@ namespace RoR2
 {
     public static class Language
     {
-        public static string currentLanguageName => "en";
         public static string GetString(string token) => R2API.LanguageAPI.TryGet(token, out var text) ? text : token;
-        public static string GetString(string token, string language) => GetString(token);
         public static string GetStringFormatted(string token, params object[] args) => string.Format(GetString(token), args);
-        public static bool IsTokenInvalid(string token) => !R2API.LanguageAPI.TryGet(token, out _);
     }
 }
 

@@ -32,7 +32,6 @@ namespace RoR2
             this.damageTypeExtended = damageTypeExtended;
             this.damageSource = damageSource;
         }
-        public static DamageTypeCombo Generic => default;
         public static implicit operator DamageTypeCombo(DamageType damageType) => new DamageTypeCombo { damageType = damageType };
         public static DamageTypeCombo operator &(DamageTypeCombo a, DamageType b) => new DamageTypeCombo(a.damageType & b, a.damageTypeExtended, a.damageSource);
         public static DamageTypeCombo operator |(DamageTypeCombo a, DamageType b) => new DamageTypeCombo(a.damageType | b, a.damageTypeExtended, a.damageSource);
@@ -48,7 +47,7 @@ namespace RoR2
     public class DamageInfo
     {
         public float damage, procCoefficient = 1;
-        public bool crit, rejected, canRejectForce = true;
+        public bool crit, rejected;
         public GameObject attacker, inflictor;
         public Vector3 position, force;
         public DamageTypeCombo damageType;
@@ -66,7 +65,6 @@ namespace RoR2
         public GameObject attacker => damageInfo.attacker;
         public TeamIndex victimTeamIndex, attackerTeamIndex;
         public float damageDealt, combinedHealthBeforeDamage;
-        public bool isFallDamage => false;
         public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
         {
             this.damageInfo = damageInfo;
@@ -89,7 +87,6 @@ namespace RoR2
     {
         public uint mask;
         public void AddProc(ProcType proc) => mask |= 1u << (int)proc;
-        public void RemoveProc(ProcType proc) => mask &= ~(1u << (int)proc);
         public bool HasProc(ProcType proc) => (mask & (1u << (int)proc)) != 0;
     }
 
@@ -101,7 +98,7 @@ namespace RoR2
     public partial class HealthComponent : NetworkBehaviour
     {
         public float health, shield, barrier;
-        public bool godMode, dontShowHealthbar;
+        public bool godMode;
         public IOnIncomingDamageServerReceiver[] onIncomingDamageReceivers = Array.Empty<IOnIncomingDamageServerReceiver>();
         public IOnTakeDamageServerReceiver[] onTakeDamageReceivers = Array.Empty<IOnTakeDamageServerReceiver>();
 
@@ -113,7 +110,6 @@ namespace RoR2
         public float combinedHealth => health + shield + barrier;
         public float combinedHealthFraction => fullCombinedHealth > 0 ? combinedHealth / fullCombinedHealth : 0;
         public bool alive => health > 0;
-        public float missingCombinedHealth => fullCombinedHealth - (health + shield);
         public float Networkhealth { get => health; set => health = value; }
         public float Networkshield { get => shield; set => shield = value; }
 
@@ -181,7 +177,6 @@ namespace RoR2
             else if (body && body.rigidbody) body.rigidbody.AddForce(force, ForceMode.Impulse);
         }
 
-        public void AddBarrier(float value) => barrier = Mathf.Min(barrier + value, fullBarrier);
         public void Suicide(GameObject killerOverride = null, GameObject inflictorOverride = null, DamageTypeCombo damageType = default) =>
             TakeDamage(new DamageInfo { damage = combinedHealth + 1, attacker = killerOverride, inflictor = inflictorOverride, damageType = damageType | DamageType.BypassArmor, procCoefficient = 0 });
 
@@ -265,9 +260,7 @@ namespace RoR2
         {
             public float interval, damageCoefficient;
             public DamageColorIndex damageColorIndex;
-            public BuffDef associatedBuff, terminalTimedBuff;
-            public float terminalTimedBuffDuration;
-            public bool resetTimerOnAdd;
+            public BuffDef associatedBuff;
         }
 
         public class DotStack

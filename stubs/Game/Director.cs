@@ -145,14 +145,12 @@ namespace RoR2
         public class PoolEntry
         {
             public DirectorCardCategorySelection dccs;
-            public float weight = 1;
         }
 
         [Serializable]
         public class Category
         {
             public string name;
-            public float categoryWeight = 1;
             public PoolEntry[] alwaysIncluded;
         }
 

@@ -17,7 +17,6 @@ namespace EntityStates
     {
         [SerializeField] string _typeName;
         public SerializableEntityStateType(Type stateType) { _typeName = stateType?.AssemblyQualifiedName; }
-        public SerializableEntityStateType(string typeName) { _typeName = typeName; }
         public Type stateType { get => string.IsNullOrEmpty(_typeName) ? null : Type.GetType(_typeName); set => _typeName = value?.AssemblyQualifiedName; }
     }
 
@@ -35,7 +34,6 @@ namespace EntityStates
         public SkillLocator skillLocator => gameObject.FindComponent<SkillLocator>();
         public InputBankTest inputBank => gameObject.FindComponent<InputBankTest>();
         public CharacterMotor characterMotor => gameObject.FindComponent<CharacterMotor>();
-        public Rigidbody rigidbody => gameObject.FindComponent<Rigidbody>();
         public ModelLocator modelLocator => gameObject.FindComponent<ModelLocator>();
         public TeamComponent teamComponent => gameObject.FindComponent<TeamComponent>();
 

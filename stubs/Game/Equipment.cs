@@ -128,24 +128,6 @@ namespace RoR2
     public partial class GenericPickupController
     {
         public PickupIndex pickupIndex = PickupIndex.none;
-
-        /// <summary>Gives the pickup to the body: an item into its inventory, or an equipment into its slot (dropping the one it held).</summary>
-        public void AttemptGrant(CharacterBody body)
-        {
-            var inventory = body ? body.inventory : null;
-            var def = PickupCatalog.GetPickupDef(pickupIndex);
-            if (!inventory || def == null) return;
-            if (def.itemIndex != ItemIndex.None) inventory.GiveItemPermanent(def.itemIndex);
-            else if (def.equipmentIndex != EquipmentIndex.None)
-            {
-                var held = PickupCatalog.FindPickupIndex(inventory.currentEquipmentIndex);
-                if (held.isValid) PickupDropletController.CreatePickupDroplet(held, body.corePosition, Vector3.up * 15f);
-                inventory.SetEquipmentIndex(def.equipmentIndex);
-            }
-            else return;
-            if (body.master) SendPickupMessage(body.master, new UniquePickup(pickupIndex));
-            Destroy(gameObject);
-        }
     }
 }
 

@@ -24,9 +24,6 @@ namespace RoR2
     public class ItemTierDef : ScriptableObject
     {
         public ItemTier tier;
-        public bool isDroppable = true, canScrap = true, canRestack = true;
-        public Texture bgIconTexture;
-        public GameObject highlightPrefab, dropletDisplayPrefab;
     }
 
     public class ItemDef : ScriptableObject
@@ -53,9 +50,7 @@ namespace RoR2
             get => _itemTierDef ? _itemTierDef.tier : deprecatedTier;
             set => deprecatedTier = value;
         }
-        public bool inDroppableTier => tier != ItemTier.NoTier && tier != ItemTier.AssignedAtRuntime;
         public bool ContainsTag(ItemTag tag) => tags.Contains(tag);
-        public bool DoesNotContainTag(ItemTag tag) => !ContainsTag(tag);
     }
 
     public static class ItemCatalog
@@ -63,7 +58,6 @@ namespace RoR2
         static ItemDef[] itemDefs = Array.Empty<ItemDef>();
         public static int itemCount => itemDefs.Length;
         public static HG.ReadOnlyArray<ItemDef> allItemDefs => itemDefs;
-        public static IEnumerable<ItemIndex> allItems => itemDefs.Select(d => d.itemIndex);
 
         internal static void Init(IEnumerable<ItemDef> defs)
         {
@@ -72,7 +66,6 @@ namespace RoR2
         }
 
         public static ItemDef GetItemDef(ItemIndex index) => index >= 0 && (int)index < itemDefs.Length ? itemDefs[(int)index] : null;
-        public static ItemIndex FindItemIndex(string name) => itemDefs.FirstOrDefault(d => d.name == name)?.itemIndex ?? ItemIndex.None;
     }
 
     public class ItemRelationshipType : ScriptableObject { }
@@ -119,9 +112,7 @@ namespace RoR2
 
         int Count(ItemIndex index) => index >= 0 && (int)index < itemStacks.Length ? itemStacks[(int)index] : 0;
 
-        public int GetItemCountPermanent(ItemIndex index) => Count(index);
         public int GetItemCountPermanent(ItemDef def) => def ? Count(def.itemIndex) : 0;
-        public int GetItemCountEffective(ItemIndex index) => Count(index);
         public int GetItemCountEffective(ItemDef def) => def ? Count(def.itemIndex) : 0;
         public int GetTotalItemCount() => itemStacks.Sum();
 
@@ -150,7 +141,6 @@ namespace RoR2
             currentEquipmentIndex = index;
             onInventoryChanged?.Invoke();
         }
-        public EquipmentIndex GetEquipmentIndex() => currentEquipmentIndex;
     }
 
     public enum EquipmentIndex { None = -1 }
@@ -162,8 +152,6 @@ namespace RoR2
         public PickupIndex(int value) { this.value = value; }
         public bool isValid => value >= 0;
         public PickupDef pickupDef => PickupCatalog.GetPickupDef(this);
-        public ItemIndex itemIndex => pickupDef?.itemIndex ?? ItemIndex.None;
-        public EquipmentIndex equipmentIndex => pickupDef?.equipmentIndex ?? EquipmentIndex.None;
         public bool Equals(PickupIndex other) => value == other.value;
         public override bool Equals(object obj) => obj is PickupIndex other && Equals(other);
         public override int GetHashCode() => value;

@@ -34,14 +34,10 @@ namespace RoR2
             playedSounds.Add(soundString);
             return (uint)playedSounds.Count;
         }
-        public static uint PlaySound(string soundString, GameObject gameObject, string rtpcName, float rtpcValue) => PlaySound(soundString, gameObject);
         public static uint PlayAttackSpeedSound(string soundString, GameObject gameObject, float attackSpeedStat) => PlaySound(soundString, gameObject);
 
         public static GameObject FindNetworkObject(NetworkInstanceId networkInstanceId) => ClientScene.FindLocalObject(networkInstanceId);
-        public static string GetBestBodyName(GameObject bodyObject) => bodyObject && bodyObject.TryGetComponent(out CharacterBody body) ? body.GetDisplayName() : "???";
         public static bool HasEffectiveAuthority(GameObject gameObject) => gameObject;
-        public static float ConvertAmplificationPercentageIntoReductionPercentage(float amplificationPercentage) =>
-            (1f - 100f / (100f + amplificationPercentage)) * 100f;
         public static uint IntToUintPlusOne(int value) => (uint)(value + 1);
         public static int UintToIntMinusOne(uint value) => (int)value - 1;
     }
@@ -64,12 +60,7 @@ namespace RoR2
         public Quaternion rotation = Quaternion.identity;
         public float scale = 1, genericFloat;
         public uint genericUInt;
-        public Color32 color = Color.white;
         public GameObject rootObject;
-        public int modelChildIndex = -1;
-        public NetworkInstanceId rootObjectId;
-        public void SetNetworkedObjectReference(GameObject networkedObject) => rootObject = networkedObject;
-        public void SetHurtBoxReference(GameObject gameObject) => rootObject = gameObject;
         public void SetHurtBoxReference(HurtBox hurtBox) => rootObject = hurtBox ? hurtBox.gameObject : null;
         public EffectData Clone() => (EffectData)MemberwiseClone();
     }
@@ -77,7 +68,7 @@ namespace RoR2
     public class EffectComponent : MonoBehaviour
     {
         public EffectData effectData;
-        public bool positionAtReferencedTransform, parentToReferencedTransform, applyScale, disregardZScale;
+        public bool applyScale;
         public string soundName;
     }
 
@@ -88,14 +79,11 @@ namespace RoR2
         public VFXPriority vfxPriority;
         public VFXIntensity vfxIntensity;
         public bool DoNotPool;
-        public Light[] optionalLights = Array.Empty<Light>();
-        public ParticleSystem[] secondaryParticleSystem = Array.Empty<ParticleSystem>();
     }
 
     public static class EffectCatalog
     {
         internal static GameObject[] effects = Array.Empty<GameObject>();
-        public static int effectCount => effects.Length;
     }
 
     /// <summary>Spawns an effect prefab as a live object at the effect data's origin.</summary>
@@ -112,8 +100,6 @@ namespace RoR2
             if (component) component.effectData = effectData.Clone();
             if (effectData.scale != 1) effect.transform.localScale = Vector3.one * effectData.scale;
         }
-        public static void SpawnEffect(EffectIndex effectIndex, EffectData effectData, bool transmit) =>
-            SpawnEffect(effectIndex >= 0 && (int)effectIndex < EffectCatalog.effects.Length ? EffectCatalog.effects[(int)effectIndex] : null, effectData, transmit);
         public static void SimpleEffect(GameObject effectPrefab, Vector3 position, Quaternion rotation, bool transmit) =>
             SpawnEffect(effectPrefab, new EffectData { origin = position, rotation = rotation }, transmit);
         public static void SimpleMuzzleFlash(GameObject effectPrefab, GameObject obj, string muzzleName, bool transmit) =>
@@ -127,7 +113,6 @@ namespace RoR2
     public class DestroyOnTimer : MonoBehaviour
     {
         public float duration;
-        public bool resetAgeOnDisable;
         float age;
         protected void FixedUpdate()
         {
@@ -141,7 +126,7 @@ namespace RoR2
     {
         public GameObject attachedBodyObject;
         public CharacterBody attachedBody;
-        public bool shouldParentToAttachedBody = true, forceHostAuthority;
+        public bool shouldParentToAttachedBody = true;
 
         public void AttachToGameObjectAndSpawn(GameObject newAttachedBodyObject, string attachedBodyChildName = null)
         {
@@ -172,13 +157,11 @@ namespace RoR2
         public NetworkUser currentNetworkUser;
         public CharacterMaster cachedMaster => currentNetworkUser ? currentNetworkUser.master : null;
         public CharacterBody cachedBody => cachedMaster ? cachedMaster.GetBody() : null;
-        public GameObject cachedBodyObject => cachedBody ? cachedBody.gameObject : null;
     }
 
     public static class LocalUserManager
     {
         static readonly List<LocalUser> users = new List<LocalUser>();
-        public static readonly ReadOnlyCollection<LocalUser> readOnlyLocalUsersList = users.AsReadOnly();
         public static event Action<LocalUser> onUserSignIn, onUserSignOut;
         public static event Action onLocalUsersUpdated;
 
@@ -205,13 +188,9 @@ namespace RoR2
     public partial class NetworkUser : NetworkBehaviour
     {
         static readonly List<NetworkUser> instances = new List<NetworkUser>();
-        public static readonly ReadOnlyCollection<NetworkUser> readOnlyInstancesList = instances.AsReadOnly();
-        public static readonly ReadOnlyCollection<NetworkUser> readOnlyLocalPlayersList = instances.AsReadOnly();
         public LocalUser localUser;
         public GameObject masterObject;
         public CharacterMaster master => masterObject ? masterObject.FindComponent<CharacterMaster>() : null;
-        public CharacterBody GetCurrentBody() => master ? master.GetBody() : null;
-        public bool isParticipating => true;
         protected void OnEnable() => instances.Add(this);
         protected void OnDisable() => instances.Remove(this);
     }
@@ -222,10 +201,8 @@ namespace RoR2
         public Sprite pickupIconSprite;
         public GameObject pickupModelPrefab;
         public float cooldown = 45;
-        public bool canDrop = true, appearsInSinglePlayer = true, appearsInMultiPlayer = true, canBeRandomlyTriggered = true, enigmaCompatible = true, isLunar, isBoss;
+        public bool canBeRandomlyTriggered = true;
         public ColorCatalog.ColorIndex colorIndex;
-        public BuffDef passiveBuffDef;
-        public UnlockableDef unlockableDef;
         public ExpansionManagement.ExpansionDef requiredExpansion;
         [NonSerialized] public EquipmentIndex equipmentIndex = EquipmentIndex.None;
     }
@@ -234,7 +211,6 @@ namespace RoR2
     {
         internal static EquipmentDef[] defs = Array.Empty<EquipmentDef>();
         public static HG.ReadOnlyArray<EquipmentDef> equipmentDefs => defs;
-        public static int equipmentCount => defs.Length;
 
         internal static void Init(IEnumerable<EquipmentDef> all)
         {
@@ -249,8 +225,6 @@ namespace RoR2
     public static class ColorCatalog
     {
         public enum ColorIndex { None, Tier1Item, Tier2Item, Tier3Item, LunarItem, Equipment, Interactable, Teleporter, Money, Blood, Unaffordable, Unlockable, LunarCoin, BossItem, Error, EasyDifficulty, NormalDifficulty, HardDifficulty, Tier1ItemDark, Tier2ItemDark, Tier3ItemDark, LunarItemDark, BossItemDark, WIP, Artifact, VoidItem, VoidItemDark, VoidCoin, Count }
-        public static Color GetColor(ColorIndex colorIndex) => Color.white;
-        public static string GetColorHexString(ColorIndex colorIndex) => "FFFFFF";
     }
 
     public partial class UnlockableDef : ScriptableObject
@@ -287,7 +261,7 @@ namespace RoR2
             public Renderer renderer;
             public Material defaultMaterial;
             public UnityEngine.Rendering.ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays, hideOnDeath, ignoresMaterialOverrides;
+            public bool ignoreOverlays;
         }
 
         public CharacterBody body;

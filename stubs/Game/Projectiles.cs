@@ -81,7 +81,6 @@ namespace RoR2.Projectile
         public ProcChainMask procChainMask;
         public string startSound = "";
         public RoR2.Audio.LoopSoundDef flightSoundLoop;
-        public TeamFilter teamFilter => gameObject.FindComponent<TeamFilter>();
 
         protected void Start()
         {

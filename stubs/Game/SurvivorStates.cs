@@ -272,7 +272,7 @@ namespace RoR2
     [System.Serializable]
     public struct BlendableFloat
     {
-        public float value, alpha;
+        public float value;
     }
 
     /// <summary>Acrid's attacks carry the damage type its passive gives: the poison.</summary>

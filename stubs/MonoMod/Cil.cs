@@ -79,9 +79,7 @@ namespace MonoMod.Cil
         public ILCursor(ILContext context) => Context = context;
 
         public ILContext Context { get; }
-        public MethodDefinition Method => Context.Method;
         public MethodBody Body => Context.Body;
-        public ILProcessor IL => Context.IL;
         public Collection<Instruction> Instrs => Context.Instrs;
         public Instruction Next
         {
@@ -89,12 +87,6 @@ namespace MonoMod.Cil
             set => Goto(value);
         }
         public Instruction Prev => index > 0 ? Instrs[index - 1] : null;
-        public Instruction Previous => Prev;
-        public int Index
-        {
-            get => index;
-            set => Goto(value);
-        }
 
         public ILCursor Goto(Instruction insn, MoveType moveType = MoveType.Before, bool setTarget = false) =>
             Goto(insn == null ? Instrs.Count : Context.IndexOf(insn), moveType, setTarget);
@@ -106,20 +98,13 @@ namespace MonoMod.Cil
             search = !setTarget ? SearchTarget.None : moveType == MoveType.After ? SearchTarget.Prev : SearchTarget.Next;
             return this;
         }
-        public ILCursor MoveAfterLabels()
-        {
-            afterLabels = true;
-            return this;
-        }
 
-        public bool TryGotoNext(params Func<Instruction, bool>[] predicates) => TryGotoNext(MoveType.Before, predicates);
         public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates)
         {
             for (int i = search == SearchTarget.Next ? index + 1 : index; i + predicates.Length <= Instrs.Count; i++)
                 if (Matches(i, predicates)) return Found(i, moveType, predicates);
             return false;
         }
-        public bool TryGotoPrev(params Func<Instruction, bool>[] predicates) => TryGotoPrev(MoveType.Before, predicates);
         public bool TryGotoPrev(MoveType moveType, params Func<Instruction, bool>[] predicates)
         {
             int start = search == SearchTarget.Prev ? index - 2 : index - 1;
@@ -127,10 +112,8 @@ namespace MonoMod.Cil
                 if (Matches(i, predicates)) return Found(i, moveType, predicates);
             return false;
         }
-        public ILCursor GotoNext(params Func<Instruction, bool>[] predicates) => GotoNext(MoveType.Before, predicates);
         public ILCursor GotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) =>
             TryGotoNext(moveType, predicates) ? this : throw new KeyNotFoundException("No matching instruction found after the cursor");
-        public ILCursor GotoPrev(params Func<Instruction, bool>[] predicates) => GotoPrev(MoveType.Before, predicates);
         public ILCursor GotoPrev(MoveType moveType, params Func<Instruction, bool>[] predicates) =>
             TryGotoPrev(moveType, predicates) ? this : throw new KeyNotFoundException("No matching instruction found before the cursor");
 
@@ -146,27 +129,12 @@ namespace MonoMod.Cil
             return true;
         }
 
-        public ILLabel DefineLabel() => Context.DefineLabel();
-        public ILCursor MarkLabel(ILLabel label)
-        {
-            label.Target = Next;
-            return this;
-        }
-        public ILLabel MarkLabel() => Context.DefineLabel(Next);
-
         public ILCursor Emit(OpCode opcode) => Emit(opcode, (object)null);
         public ILCursor Emit(OpCode opcode, int operand) => Emit(opcode, (object)operand);
-        public ILCursor Emit(OpCode opcode, long operand) => Emit(opcode, (object)operand);
-        public ILCursor Emit(OpCode opcode, float operand) => Emit(opcode, (object)operand);
-        public ILCursor Emit(OpCode opcode, double operand) => Emit(opcode, (object)operand);
-        public ILCursor Emit(OpCode opcode, string operand) => Emit(opcode, (object)operand);
         public ILCursor Emit(OpCode opcode, Type operand) => Emit(opcode, (object)operand);
         public ILCursor Emit(OpCode opcode, FieldInfo operand) => Emit(opcode, (object)operand);
         public ILCursor Emit(OpCode opcode, MethodBase operand) => Emit(opcode, (object)operand);
-        public ILCursor Emit(OpCode opcode, ILLabel operand) => Emit(opcode, (object)operand);
-        public ILCursor Emit(OpCode opcode, Instruction operand) => Emit(opcode, (object)operand);
         public ILCursor Emit(OpCode opcode, VariableDefinition operand) => Emit(opcode, (object)operand);
-        public ILCursor Emit(OpCode opcode, ParameterDefinition operand) => Emit(opcode, (object)operand);
         public ILCursor Emit(OpCode opcode, object operand)
         {
             var instr = Instruction.Create(OpCodes.Nop);

@@ -2,7 +2,6 @@
 // whose members it does not call.
 namespace MonoMod
 {
-    public class MonoModIgnore : System.Attribute { }
 }
 
 namespace MonoMod.RuntimeDetour

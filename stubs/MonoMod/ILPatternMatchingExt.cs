@@ -19,7 +19,6 @@ namespace MonoMod.Cil
             return ok;
         }
 
-        public static bool MatchLdcI4(this Instruction instr, int value) => instr.MatchLdcI4(out int v) && v == value;
         public static bool MatchLdcI4(this Instruction instr, out int value)
         {
             var code = instr.OpCode.Code;
@@ -27,22 +26,11 @@ namespace MonoMod.Cil
             value = !ok ? 0 : code == Code.Ldc_I4 || code == Code.Ldc_I4_S ? Convert.ToInt32(instr.Operand) : code - Code.Ldc_I4_0;
             return ok;
         }
-        public static bool MatchLdcR4(this Instruction instr, float value) => instr.OpCode.Code == Code.Ldc_R4 && (float)instr.Operand == value;
 
-        public static bool MatchLdfld(this Instruction instr, FieldInfo field) => Member(instr, Code.Ldfld, field.DeclaringType, field.Name);
-        public static bool MatchLdfld<T>(this Instruction instr, string name) => Member(instr, Code.Ldfld, typeof(T), name);
-        public static bool MatchStfld(this Instruction instr, FieldInfo field) => Member(instr, Code.Stfld, field.DeclaringType, field.Name);
-        public static bool MatchStfld<T>(this Instruction instr, string name) => Member(instr, Code.Stfld, typeof(T), name);
         public static bool MatchLdsfld(this Instruction instr, FieldInfo field) => Member(instr, Code.Ldsfld, field.DeclaringType, field.Name);
-        public static bool MatchLdsfld<T>(this Instruction instr, string name) => Member(instr, Code.Ldsfld, typeof(T), name);
-        public static bool MatchStsfld<T>(this Instruction instr, string name) => Member(instr, Code.Stsfld, typeof(T), name);
 
-        public static bool MatchCall(this Instruction instr, MethodBase method) => Call(instr, Code.Call, method);
         public static bool MatchCall<T>(this Instruction instr, string name) => Member(instr, Code.Call, typeof(T), name);
-        public static bool MatchCall(this Instruction instr, Type type, string name) => Member(instr, Code.Call, type, name);
-        public static bool MatchCallvirt(this Instruction instr, MethodBase method) => Call(instr, Code.Callvirt, method);
         public static bool MatchCallvirt<T>(this Instruction instr, string name) => Member(instr, Code.Callvirt, typeof(T), name);
-        public static bool MatchCallOrCallvirt<T>(this Instruction instr, string name) => instr.MatchCall<T>(name) || instr.MatchCallvirt<T>(name);
 
         static bool Member(Instruction instr, Code code, Type type, string name) =>
             instr.OpCode.Code == code && instr.Operand is MemberReference m && m.Name == name && SameType(m.DeclaringType, type);

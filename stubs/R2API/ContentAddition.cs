@@ -24,6 +24,5 @@ namespace R2API
         public static bool AddMaster(GameObject masterPrefab) => ContentManager.Add(ContentManager.added.masterPrefabs, masterPrefab);
         public static bool AddUnlockableDef(UnlockableDef unlockableDef) => ContentManager.Add(ContentManager.added.unlockableDefs, unlockableDef);
         public static bool AddNetworkSoundEventDef(NetworkSoundEventDef networkSoundEventDef) => ContentManager.Add(ContentManager.added.networkSoundEventDefs, networkSoundEventDef);
-        public static bool AddNetworkedObject(GameObject networkedObject) => ContentManager.Add(ContentManager.added.networkedObjectPrefabs, networkedObject);
     }
 }

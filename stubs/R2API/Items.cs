@@ -16,11 +16,6 @@ namespace R2API
         public ItemDisplayRule[] DefaultRules { get; }
         public ItemDisplayRuleDict(params ItemDisplayRule[] defaultRules) { DefaultRules = defaultRules ?? Array.Empty<ItemDisplayRule>(); }
         public void Add(string bodyPrefabName, params ItemDisplayRule[] rules) => Dictionary[bodyPrefabName] = rules;
-        public ItemDisplayRule[] this[string bodyPrefabName]
-        {
-            get => Dictionary.TryGetValue(bodyPrefabName, out var rules) ? rules : DefaultRules;
-            set => Dictionary[bodyPrefabName] = value;
-        }
     }
 
     public class CustomItem
@@ -75,8 +70,6 @@ namespace R2API
             ClientScene.RegisterPrefab(g, identity.assetId);
             ContentManager.Add(ContentManager.added.networkedObjectPrefabs, g);
         }
-
-        public static bool IsPrefabRegistered(GameObject g) => ContentManager.added.networkedObjectPrefabs.Contains(g);
     }
 
     public static class RecalculateStatsAPI

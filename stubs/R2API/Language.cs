@@ -11,7 +11,6 @@ namespace R2API
         internal static readonly List<LanguageOverlay> overlays = new List<LanguageOverlay>();
 
         public static void Add(string key, string value) => tokens[key] = value;
-        public static void Add(string key, string value, string language) => tokens[key] = value;
 
         public static LanguageOverlay AddOverlay(string key, string value)
         {
@@ -45,12 +44,6 @@ namespace R2API
             {
                 var id = (uint)banks.Count + 1;
                 banks[id] = File.ReadAllBytes(path);
-                return id;
-            }
-            public static uint Add(byte[] bank)
-            {
-                var id = (uint)banks.Count + 1;
-                banks[id] = bank;
                 return id;
             }
         }

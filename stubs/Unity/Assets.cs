@@ -11,29 +11,17 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine("[Info   : Unity Log] " + message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.WriteLine("[Warning: Unity Log] " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Console.WriteLine("[Error  : Unity Log] " + message);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => Console.WriteLine("[Error  : Unity Log] " + exception);
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
     public class Texture : Object
     {
         public int width, height;
-        public TextureWrapMode wrapMode;
-        public FilterMode filterMode;
     }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum FilterMode { Point, Bilinear, Trilinear }
@@ -42,19 +30,12 @@ namespace UnityEngine
     {
         public Texture2D() { }
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
-        public static Texture2D whiteTexture => new Texture2D(4, 4);
-        public void SetPixel(int x, int y, Color color) { }
-        public void Apply() { }
     }
-    public class RenderTexture : Texture { }
-    public class Cubemap : Texture { }
 
     public class Sprite : Object
     {
         public Texture2D texture;
         public Rect rect;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect };
     }
 
     public class Mesh : Object { }
@@ -62,8 +43,6 @@ namespace UnityEngine
     public sealed class Shader : Object
     {
         public static Shader Find(string name) => PlaceholderAssets.Get<Shader>(name);
-        public static int PropertyToID(string name) => name.GetHashCode();
-        public int renderQueue;
     }
 
     public class Material : Object
@@ -82,32 +61,20 @@ namespace UnityEngine
             properties = new Dictionary<string, object>(source.properties);
         }
         public Shader shader { get => materialShader; set => materialShader = value; }
-        public int renderQueue { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public string[] shaderKeywords { get => keywords.ToArray(); set => keywords = new List<string>(value ?? new string[0]); }
         public void EnableKeyword(string keyword) { if (!keywords.Contains(keyword)) keywords.Add(keyword); }
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
         public bool HasProperty(string name) => properties.ContainsKey(name);
         public void SetFloat(string name, float value) => properties[name] = value;
-        public void SetFloat(int id, float value) => properties[id.ToString()] = value;
-        public void SetInt(string name, int value) => properties[name] = (float)value;
         public void SetColor(string name, Color value) => properties[name] = value;
-        public void SetColor(int id, Color value) => properties[id.ToString()] = value;
         public void SetVector(string name, Vector4 value) => properties[name] = value;
         public void SetTexture(string name, Texture value) => properties[name] = value;
-        public void SetTextureScale(string name, Vector2 value) => properties[name + "_ST"] = value;
-        public void SetTextureOffset(string name, Vector2 value) => properties[name + "_Offset"] = value;
         public float GetFloat(string name) => properties.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public int GetInt(string name) => (int)GetFloat(name);
         public Color GetColor(string name) => properties.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public Texture GetTexture(string name) => properties.TryGetValue(name, out var v) ? v as Texture : null;
-        public Vector4 GetVector(string name) => properties.TryGetValue(name, out var v) && v is Vector4 c ? c : Vector4.zero;
-        public void CopyPropertiesFromMaterial(Material other) => properties = new Dictionary<string, object>(other.properties);
     }
-
-    public class TextAsset : Object { public string text = ""; }
 
     /// <summary>The blank game assets, one per key and type, the same object each time.</summary>
     internal static class PlaceholderAssets
@@ -163,8 +130,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T Load<T>(string path) where T : Object => PlaceholderAssets.Get<T>(path);
-        public static Object Load(string path) => PlaceholderAssets.Get(path, typeof(GameObject));
-        public static Object Load(string path, Type type) => PlaceholderAssets.Get(path, type);
     }
 
     /// <summary>Reads a placeholder bundle file: JSON {"assets": [{"name", "type", "fields"}]}.</summary>
@@ -184,7 +149,6 @@ namespace UnityEngine
         }
 
         public T LoadAsset<T>(string name) where T : Object => LoadAsset(name, typeof(T)) as T;
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public Object LoadAsset(string name, Type type)
         {
             if (!entries.ContainsKey(name)) return null;
@@ -192,10 +156,6 @@ namespace UnityEngine
             return type.IsInstanceOfType(asset) ? asset : asset is GameObject go && typeof(Component).IsAssignableFrom(type) ? go.GetComponent(type) : null;
         }
         public T[] LoadAllAssets<T>() where T : Object => entries.Keys.Select(Load).OfType<T>().ToArray();
-        public Object[] LoadAllAssets() => entries.Keys.Select(Load).ToArray();
-        public string[] GetAllAssetNames() => entries.Keys.ToArray();
-        public bool Contains(string name) => entries.ContainsKey(name);
-        public void Unload(bool unloadAllLoadedObjects) { }
 
         // A game object's entry may describe a prefab: its "components" (type and fields) and "children" (name, fields,
         // components, children) are made first, then every part's fields are filled; "." and "./a/b" name its parts.
@@ -300,11 +260,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         readonly TObject result;
         internal AsyncOperationHandle(TObject result) { this.result = result; }
-        public TObject Result => result;
-        public bool IsDone => true;
-        public AsyncOperationStatus Status => AsyncOperationStatus.Succeeded;
         public TObject WaitForCompletion() => result;
-        public event Action<AsyncOperationHandle<TObject>> Completed { add => value(this); remove { } }
     }
 }
 
@@ -320,7 +276,6 @@ namespace UnityEngine.AddressableAssets
 
     public class AssetReference
     {
-        public AssetReference(string guid) { AssetGUID = guid; }
         public string AssetGUID { get; }
     }
 }

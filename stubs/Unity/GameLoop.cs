@@ -15,15 +15,8 @@ namespace UnityEngine
         internal static double now;
         public static float time => (float)now;
         public static float fixedTime => (float)now;
-        public static float unscaledTime => (float)now;
-        public static float timeSinceLevelLoad => (float)now;
-        public static float realtimeSinceStartup => (float)now;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float deltaTime => fixedDeltaTime;
-        public static float unscaledDeltaTime => fixedDeltaTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float smoothDeltaTime => fixedDeltaTime;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 

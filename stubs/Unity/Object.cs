@@ -13,12 +13,9 @@ namespace UnityEngine
     public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName, fileName; public int order; }
 
     public class Object
@@ -49,13 +46,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Copy(original, null, null, null, true);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Copy(original, parent, null, null, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Copy(original, parent, null, null, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Copy(original, null, position, rotation, true);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Copy(original, parent, position, rotation, true);
-        public static Object Instantiate(Object original) => Copy(original, null, null, null, true);
-        public static Object Instantiate(Object original, Transform parent) => Copy(original, parent, null, null, false);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Copy(original, null, position, rotation, true);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Copy(original, parent, position, rotation, true);
 
         static Object Copy(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldPositionStays)
         {
@@ -81,10 +72,7 @@ namespace UnityEngine
         public static void Destroy(Object obj) => GameLoop.ScheduleDestroy(obj, 0f);
         public static void Destroy(Object obj, float t) => GameLoop.ScheduleDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => GameLoop.DestroyNow(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => GameLoop.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
-        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => GameLoop.LiveComponents().OfType<T>().ToArray();
     }
 
@@ -98,8 +86,6 @@ namespace UnityEngine
             GameLoop.CallMessage(so, "OnEnable");
             return so;
         }
-        public static ScriptableObject CreateInstance(string className) =>
-            CreateInstance(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).First(t => t != null));
     }
 
     public class Component : Object
@@ -108,20 +94,13 @@ namespace UnityEngine
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
         public override string name { get => owner?.name; set { if (owner != null) owner.name = value; } }
-        public string tag { get => owner.tag; set => owner.tag = value; }
-        public bool CompareTag(string t) => owner.CompareTag(t);
 
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
         public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>() => owner.GetComponentsInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive) => owner.GetComponentsInParent<T>();
     }
 
     public class Behaviour : Component
@@ -152,7 +131,6 @@ namespace UnityEngine
     public class YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForFixedUpdate : YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -160,18 +138,12 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> predicate; public WaitUntil(Func<bool> predicate) { this.predicate = predicate; } public override bool keepWaiting => !predicate(); }
-    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> predicate; public WaitWhile(Func<bool> predicate) { this.predicate = predicate; } public override bool keepWaiting => predicate(); }
+    public sealed class WaitUntil : CustomYieldInstruction { readonly Func<bool> predicate; public override bool keepWaiting => !predicate(); }
+    public sealed class WaitWhile : CustomYieldInstruction { readonly Func<bool> predicate; public override bool keepWaiting => predicate(); }
 
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => GameLoop.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => GameLoop.StopCoroutines(this);
-        public void Invoke(string methodName, float time) => GameLoop.Invoke(this, methodName, time);
-        public void CancelInvoke() => GameLoop.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => GameLoop.CancelInvoke(this, methodName);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public sealed class GameObject : Object
@@ -247,13 +219,11 @@ namespace UnityEngine
         public T GetComponent<T>() => (T)(object)GetOrAdd(typeof(T));
         public Component GetComponent(Type type) => GetOrAdd(type);
         public T[] GetComponents<T>() => components.Where(c => c is T && !c.isDestroyed).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => components.Where(c => type.IsInstanceOfType(c) && !c.isDestroyed).ToArray();
         public bool TryGetComponent<T>(out T component)
         {
             component = FindComponent<T>();
             return component != null;
         }
-        public bool TryGetComponent(Type type, out Component component) => (component = FindComponent(type)) != null;
 
         internal IEnumerable<GameObject> Hierarchy(bool includeInactive)
         {
@@ -273,7 +243,6 @@ namespace UnityEngine
             }
             return placeholder ? GetComponent<T>() : default;
         }
-        public Component GetComponentInChildren(Type type) => Hierarchy(false).Select(g => g.FindComponent(type)).FirstOrDefault(c => c != null);
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -297,9 +266,6 @@ namespace UnityEngine
             for (var t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
             return list.ToArray();
         }
-
-        public static GameObject Find(string name) =>
-            GameLoop.LiveRoots().SelectMany(r => r.Hierarchy(false)).FirstOrDefault(g => g.name == name);
     }
 
     /// <summary>Copies game objects with their components and serialized fields, as Instantiate does.</summary>

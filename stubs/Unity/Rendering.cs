@@ -12,7 +12,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         [SerializeField] Material[] slots;
         // Materials this renderer owns: instanced by reading material(s), or assigned through them.
@@ -112,10 +111,6 @@ namespace UnityEngine
         bool playing;
 
         public MainModule main => new MainModule(this);
-        public bool isPlaying => playing;
-        public void Play() => playing = true;
-        public void Stop() => playing = false;
-        public void Clear() { }
 
         // Module structs write through to their system, as in Unity.
         public struct MainModule
@@ -143,7 +138,6 @@ namespace UnityEngine
 
         T Get<T>(string name) => parameters.TryGetValue(name, out var v) && v is T t ? t : default;
         public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => Get<bool>(name);
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => Get<float>(name);
         // A blank controller gives each layer that is asked for the next index.
@@ -260,7 +254,6 @@ namespace UnityEngine.Rendering.PostProcessing
     [Serializable]
     public class PostProcessEffectSettings : ScriptableObject
     {
-        public bool active = true;
         public BoolParameter enabled = new BoolParameter();
     }
 
