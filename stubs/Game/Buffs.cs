@@ -15,7 +15,6 @@ namespace RoR2
         public bool canStack, isDebuff, isCooldown, isHidden;
         public EliteDef eliteDef;
         [NonSerialized] public BuffIndex buffIndex = BuffIndex.None;
-        public bool isElite => eliteDef != null;
     }
 
     public class EliteDef : ScriptableObject

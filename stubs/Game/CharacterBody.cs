@@ -78,8 +78,6 @@ namespace RoR2
         public float bestFitRadius => radius;
         public Run.FixedTimeStamp localStartTime { get; private set; } = Run.FixedTimeStamp.now;
 
-        public string GetDisplayName() => Language.GetString(baseNameToken);
-
         protected void Awake()
         {
             global::On.RoR2.CharacterBody.awake.Chain<global::On.RoR2.CharacterBody.orig_Awake>(self => { }, (h, o) => s => h(o, s))(this);
@@ -169,15 +167,6 @@ namespace RoR2
             var renewed = existing[0];
             renewed.timer = def.canStack ? duration : Math.Max(renewed.timer, duration);
             renewed.totalDuration = duration;
-        }
-
-        public void ClearTimedBuffs(BuffIndex index)
-        {
-            foreach (var timed in timedBuffs.Where(t => t.buffIndex == index).ToArray())
-            {
-                timedBuffs.Remove(timed);
-                RemoveBuff(index);
-            }
         }
 
         public void MarkAllStatsDirty() => statsDirty = true;

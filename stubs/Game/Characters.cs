@@ -148,7 +148,6 @@ namespace RoR2
     public struct MasterIndex
     {
         public readonly int i;
-        public MasterIndex(int i) { this.i = i; }
     }
 
     /// <summary>Calls the callbacks once the resource is available, at once if it already is.</summary>

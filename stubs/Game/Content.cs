@@ -128,8 +128,6 @@ namespace HG
     {
         readonly T[] items;
         public ReadOnlyArray(T[] items) { this.items = items; }
-        public int Length => items?.Length ?? 0;
-        public T this[int i] => items[i];
         public static implicit operator ReadOnlyArray<T>(T[] items) => new ReadOnlyArray<T>(items);
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)(items ?? new T[0])).GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

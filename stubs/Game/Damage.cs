@@ -105,7 +105,6 @@ namespace RoR2
         public CharacterBody body => gameObject.FindComponent<CharacterBody>();
         public float fullHealth => body ? body.maxHealth : 0;
         public float fullShield => body ? body.maxShield : 0;
-        public float fullBarrier => body ? body.maxBarrier : 0;
         public float fullCombinedHealth => fullHealth + fullShield;
         public float combinedHealth => health + shield + barrier;
         public float combinedHealthFraction => fullCombinedHealth > 0 ? combinedHealth / fullCombinedHealth : 0;

@@ -50,7 +50,6 @@ namespace RoR2
             get => _itemTierDef ? _itemTierDef.tier : deprecatedTier;
             set => deprecatedTier = value;
         }
-        public bool ContainsTag(ItemTag tag) => tags.Contains(tag);
     }
 
     public static class ItemCatalog
@@ -151,7 +150,6 @@ namespace RoR2
         public readonly int value;
         public PickupIndex(int value) { this.value = value; }
         public bool isValid => value >= 0;
-        public PickupDef pickupDef => PickupCatalog.GetPickupDef(this);
         public bool Equals(PickupIndex other) => value == other.value;
         public override bool Equals(object obj) => obj is PickupIndex other && Equals(other);
         public override int GetHashCode() => value;
@@ -172,7 +170,6 @@ namespace RoR2
     public struct UniquePickup
     {
         public PickupIndex pickupIndex;
-        public UniquePickup(PickupIndex pickupIndex) { this.pickupIndex = pickupIndex; }
     }
 
     /// <summary>Pickups: one per item, one per equipment, and the lunar coin ("LunarCoin.Coin0").</summary>

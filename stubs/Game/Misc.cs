@@ -108,8 +108,6 @@ namespace RoR2
             SpawnEffect(effectPrefab, new EffectData { origin = hitPos, rotation = Quaternion.LookRotation(normal) }, transmit);
     }
 
-    public enum EffectIndex { Invalid = -1 }
-
     public class DestroyOnTimer : MonoBehaviour
     {
         public float duration;

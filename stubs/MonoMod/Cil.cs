@@ -42,7 +42,6 @@ namespace MonoMod.Cil
 
         public void Invoke(Manipulator manip) => manip(this);
         public int IndexOf(Instruction instr) => Instrs.IndexOf(instr);
-        public ILLabel DefineLabel() => DefineLabel(null);
         public ILLabel DefineLabel(Instruction target)
         {
             var label = new ILLabel { Target = target };
@@ -86,7 +85,6 @@ namespace MonoMod.Cil
             get => index < Instrs.Count ? Instrs[index] : null;
             set => Goto(value);
         }
-        public Instruction Prev => index > 0 ? Instrs[index - 1] : null;
 
         public ILCursor Goto(Instruction insn, MoveType moveType = MoveType.Before, bool setTarget = false) =>
             Goto(insn == null ? Instrs.Count : Context.IndexOf(insn), moveType, setTarget);
@@ -112,10 +110,6 @@ namespace MonoMod.Cil
                 if (Matches(i, predicates)) return Found(i, moveType, predicates);
             return false;
         }
-        public ILCursor GotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) =>
-            TryGotoNext(moveType, predicates) ? this : throw new KeyNotFoundException("No matching instruction found after the cursor");
-        public ILCursor GotoPrev(MoveType moveType, params Func<Instruction, bool>[] predicates) =>
-            TryGotoPrev(moveType, predicates) ? this : throw new KeyNotFoundException("No matching instruction found before the cursor");
 
         bool Matches(int i, Func<Instruction, bool>[] predicates)
         {

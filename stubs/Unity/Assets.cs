@@ -23,19 +23,13 @@ namespace UnityEngine
     {
         public int width, height;
     }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public class Texture2D : Texture
     {
         public Texture2D() { }
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture;
-        public Rect rect;
     }
 
     public class Mesh : Object { }
@@ -71,7 +65,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => properties[name] = value;
         public void SetVector(string name, Vector4 value) => properties[name] = value;
         public void SetTexture(string name, Texture value) => properties[name] = value;
-        public float GetFloat(string name) => properties.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public Color GetColor(string name) => properties.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public Texture GetTexture(string name) => properties.TryGetValue(name, out var v) ? v as Texture : null;
     }
@@ -254,8 +247,6 @@ namespace UnityEngine
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
-
     public struct AsyncOperationHandle<TObject>
     {
         readonly TObject result;
@@ -272,10 +263,5 @@ namespace UnityEngine.AddressableAssets
     {
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
             new AsyncOperationHandle<TObject>((TObject)(object)PlaceholderAssets.Get(key.ToString(), typeof(TObject)));
-    }
-
-    public class AssetReference
-    {
-        public string AssetGUID { get; }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's player loop and Time: Awake/OnEnable when a component joins a live, active
 // object, Start before its first update, FixedUpdate/Update/LateUpdate each step, coroutines,
-// Invoke, OnDisable/OnDestroy, and Destroy carried out at the end of the step.
+// OnDisable/OnDestroy, and Destroy carried out at the end of the step.
 // GameLoop.Run is the stand-in-only entry point that steps time; the example and the tests call it.
 using System;
 using System.Collections;
@@ -22,7 +22,7 @@ namespace UnityEngine
 
     public static class GameLoop
     {
-        sealed class Pending { public double due; public Object target; public MonoBehaviour owner; public string method; }
+        sealed class Pending { public double due; public Object target; }
 
         static readonly List<Component> live = new List<Component>();
         static readonly HashSet<Component> awoken = new HashSet<Component>();
@@ -30,7 +30,6 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<Coroutine, double> resumeAt = new Dictionary<Coroutine, double>();
         static readonly List<Pending> destroys = new List<Pending>();
-        static readonly List<Pending> invokes = new List<Pending>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
         /// <summary>Steps the game by the given time, in fixed steps of Time.fixedDeltaTime.</summary>
@@ -40,7 +39,7 @@ namespace UnityEngine
             for (int i = 0; i < steps; i++) Tick();
         }
 
-        /// <summary>One fixed step: Start, FixedUpdate, Update, coroutines, Invoke, LateUpdate, then the destroys that are due.</summary>
+        /// <summary>One fixed step: Start, FixedUpdate, Update, coroutines, LateUpdate, then the destroys that are due.</summary>
         public static void Tick()
         {
             Time.now += Time.fixedDeltaTime;
@@ -51,11 +50,6 @@ namespace UnityEngine
             ResumeCoroutines(true);
             foreach (var c in Usable()) CallMessage(c, "Update");
             ResumeCoroutines(false);
-            foreach (var p in invokes.Where(p => p.due <= Time.now + 1e-6).ToArray())
-            {
-                invokes.Remove(p);
-                if (Usable(p.owner)) CallMessage(p.owner, p.method);
-            }
             foreach (var c in Usable()) CallMessage(c, "LateUpdate");
             FlushDestroys();
             live.RemoveAll(c => c.isDestroyed);
@@ -74,7 +68,6 @@ namespace UnityEngine
         static Component[] Usable() => live.Where(Usable).ToArray();
 
         internal static IEnumerable<Component> LiveComponents() => live.Where(c => !c.isDestroyed && c.gameObject.IsLive).ToArray();
-        internal static IEnumerable<GameObject> LiveRoots() => LiveComponents().Select(c => c.transform.root.gameObject).Distinct().ToArray();
 
         internal static void CallMessage(object target, string name)
         {
@@ -189,11 +182,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == owner)) co.done = true;
-        }
-
         static void Advance(Coroutine co)
         {
             co.waitingOn = null;
@@ -246,11 +234,5 @@ namespace UnityEngine
             }
             coroutines.RemoveAll(co => co.done);
         }
-
-        internal static void Invoke(MonoBehaviour owner, string method, float delay) =>
-            invokes.Add(new Pending { due = Time.now + delay, owner = owner, method = method });
-
-        internal static void CancelInvoke(MonoBehaviour owner, string method) =>
-            invokes.RemoveAll(p => p.owner == owner && (method == null || p.method == method));
     }
 }

@@ -43,10 +43,6 @@ namespace UnityEngine.Networking
         public static void RegisterPrefab(GameObject prefab, NetworkHash128 newAssetId) => prefabs[newAssetId] = prefab;
     }
 
-    public class NetworkConnection
-    {
-    }
-
     public sealed class NetworkIdentity : MonoBehaviour
     {
         static uint lastId;
@@ -69,7 +65,6 @@ namespace UnityEngine.Networking
     {
         public NetworkIdentity netIdentity => GetComponent<NetworkIdentity>();
         public NetworkInstanceId netId => netIdentity ? netIdentity.netId : default;
-        public uint syncVarDirtyBits { get; private set; }
     }
 
     public class NetworkWriter
@@ -82,7 +77,6 @@ namespace UnityEngine.Networking
         public void Write(bool value) => writer.Write(value);
         public void Write(int value) => writer.Write(value);
         public void Write(uint value) => writer.Write(value);
-        public void Write(ulong value) => writer.Write(value);
         public void Write(float value) => writer.Write(value);
         public void Write(NetworkInstanceId value) => Write(value.Value);
         public void Write(NetworkIdentity value) => Write(value ? value.netId : default);
@@ -98,7 +92,6 @@ namespace UnityEngine.Networking
         public bool ReadBoolean() => reader.ReadBoolean();
         public int ReadInt32() => reader.ReadInt32();
         public uint ReadUInt32() => reader.ReadUInt32();
-        public ulong ReadUInt64() => reader.ReadUInt64();
         public float ReadSingle() => reader.ReadSingle();
         public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadUInt32());
         public GameObject ReadGameObject() => ClientScene.FindLocalObject(ReadNetworkId());

@@ -175,7 +175,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
         public bool activeSelf => isActive;
         public bool activeInHierarchy => isActive && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
         public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
@@ -250,21 +249,6 @@ namespace UnityEngine
                 while (Hierarchy(true).Count(g => g.FindComponent<T>() != null) < count)
                     transform.AddPlaceholderChild(typeof(T).Name).gameObject.AddComponent(ConcreteType(typeof(T)));
             return Hierarchy(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        }
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var c = t.gameObject.FindComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
-        public T[] GetComponentsInParent<T>()
-        {
-            var list = new List<T>();
-            for (var t = transform; t != null; t = t.parent) list.AddRange(t.gameObject.GetComponents<T>());
-            return list.ToArray();
         }
     }
 

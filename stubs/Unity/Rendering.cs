@@ -108,7 +108,6 @@ namespace UnityEngine
         [SerializeField] MinMaxGradient startColor = Color.white;
         [SerializeField] float simulationSpeed = 1;
         [SerializeField] ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
-        bool playing;
 
         public MainModule main => new MainModule(this);
 
