@@ -13,7 +13,6 @@ namespace RoR2
         public Sprite iconSprite;
         public Color buffColor = Color.white;
         public bool canStack, isDebuff, isCooldown, isHidden;
-        public EliteDef eliteDef;
         [NonSerialized] public BuffIndex buffIndex = BuffIndex.None;
     }
 

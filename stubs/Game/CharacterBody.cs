@@ -40,7 +40,6 @@ namespace RoR2
         public float level { get; set; } = 1;
         public float maxHealth { get; set; }
         public float maxShield { get; set; }
-        public float maxBarrier { get; set; }
         public float barrierDecayRate { get; set; }
         public float regen { get; set; }
         public float moveSpeed { get; set; }

@@ -145,11 +145,6 @@ namespace RoR2
         }
     }
 
-    public struct MasterIndex
-    {
-        public readonly int i;
-    }
-
     /// <summary>Calls the callbacks once the resource is available, at once if it already is.</summary>
     public class ResourceAvailability
     {

@@ -13,12 +13,6 @@ namespace MonoMod.Cil
 {
     public enum MoveType { Before, AfterLabel, After }
 
-    public sealed class ILLabel
-    {
-        internal ILLabel() { }
-        public Instruction Target { get; set; }
-    }
-
     public class ILContext
     {
         public delegate void Manipulator(ILContext il);
@@ -26,7 +20,6 @@ namespace MonoMod.Cil
         // Objects that emitted code loads by index (EmitDelegate); reflection twins of imported references.
         internal static readonly List<object> References = new List<object>();
         internal readonly Dictionary<MemberReference, object> Imported = new Dictionary<MemberReference, object>();
-        internal readonly List<ILLabel> Labels = new List<ILLabel>();
 
         public ILContext(MethodDefinition method)
         {
@@ -42,12 +35,6 @@ namespace MonoMod.Cil
 
         public void Invoke(Manipulator manip) => manip(this);
         public int IndexOf(Instruction instr) => Instrs.IndexOf(instr);
-        public ILLabel DefineLabel(Instruction target)
-        {
-            var label = new ILLabel { Target = target };
-            Labels.Add(label);
-            return label;
-        }
 
         public TypeReference Import(Type type) => Track(Module.ImportReference(type), type);
         public FieldReference Import(FieldInfo field) => Track(Module.ImportReference(field), field);
@@ -70,10 +57,8 @@ namespace MonoMod.Cil
 
     public class ILCursor
     {
-        enum SearchTarget { None, Next, Prev }
         int index;
-        SearchTarget search;
-        bool afterLabels;
+        bool skipCurrent, afterLabels;
 
         public ILCursor(ILContext context) => Context = context;
 
@@ -93,20 +78,14 @@ namespace MonoMod.Cil
             if (index < 0) index += Instrs.Count;
             this.index = moveType == MoveType.After ? index + 1 : index;
             afterLabels = moveType == MoveType.AfterLabel;
-            search = !setTarget ? SearchTarget.None : moveType == MoveType.After ? SearchTarget.Prev : SearchTarget.Next;
+            // After a match the next search starts past it (MoveType.After already moved past).
+            skipCurrent = setTarget && moveType != MoveType.After;
             return this;
         }
 
         public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates)
         {
-            for (int i = search == SearchTarget.Next ? index + 1 : index; i + predicates.Length <= Instrs.Count; i++)
-                if (Matches(i, predicates)) return Found(i, moveType, predicates);
-            return false;
-        }
-        public bool TryGotoPrev(MoveType moveType, params Func<Instruction, bool>[] predicates)
-        {
-            int start = search == SearchTarget.Prev ? index - 2 : index - 1;
-            for (int i = Math.Min(start, Instrs.Count - predicates.Length); i >= 0; i--)
+            for (int i = skipCurrent ? index + 1 : index; i + predicates.Length <= Instrs.Count; i++)
                 if (Matches(i, predicates)) return Found(i, moveType, predicates);
             return false;
         }
@@ -143,11 +122,10 @@ namespace MonoMod.Cil
             var next = Next;
             if (afterLabels && next != null)
             {
-                // MoveType.AfterLabel: branches and labels aimed at Next now reach the new code.
+                // MoveType.AfterLabel: branches aimed at Next now reach the new code.
                 foreach (var i in Instrs)
                     if (i.Operand == next) i.Operand = instr;
                     else if (i.Operand is Instruction[] targets) for (int k = 0; k < targets.Length; k++) if (targets[k] == next) targets[k] = instr;
-                foreach (var label in Context.Labels.Where(l => l.Target == next)) label.Target = instr;
             }
             Instrs.Insert(index, instr);
             Goto(index + 1);

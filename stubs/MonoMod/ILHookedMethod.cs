@@ -154,7 +154,6 @@ namespace MonoMod.Cil
                 {
                     case null: gen.Emit(code); break;
                     case Instruction target: gen.Emit(code, labels[target]); break;
-                    case ILLabel label: gen.Emit(code, labels[label.Target]); break;
                     case Instruction[] targets: gen.Emit(code, targets.Select(t => labels[t]).ToArray()); break;
                     case VariableDefinition v: gen.Emit(code, locals[v.Index]); break;
                     case ParameterDefinition p: gen.Emit(code, (short)p.Sequence); break;

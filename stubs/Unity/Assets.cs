@@ -21,7 +21,6 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width, height;
     }
     public class Texture2D : Texture
     {

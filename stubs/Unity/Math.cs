@@ -135,12 +135,6 @@ namespace UnityEngine
             if (axis.sqrMagnitude < 1e-10f) axis = Mathf.Abs(from.x) < 0.9f ? Vector3.Cross(from, Vector3.right) : Vector3.Cross(from, Vector3.up);
             return angle < 1e-5f ? identity : AngleAxis(angle, axis);
         }
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            if (Dot(a, b) < 0) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            return new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t).normalized;
-        }
         public override bool Equals(object o) => o is Quaternion q && this == q;
         public override int GetHashCode() => x.GetHashCode() ^ y.GetHashCode() << 2 ^ z.GetHashCode() >> 2 ^ w.GetHashCode() >> 1;
     }
@@ -229,18 +223,6 @@ namespace UnityEngine
         public Vector3 origin { get => rayOrigin; set => rayOrigin = value; }
         public Vector3 direction { get => rayDirection; set => rayDirection = value.normalized; }
         public Vector3 GetPoint(float distance) => rayOrigin + rayDirection * distance;
-    }
-
-    [Serializable]
-    public struct Bounds
-    {
-        public Vector3 center, extents;
-    }
-
-    [Serializable]
-    public struct Rect
-    {
-        public float x, y, width, height;
     }
 
     [Serializable]
