@@ -16,10 +16,6 @@ namespace RoR2
         [NonSerialized] public BuffIndex buffIndex = BuffIndex.None;
     }
 
-    public class EliteDef : ScriptableObject
-    {
-    }
-
     public class NetworkSoundEventDef : ScriptableObject
     {
         public string eventName;

@@ -221,6 +221,6 @@ namespace RoR2
         partial void ApplySkillCooldowns(R2API.RecalculateStatsAPI.StatHookEventArgs args);
     }
 
-    public enum HullClassification { Human, Golem, BeetleQueen, Count }
+    public enum HullClassification { Human, Golem }
     public enum BodyIndex { None = -1 }
 }

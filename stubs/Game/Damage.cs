@@ -12,13 +12,11 @@ namespace RoR2
     [Flags]
     public enum DamageType : uint
     {
-        Generic = 0, NonLethal = 1, BypassArmor = 2, ResetCooldownsOnKill = 4, SlowOnHit = 8, IgniteOnHit = 16,
-        PoisonOnHit = 32, BleedOnHit = 64, ClayGoo = 128, DoT = 256, Freeze2s = 512, Stun1s = 1024, BlightOnHit = 2048,
-        AOE = 4096, WeakOnHit = 8192, CrippleOnHit = 16384, SuperBleedOnCrit = 32768, BypassBlock = 65536, Silent = 131072,
+        Generic = 0, NonLethal = 1, BypassArmor = 2, SlowOnHit = 8, PoisonOnHit = 32, ClayGoo = 128, DoT = 256, BlightOnHit = 2048,
     }
 
     [Flags] public enum DamageTypeExtended : uint { Generic = 0 }
-    [Flags] public enum DamageSource : byte { NoneSpecified = 0, Primary = 1, Secondary = 2, Utility = 4, Special = 8, Equipment = 16, DOT = 32, Hazard = 64 }
+    [Flags] public enum DamageSource : byte { NoneSpecified = 0 }
 
     [Serializable]
     public struct DamageTypeCombo
@@ -80,7 +78,7 @@ namespace RoR2
         }
     }
 
-    public enum ProcType { Behemoth, BleedOnHit, ChainLightning, Missile, FractureOnHit, Count }
+    public enum ProcType { BleedOnHit, FractureOnHit }
 
     [Serializable]
     public struct ProcChainMask

@@ -13,7 +13,7 @@ namespace RoR2.Navigation
 
     public class MapNodeGroup : MonoBehaviour
     {
-        public enum GraphType { Ground, Air, Rail }
+        public enum GraphType { Ground }
     }
 
     /// <summary>A stage's navigation points, each with the largest hull that fits there; the nearest fitting one is found.</summary>
@@ -55,7 +55,7 @@ namespace RoR2
 {
     public class SpawnCard : ScriptableObject
     {
-        public enum EliteRules { Default, ArtifactOnly, Lunar }
+        public enum EliteRules { Default }
 
         public struct SpawnResult
         {
@@ -237,7 +237,7 @@ namespace RoR2
 
     public class DirectorCore : MonoBehaviour
     {
-        public enum MonsterSpawnDistance { Standard, Close, Far }
+        public enum MonsterSpawnDistance { Standard }
         public static DirectorCore instance { get; private set; }
 
         protected void OnEnable() => instance = this;

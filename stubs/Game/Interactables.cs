@@ -11,7 +11,7 @@ using UnityEngine.Networking;
 
 namespace RoR2
 {
-    public enum Interactability { Disabled, ConditionsNotMet, Available }
+    public enum Interactability { Disabled, Available }
 
     public enum CostTypeIndex { None }
 

@@ -12,14 +12,9 @@ namespace RoR2
 {
     public enum ItemIndex { None = -1 }
 
-    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier, VoidTier1, VoidTier2, VoidTier3, VoidBoss, FoodTier, AssignedAtRuntime }
+    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier, VoidTier1 }
 
-    public enum ItemTag
-    {
-        Any, Damage, Healing, Utility, OnKillEffect, EquipmentRelated, SprintRelated, AIBlacklist, Scrap,
-        BrotherBlacklist, CannotCopy, CannotSteal, CannotDuplicate, WorldUnique, LowHealth, HoldoutZoneRelated,
-        InteractableRelated, ObliterationRelated, OnStageBeginEffect, Cleansable, HalcyoniteShrine, FoodRelated,
-    }
+    public enum ItemTag { Any, Damage, Healing, Utility, OnKillEffect, BrotherBlacklist, Cleansable }
 
     public class ItemTierDef : ScriptableObject
     {
@@ -215,7 +210,7 @@ namespace RoR2
     /// <summary>The notices shown to a player: item pickups and item transformations.</summary>
     public class CharacterMasterNotificationQueue : MonoBehaviour
     {
-        public enum TransformationType { Default, ContagiousVoid, CloverVoid, Suppressed, LunarSun, RegeneratingScrapRegen, SaleStar, Consumed }
+        public enum TransformationType { Default, ContagiousVoid }
 
         public struct NotificationInfo
         {

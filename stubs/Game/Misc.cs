@@ -75,7 +75,7 @@ namespace RoR2
     public class VFXAttributes : MonoBehaviour
     {
         public enum VFXPriority { Low, Medium, Always }
-        public enum VFXIntensity { Low, Medium, High }
+        public enum VFXIntensity { Low }
         public VFXPriority vfxPriority;
         public VFXIntensity vfxIntensity;
         public bool DoNotPool;
@@ -222,7 +222,7 @@ namespace RoR2
 
     public static class ColorCatalog
     {
-        public enum ColorIndex { None, Tier1Item, Tier2Item, Tier3Item, LunarItem, Equipment, Interactable, Teleporter, Money, Blood, Unaffordable, Unlockable, LunarCoin, BossItem, Error, EasyDifficulty, NormalDifficulty, HardDifficulty, Tier1ItemDark, Tier2ItemDark, Tier3ItemDark, LunarItemDark, BossItemDark, WIP, Artifact, VoidItem, VoidItemDark, VoidCoin, Count }
+        public enum ColorIndex { None, Equipment }
     }
 
     public partial class UnlockableDef : ScriptableObject
@@ -266,8 +266,8 @@ namespace RoR2
         public RendererInfo[] baseRendererInfos = Array.Empty<RendererInfo>();
     }
 
-    public enum ItemDisplayRuleType { ParentedPrefab, LimbMask }
-    public enum LimbFlags { None = 0, Head = 1, RightArm = 2, LeftArm = 4, RightCalf = 8, LeftCalf = 16 }
+    public enum ItemDisplayRuleType { ParentedPrefab }
+    public enum LimbFlags { None = 0 }
 
     [Serializable]
     public struct ItemDisplayRule

@@ -95,7 +95,7 @@ namespace RoR2
 
     public class GenericSkill : MonoBehaviour
     {
-        public enum SkillOverridePriority { Default, Loadout, Upgrade, Replacement, Contextual, Network }
+        public enum SkillOverridePriority { Default, Replacement, Contextual }
 
         public string skillName;
         public SkillFamily _skillFamily;

@@ -101,7 +101,7 @@ namespace UnityEngine
         public float intensity = 1, range = 10;
     }
 
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
+    public enum ParticleSystemScalingMode { Hierarchy, Local }
 
     public sealed class ParticleSystem : Component
     {
@@ -230,7 +230,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine.Rendering.PostProcessing
