@@ -132,25 +132,12 @@ namespace BepInEx.Logging
     [Flags]
     public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32 }
 
-    public class LogEventArgs : EventArgs
-    {
-        public LogEventArgs(object data, LogLevel level, object source) { Data = data; Level = level; Source = source; }
-        public object Data { get; }
-        public LogLevel Level { get; }
-        public object Source { get; }
-    }
-
     public class ManualLogSource
     {
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
         public string SourceName { get; }
-        public event EventHandler<LogEventArgs> LogEvent;
 
-        public void Log(LogLevel level, object data)
-        {
-            Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
-            LogEvent?.Invoke(this, new LogEventArgs(data, level, this));
-        }
+        public void Log(LogLevel level, object data) => Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
         public void LogFatal(object data) => Log(LogLevel.Fatal, data);
         public void LogError(object data) => Log(LogLevel.Error, data);
         public void LogWarning(object data) => Log(LogLevel.Warning, data);
@@ -215,7 +202,6 @@ namespace BepInEx.Configuration
         T value;
         internal ConfigEntry(ConfigFile file, ConfigDefinition definition, T defaultValue, ConfigDescription description)
             : base(file, definition, typeof(T), defaultValue, description) { value = defaultValue; }
-        public event EventHandler SettingChanged;
         public T Value
         {
             get => value;
@@ -223,7 +209,6 @@ namespace BepInEx.Configuration
             {
                 if (Equals(this.value, value)) return;
                 this.value = value;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
                 if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
             }
         }

@@ -20,10 +20,10 @@ namespace RoR2
         public class TimedBuff
         {
             public BuffIndex buffIndex;
-            public float timer, totalDuration;
+            public float timer;
         }
 
-        public static event Action<CharacterBody> onBodyStartGlobal, onBodyDestroyGlobal, onBodyInventoryChangedGlobal;
+        public static event Action<CharacterBody> onBodyStartGlobal, onBodyDestroyGlobal;
         static readonly List<CharacterBody> instances = new List<CharacterBody>();
 
         public string baseNameToken = "", subtitleNameToken = "";
@@ -32,7 +32,6 @@ namespace RoR2
         public float baseDamage = 12, levelDamage = 2.4f, baseAttackSpeed = 1, levelAttackSpeed, baseCrit = 1, levelCrit;
         public float baseArmor, levelArmor, sprintingSpeedMultiplier = 1.45f;
         public int baseJumpCount = 1;
-        public bool isPlayerControlled;
         public Transform coreTransform, aimOriginTransform;
         public Texture portraitIcon;
         public BodyIndex bodyIndex = BodyIndex.None;
@@ -45,7 +44,6 @@ namespace RoR2
         public float moveSpeed { get; set; }
         public float acceleration { get; set; }
         public float jumpPower { get; set; }
-        public int maxJumpCount { get; set; }
         public float damage { get; set; }
         public float attackSpeed { get; set; }
         public float crit { get; set; }
@@ -113,7 +111,7 @@ namespace RoR2
         public void OnDamageDealt() => outOfCombatStopwatch = 0;
 
         public void OnInventoryChanged() => global::On.RoR2.CharacterBody.onInventoryChanged.Chain<global::On.RoR2.CharacterBody.orig_OnInventoryChanged>(
-            self => { self.statsDirty = true; onBodyInventoryChangedGlobal?.Invoke(self); }, (h, o) => s => h(o, s))(this);
+            self => self.statsDirty = true, (h, o) => s => h(o, s))(this);
 
         // Buffs
         public int GetBuffCount(BuffIndex index) => index >= 0 && (int)index < buffs.Length ? buffs[(int)index] : 0;
@@ -159,13 +157,12 @@ namespace RoR2
             var existing = timedBuffs.Where(t => t.buffIndex == index).OrderBy(t => t.timer).ToList();
             if (def.canStack && existing.Count < maxStacks || existing.Count == 0)
             {
-                timedBuffs.Add(new TimedBuff { buffIndex = index, timer = duration, totalDuration = duration });
+                timedBuffs.Add(new TimedBuff { buffIndex = index, timer = duration });
                 AddBuff(index);
                 return;
             }
             var renewed = existing[0];
             renewed.timer = def.canStack ? duration : Math.Max(renewed.timer, duration);
-            renewed.totalDuration = duration;
         }
 
         public void MarkAllStatsDirty() => statsDirty = true;
@@ -200,7 +197,6 @@ namespace RoR2
             if (isSprinting) moveSpeed *= sprintingSpeedMultiplier;
             acceleration = baseMoveSpeed > 0 ? baseAcceleration * moveSpeed / baseMoveSpeed : baseAcceleration;
             jumpPower = (baseJumpPower + levelJumpPower * levels + args.baseJumpPowerAdd + args.levelJumpPowerAdd * levels) * (1 + args.jumpPowerMultAdd);
-            maxJumpCount = baseJumpCount + args.jumpCountAdd;
             damage = (baseDamage + levelDamage * levels + args.baseDamageAdd + args.levelDamageAdd * levels) * (1 + args.damageMultAdd + 0.1f * boostDamage);
             attackSpeed = (baseAttackSpeed + levelAttackSpeed * levels + args.baseAttackSpeedAdd + args.levelAttackSpeedAdd * levels) * (1 + args.attackSpeedMultAdd) / (1 + args.attackSpeedReductionMultAdd);
             crit = baseCrit + levelCrit * levels + args.critAdd + args.levelCritAdd * levels;

@@ -15,7 +15,6 @@ namespace RoR2
     {
         static readonly List<CharacterMaster> instances = new List<CharacterMaster>();
         public static readonly ReadOnlyCollection<CharacterMaster> readOnlyInstancesList = instances.AsReadOnly();
-        public static event Action<CharacterMaster> onStartGlobal;
 
         public GameObject bodyPrefab;
         public TeamIndex teamIndex = TeamIndex.Neutral;
@@ -35,7 +34,6 @@ namespace RoR2
 
         protected void OnEnable() => instances.Add(this);
         protected void OnDisable() => instances.Remove(this);
-        protected void Start() => onStartGlobal?.Invoke(this);
 
         public void OnInventoryChanged() => global::On.RoR2.CharacterMaster.onInventoryChanged.Chain<global::On.RoR2.CharacterMaster.orig_OnInventoryChanged>(
             self => { if (self.body) self.body.OnInventoryChanged(); }, (h, o) => s => h(o, s))(this);

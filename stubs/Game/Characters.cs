@@ -68,7 +68,6 @@ namespace RoR2
             body.baseMoveSpeed = info.speed;
             body.baseRegen = info.regen;
             body.levelRegen = info.regen * 0.2f;
-            body.isPlayerControlled = info.player;
             if (info.player) go.AddComponent<Interactor>();
             go.AddComponent<HealthComponent>();
             go.AddComponent<TeamComponent>();
@@ -132,17 +131,6 @@ namespace RoR2
         public static GameObject GetBodyPrefab(BodyIndex index) => index >= 0 && (int)index < bodyPrefabs.Length ? bodyPrefabs[(int)index] : null;
         public static BodyIndex FindBodyIndex(string bodyName) => (BodyIndex)Array.FindIndex(bodyPrefabs, b => b.name == bodyName);
         public static BodyIndex FindBodyIndex(GameObject bodyObject) => bodyObject && bodyObject.TryGetComponent(out CharacterBody body) ? body.bodyIndex : BodyIndex.None;
-    }
-
-    public static partial class MasterCatalog
-    {
-        static GameObject[] masterPrefabs = Array.Empty<GameObject>();
-
-        internal static void Init(IEnumerable<GameObject> modMasters)
-        {
-            masterPrefabs = new[] { "CommandoMonsterMaster", "LemurianMaster", "BeetleMaster", "GolemMaster", "PlayerMaster" }
-                .Select(GameCharacters.MasterPrefab).Concat(modMasters).Distinct().ToArray();
-        }
     }
 
     /// <summary>Calls the callbacks once the resource is available, at once if it already is.</summary>

@@ -148,7 +148,6 @@ namespace RoR2
             public float distance;
             public Collider collider;
             public HurtBox hitHurtBox;
-            public GameObject entityObject;
         }
 
         public delegate bool HitCallback(BulletAttack bulletAttack, ref BulletHit hitInfo);
@@ -186,7 +185,7 @@ namespace RoR2
                 var entity = Attacks.Entity(found.collider, out var hurtBox);
                 // The shooter's own hurt boxes are passed through, and each entity is hit once.
                 if (entity && (entity.gameObject == owner || !struck.Add(entity))) continue;
-                var hit = new BulletHit { direction = direction, point = found.point, surfaceNormal = found.normal, distance = found.distance, collider = found.collider, hitHurtBox = entity ? hurtBox : null, entityObject = entity ? entity.gameObject : found.collider.gameObject };
+                var hit = new BulletHit { direction = direction, point = found.point, surfaceNormal = found.normal, distance = found.distance, collider = found.collider, hitHurtBox = entity ? hurtBox : null };
                 if (!hitCallback(this, ref hit)) continue;
                 end = hit.point;
                 break;

@@ -36,7 +36,6 @@ namespace RoR2.ContentManagement
         internal static readonly ContentPack added = new ContentPack { identifier = "R2API" };
         static readonly ContentPack game = new ContentPack { identifier = "RoR2.BaseContent" };
         public static IReadOnlyList<ContentPack> allLoadedContentPacks { get; private set; } = new ContentPack[0];
-        public static bool loaded { get; private set; }
 
         internal static bool Add<T>(List<T> list, T item)
         {
@@ -58,15 +57,12 @@ namespace RoR2.ContentManagement
             ItemCatalog.Init(All(p => p.itemDefs));
             BuffCatalog.Init(All(p => p.buffDefs));
             EquipmentCatalog.Init(All(p => p.equipmentDefs));
-            EffectCatalog.effects = All(p => p.effectPrefabs).ToArray();
             ContagiousItemManager.providers = All(p => p.itemRelationshipProviders).ToArray();
             PickupCatalog.Init();
             BodyCatalog.Init(All(p => p.bodyPrefabs));
-            MasterCatalog.Init(All(p => p.masterPrefabs));
             Skills.SkillCatalog.Init(All(p => p.skillFamilies));
             UnlockableCatalog.Init(All(p => p.unlockableDefs));
             AchievementManager.Init(R2API.UnlockableAPI.achievements);
-            loaded = true;
         }
     }
 }
@@ -79,21 +75,13 @@ namespace RoR2.ExpansionManagement
     {
         public string nameToken, descriptionToken;
         public EntitlementManagement.EntitlementDef requiredEntitlement;
-        [NonSerialized] public ExpansionIndex expansionIndex = ExpansionIndex.None;
         [NonSerialized] public RuleChoiceDef enabledChoice;
     }
-
-    public enum ExpansionIndex { None = -1 }
 
     public static class ExpansionCatalog
     {
         public static ReadOnlyArray<ExpansionDef> expansionDefs { get; private set; } = new ExpansionDef[0];
-        internal static void Init(IEnumerable<ExpansionDef> defs)
-        {
-            var all = defs.ToArray();
-            for (int i = 0; i < all.Length; i++) all[i].expansionIndex = (ExpansionIndex)i;
-            expansionDefs = all;
-        }
+        internal static void Init(IEnumerable<ExpansionDef> defs) => expansionDefs = defs.ToArray();
     }
 }
 

@@ -59,19 +59,16 @@ namespace RoR2
         public DamageInfo damageInfo;
         public HealthComponent victim;
         public CharacterBody victimBody, attackerBody;
-        public CharacterMaster victimMaster, attackerMaster;
+        public CharacterMaster attackerMaster;
         public GameObject attacker => damageInfo.attacker;
-        public TeamIndex victimTeamIndex, attackerTeamIndex;
-        public float damageDealt, combinedHealthBeforeDamage;
-        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt, float combinedHealthBeforeDamage)
+        public TeamIndex attackerTeamIndex;
+        public float damageDealt;
+        public DamageReport(DamageInfo damageInfo, HealthComponent victim, float damageDealt)
         {
             this.damageInfo = damageInfo;
             this.victim = victim;
             this.damageDealt = damageDealt;
-            this.combinedHealthBeforeDamage = combinedHealthBeforeDamage;
             victimBody = victim ? victim.body : null;
-            victimMaster = victimBody ? victimBody.master : null;
-            victimTeamIndex = victimBody ? victimBody.teamIndex : TeamIndex.None;
             attackerBody = damageInfo.attacker ? damageInfo.attacker.FindComponent<CharacterBody>() : null;
             attackerMaster = attackerBody ? attackerBody.master : null;
             attackerTeamIndex = attackerBody ? attackerBody.teamIndex : TeamIndex.None;
@@ -143,7 +140,7 @@ namespace RoR2
             if (damageInfo.damageType.HasFlag(DamageType.NonLethal) && health < 1) health = Mathf.Min(1, before);
             if (body) body.OnTakeDamage();
             if (attackerBody) attackerBody.OnDamageDealt();
-            var report = new DamageReport(damageInfo, this, damage, before);
+            var report = new DamageReport(damageInfo, this, damage);
             foreach (var receiver in onTakeDamageReceivers.ToArray()) receiver.OnTakeDamageServer(report);
             GlobalEventManager.ServerDamageDealt(report);
             if (health <= 0) Die(report);
@@ -265,7 +262,6 @@ namespace RoR2
             public DotIndex dotIndex;
             public DotDef dotDef;
             public GameObject attackerObject;
-            public CharacterBody attackerTeam;
             public float timer, totalDuration, damage;
             public DamageTypeCombo damageType;
         }
@@ -332,7 +328,7 @@ namespace RoR2
             var attackerBody = attackerObject.FindComponent<CharacterBody>();
             float tickDamage = (attackerBody ? attackerBody.damage : 0) * def.damageCoefficient * damageMultiplier;
             if (totalDamage.HasValue && def.interval > 0) duration = totalDamage.Value / (tickDamage / def.interval);
-            var stack = new DotStack { dotIndex = dotIndex, dotDef = def, attackerObject = attackerObject, attackerTeam = attackerBody, timer = duration, totalDuration = duration, damage = tickDamage };
+            var stack = new DotStack { dotIndex = dotIndex, dotDef = def, attackerObject = attackerObject, timer = duration, totalDuration = duration, damage = tickDamage };
             if (maxStacksFromAttacker.HasValue)
             {
                 var own = dotStackList.Where(s => s.dotIndex == dotIndex && s.attackerObject == attackerObject).OrderBy(s => s.timer).ToList();

@@ -60,9 +60,6 @@ namespace RoR2
         public struct SpawnResult
         {
             public GameObject spawnedInstance;
-            public DirectorSpawnRequest spawnRequest;
-            public Vector3 position;
-            public bool success;
         }
 
         public GameObject prefab;
@@ -77,7 +74,7 @@ namespace RoR2
         {
             var spawned = Instantiate(prefab, position, rotation);
             if (sendOverNetwork) NetworkServer.Spawn(spawned);
-            return new SpawnResult { spawnedInstance = spawned, spawnRequest = spawnRequest, position = position, success = true };
+            return new SpawnResult { spawnedInstance = spawned };
         }
     }
 
@@ -119,14 +116,13 @@ namespace RoR2
         {
             public string name;
             public DirectorCard[] cards;
-            public float selectionWeight;
         }
 
         public Category[] categories = Array.Empty<Category>();
 
         public int AddCategory(string name, float selectionWeight)
         {
-            categories = categories.Append(new Category { name = name, cards = Array.Empty<DirectorCard>(), selectionWeight = selectionWeight }).ToArray();
+            categories = categories.Append(new Category { name = name, cards = Array.Empty<DirectorCard>() }).ToArray();
             return categories.Length - 1;
         }
 
@@ -150,7 +146,6 @@ namespace RoR2
         [Serializable]
         public class Category
         {
-            public string name;
             public PoolEntry[] alwaysIncluded;
         }
 
@@ -185,7 +180,7 @@ namespace RoR2
                 else dccs.AddCard(dccs.categories.Length - 1, new DirectorCard { selectionWeight = 1, spawnCard = GameSpawnCard(name) });
             }
             var pool = ScriptableObject.CreateInstance<DccsPool>();
-            pool.poolCategories = new[] { new DccsPool.Category { name = "Standard", alwaysIncluded = new[] { new DccsPool.PoolEntry { dccs = dccs } } } };
+            pool.poolCategories = new[] { new DccsPool.Category { alwaysIncluded = new[] { new DccsPool.PoolEntry { dccs = dccs } } } };
             return pool;
         }
 

@@ -77,7 +77,7 @@ namespace EntityStates
     /// <summary>Takes the body's stats when it enters.</summary>
     public class BaseState : EntityState
     {
-        public float damageStat, attackSpeedStat = 1, critStat, moveSpeedStat;
+        public float damageStat, attackSpeedStat = 1, critStat;
 
         public override void OnEnter()
         {
@@ -86,7 +86,6 @@ namespace EntityStates
             damageStat = characterBody.damage;
             attackSpeedStat = characterBody.attackSpeed;
             critStat = characterBody.crit;
-            moveSpeedStat = characterBody.moveSpeed;
         }
 
         public bool RollCrit() => characterBody && Util.CheckRoll(critStat, characterBody.master);

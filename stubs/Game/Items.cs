@@ -102,7 +102,6 @@ namespace RoR2
         public EquipmentIndex currentEquipmentIndex { get; private set; } = EquipmentIndex.None;
         public uint infusionBonus;
         public event Action onInventoryChanged;
-        public static event Action<Inventory, ItemIndex, int> onServerItemGiven;
 
         int Count(ItemIndex index) => index >= 0 && (int)index < itemStacks.Length ? itemStacks[(int)index] : 0;
 
@@ -116,7 +115,6 @@ namespace RoR2
             if (index < 0 || count <= 0) return;
             if (itemStacks.Length <= (int)index) Array.Resize(ref itemStacks, ItemCatalog.itemCount);
             itemStacks[(int)index] += count;
-            onServerItemGiven?.Invoke(this, index, count);
             ContagiousItemManager.Corrupt(this);
             onInventoryChanged?.Invoke();
         }
@@ -154,12 +152,11 @@ namespace RoR2
 
     public class PickupDef
     {
-        public string internalName, nameToken;
+        public string internalName;
         public PickupIndex pickupIndex;
         public ItemIndex itemIndex = ItemIndex.None;
         public EquipmentIndex equipmentIndex = EquipmentIndex.None;
         public ItemTier itemTier = ItemTier.NoTier;
-        public uint coinValue;
     }
 
     public struct UniquePickup
@@ -176,10 +173,10 @@ namespace RoR2
         {
             pickups.Clear();
             foreach (var item in ItemCatalog.allItemDefs)
-                Add(new PickupDef { internalName = "ItemIndex." + item.name, nameToken = item.nameToken, itemIndex = item.itemIndex, itemTier = item.tier });
+                Add(new PickupDef { internalName = "ItemIndex." + item.name, itemIndex = item.itemIndex, itemTier = item.tier });
             foreach (var equipment in EquipmentCatalog.equipmentDefs)
-                Add(new PickupDef { internalName = "EquipmentIndex." + equipment.name, nameToken = equipment.nameToken, equipmentIndex = equipment.equipmentIndex });
-            Add(new PickupDef { internalName = "LunarCoin.Coin0", nameToken = "PICKUP_LUNAR_COIN", coinValue = 1 });
+                Add(new PickupDef { internalName = "EquipmentIndex." + equipment.name, equipmentIndex = equipment.equipmentIndex });
+            Add(new PickupDef { internalName = "LunarCoin.Coin0" });
         }
 
         static void Add(PickupDef def)

@@ -81,11 +81,6 @@ namespace RoR2
         public bool DoNotPool;
     }
 
-    public static class EffectCatalog
-    {
-        internal static GameObject[] effects = Array.Empty<GameObject>();
-    }
-
     /// <summary>Spawns an effect prefab as a live object at the effect data's origin.</summary>
     public static class EffectManager
     {
@@ -123,13 +118,11 @@ namespace RoR2
     public class NetworkedBodyAttachment : NetworkBehaviour
     {
         public GameObject attachedBodyObject;
-        public CharacterBody attachedBody;
         public bool shouldParentToAttachedBody = true;
 
         public void AttachToGameObjectAndSpawn(GameObject newAttachedBodyObject, string attachedBodyChildName = null)
         {
             attachedBodyObject = newAttachedBodyObject;
-            attachedBody = newAttachedBodyObject.FindComponent<CharacterBody>();
             if (shouldParentToAttachedBody) transform.SetParent(newAttachedBodyObject.transform, true);
             NetworkServer.Spawn(gameObject);
         }
@@ -161,7 +154,6 @@ namespace RoR2
     {
         static readonly List<LocalUser> users = new List<LocalUser>();
         public static event Action<LocalUser> onUserSignIn, onUserSignOut;
-        public static event Action onLocalUsersUpdated;
 
         public static LocalUser GetFirstLocalUser() => users.FirstOrDefault();
 
@@ -171,7 +163,6 @@ namespace RoR2
             var user = new LocalUser { userProfile = userProfile };
             users.Add(user);
             onUserSignIn?.Invoke(user);
-            onLocalUsersUpdated?.Invoke();
             return user;
         }
 
@@ -179,7 +170,6 @@ namespace RoR2
         {
             if (!users.Remove(user)) return;
             onUserSignOut?.Invoke(user);
-            onLocalUsersUpdated?.Invoke();
         }
     }
 

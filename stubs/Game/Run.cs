@@ -58,7 +58,6 @@ namespace RoR2
     public partial class Run : NetworkBehaviour
     {
         public static Run instance { get; private set; }
-        public ulong seed;
         public Xoroshiro128Plus runRNG, treasureRng;
         public int stageClearCount;
         public float teamlessDamageCoefficient = 1f;
@@ -71,7 +70,6 @@ namespace RoR2
             if (instance) DestroyImmediate(instance.gameObject);
             if (Stage.instance) DestroyImmediate(Stage.instance.gameObject);
             instance = new GameObject("Run").AddComponent<T>();
-            instance.seed = seed;
             instance.runRNG = new Xoroshiro128Plus(seed);
             instance.treasureRng = new Xoroshiro128Plus(instance.runRNG.nextUlong);
             List<PickupIndex> Drops(ItemTier tier) => PickupCatalog.allPickups.Where(p => p.itemTier == tier && !ItemCatalog.GetItemDef(p.itemIndex).hidden).Select(p => p.pickupIndex).ToList();
@@ -95,7 +93,7 @@ namespace RoR2
             }
             SceneManager.activeSceneName = nextScene.cachedName;
             var stage = new GameObject("Stage " + nextScene.cachedName);
-            stage.AddComponent<Stage>().sceneDef = nextScene;
+            stage.AddComponent<Stage>();
             stage.AddComponent<ClassicStageInfo>();
             stage.AddComponent<DirectorCore>();
         }
@@ -104,15 +102,13 @@ namespace RoR2
     public class Stage : NetworkBehaviour
     {
         public static Stage instance { get; private set; }
-        public static event Action<Stage> onServerStageBegin, onStageStartGlobal;
-        public SceneDef sceneDef;
+        public static event Action<Stage> onServerStageBegin;
 
         protected void OnEnable() => instance = this;
         protected void OnDisable() { if (instance == this) instance = null; }
         protected void Start()
         {
             if (NetworkServer.active) onServerStageBegin?.Invoke(this);
-            onStageStartGlobal?.Invoke(this);
         }
     }
 

@@ -43,7 +43,7 @@ namespace RoR2.UI
 
     public class TooltipProvider : MonoBehaviour
     {
-        public string titleToken = "", bodyToken = "", overrideTitleText = "", overrideBodyText = "";
+        public string overrideTitleText = "", overrideBodyText = "";
         public Color titleColor = Color.white;
     }
 
@@ -101,8 +101,6 @@ namespace RoR2.UI
                     bool locked = !string.IsNullOrEmpty(unlockable) && !(MPEventSystem.currentProfile?.HasUnlockable(unlockable) ?? false);
                     image.sprite = locked ? lockedIcon : sprite;
                     button.disableGamepadClick = button.disablePointerClick = locked;
-                    tooltip.titleToken = title;
-                    tooltip.bodyToken = body;
                     tooltip.overrideTitleText = locked ? Language.GetString("UNIDENTIFIED") : "";
                     tooltip.titleColor = locked ? Color.gray : color;
                 }, (h, o) => (s, p, i, t, b, c, a, u, n, w, d) => h(o, s, p, i, t, b, c, a, u, n, w, d))(this, owner, icon, titleToken, bodyToken, tooltipColor, callback, unlockableName, viewableNode, isWIP, defIndex);
@@ -150,7 +148,7 @@ namespace RoR2.UI
         }, (h, o) => (s, d) => h(o, s, d))(this, deselectButtons);
     }
 
-    /// <summary>The HUD icon of a skill: its tooltip names the skill.</summary>
+    /// <summary>The HUD icon of a skill: it shows the skill's icon.</summary>
     public class SkillIcon : MonoBehaviour
     {
         public GenericSkill targetSkill;
@@ -162,8 +160,6 @@ namespace RoR2.UI
             if (!self.targetSkill) return;
             if (self.iconImage) self.iconImage.sprite = self.targetSkill.icon;
             if (!self.tooltipProvider) return;
-            self.tooltipProvider.titleToken = self.targetSkill.skillNameToken;
-            self.tooltipProvider.bodyToken = self.targetSkill.skillDescriptionToken;
             self.tooltipProvider.titleColor = Color.white;
         }, (h, o) => s => h(o, s))(this);
     }

@@ -267,21 +267,19 @@ namespace RoR2
 
     public partial class CharacterBody
     {
-        public event Action<GenericSkill> onSkillActivatedAuthority, onSkillActivatedServer;
+        public event Action<GenericSkill> onSkillActivatedAuthority;
         public SkillLocator skillLocator => gameObject.FindComponent<SkillLocator>();
         public InputBankTest inputBank => gameObject.FindComponent<InputBankTest>();
         public CharacterMotor characterMotor => gameObject.FindComponent<CharacterMotor>();
         public Rigidbody rigidbody => gameObject.FindComponent<Rigidbody>();
-        public float aimTimer { get; private set; }
-
-        public void SetAimTimer(float duration) => aimTimer = duration;
+        // Nothing in the stand-in aims by the timer.
+        public void SetAimTimer(float duration) { }
 
         /// <summary>A combat skill puts the body in combat; then the authority's and the server's listeners hear of it.</summary>
         public void OnSkillActivated(GenericSkill skill)
         {
             if (skill.isCombatSkill) outOfCombatStopwatch = 0;
             onSkillActivatedAuthority?.Invoke(skill);
-            onSkillActivatedServer?.Invoke(skill);
         }
 
         // R2API's cooldown arguments: every skill's scale is 1 + cooldownMultAdd plus its slot's own

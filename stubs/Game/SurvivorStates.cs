@@ -287,26 +287,17 @@ namespace RoR2
 
 namespace RoR2.UI
 {
-    /// <summary>The crosshairs asked for a body, each held until its request is disposed.</summary>
+    // The stand-in draws no crosshairs: a request only has to be disposable.
     public static class CrosshairUtils
     {
         public enum OverridePriority { Sprint, Skill }
-        static readonly List<OverrideRequest> requests = new List<OverrideRequest>();
 
         public class OverrideRequest : System.IDisposable
         {
-            public CharacterBody body;
-            public GameObject prefab;
-            public OverridePriority priority;
-            public void Dispose() => requests.Remove(this);
+            public void Dispose() { }
         }
 
-        public static OverrideRequest RequestOverrideForBody(CharacterBody body, GameObject crosshairPrefab, OverridePriority priority)
-        {
-            var request = new OverrideRequest { body = body, prefab = crosshairPrefab, priority = priority };
-            requests.Add(request);
-            return request;
-        }
+        public static OverrideRequest RequestOverrideForBody(CharacterBody body, GameObject crosshairPrefab, OverridePriority priority) => new OverrideRequest();
     }
 
     /// <summary>Marks the sniper targets in view with copies of its visualizer.</summary>
@@ -315,13 +306,11 @@ namespace RoR2.UI
         public GameObject visualizerPrefab;
     }
 
-    /// <summary>The reload bar: how far the reload is, whether the boost window is open, whether the attempt failed.</summary>
+    // The reload bar: the stand-in draws no UI, so what the reload tells it is not kept.
     public class ActiveReloadBarController : MonoBehaviour
     {
-        public float t;
-        public bool isWindowActive, wasFailure;
-        public void SetTValue(float value) => t = value;
-        public void SetIsWindowActive(bool active) => isWindowActive = active;
-        public void SetWasFailure(bool failure) => wasFailure = failure;
+        public void SetTValue(float value) { }
+        public void SetIsWindowActive(bool active) { }
+        public void SetWasFailure(bool failure) { }
     }
 }

@@ -4,11 +4,7 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public class TemporaryVisualEffect : MonoBehaviour
-    {
-        public float radius = 1;
-        public Transform parentTransform;
-    }
+    public class TemporaryVisualEffect : MonoBehaviour { }
 
     public partial class CharacterBody
     {
@@ -30,8 +26,6 @@ namespace RoR2
             var child = model && !string.IsNullOrEmpty(childLocatorOverride) ? model.GetComponent<ChildLocator>().FindChild(childLocatorOverride) : null;
             var parent = child ? child : transform;
             tempEffect = Instantiate(tempEffectPrefab, parent.position, Quaternion.identity).GetComponent<TemporaryVisualEffect>();
-            tempEffect.radius = effectRadius;
-            tempEffect.parentTransform = parent;
             tempEffect.transform.SetParent(parent, true);
         }
     }

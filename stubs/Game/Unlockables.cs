@@ -162,7 +162,6 @@ namespace RoR2.Achievements
             if (shouldTrack)
             {
                 serverAchievement = (BaseServerAchievement)Activator.CreateInstance(achievementDef.serverTrackerType);
-                serverAchievement.achievementDef = achievementDef;
                 serverAchievement.client = this;
                 serverAchievement.OnInstall();
                 return;
@@ -178,7 +177,6 @@ namespace RoR2.Achievements
     /// <summary>The server's side of an achievement: granting it grants the user's achievement.</summary>
     public class BaseServerAchievement
     {
-        public AchievementDef achievementDef;
         internal BaseAchievement client;
 
         public virtual void OnInstall() { }

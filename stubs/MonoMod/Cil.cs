@@ -21,14 +21,9 @@ namespace MonoMod.Cil
         internal static readonly List<object> References = new List<object>();
         internal readonly Dictionary<MemberReference, object> Imported = new Dictionary<MemberReference, object>();
 
-        public ILContext(MethodDefinition method)
-        {
-            Method = method;
-            IL = method.Body.GetILProcessor();
-        }
+        public ILContext(MethodDefinition method) => Method = method;
 
         public MethodDefinition Method { get; }
-        public ILProcessor IL { get; }
         public MethodBody Body => Method.Body;
         public ModuleDefinition Module => Method.Module;
         public Collection<Instruction> Instrs => Body.Instructions;

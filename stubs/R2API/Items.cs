@@ -13,8 +13,7 @@ namespace R2API
     public class ItemDisplayRuleDict
     {
         public readonly Dictionary<string, ItemDisplayRule[]> Dictionary = new Dictionary<string, ItemDisplayRule[]>();
-        public ItemDisplayRule[] DefaultRules { get; }
-        public ItemDisplayRuleDict(params ItemDisplayRule[] defaultRules) { DefaultRules = defaultRules ?? Array.Empty<ItemDisplayRule>(); }
+        public ItemDisplayRuleDict(params ItemDisplayRule[] defaultRules) { }
         public void Add(string bodyPrefabName, params ItemDisplayRule[] rules) => Dictionary[bodyPrefabName] = rules;
     }
 
@@ -31,13 +30,8 @@ namespace R2API
 
     public class CustomEquipment
     {
-        public CustomEquipment(EquipmentDef equipmentDef, ItemDisplayRuleDict itemDisplayRules)
-        {
-            EquipmentDef = equipmentDef;
-            ItemDisplayRules = itemDisplayRules;
-        }
+        public CustomEquipment(EquipmentDef equipmentDef, ItemDisplayRuleDict itemDisplayRules) => EquipmentDef = equipmentDef;
         public EquipmentDef EquipmentDef;
-        public ItemDisplayRuleDict ItemDisplayRules;
     }
 
     public static partial class ItemAPI
