@@ -31,7 +31,6 @@ namespace RoR2
         public float baseMoveSpeed = 7, levelMoveSpeed, baseAcceleration = 80, baseJumpPower = 15, levelJumpPower;
         public float baseDamage = 12, levelDamage = 2.4f, baseAttackSpeed = 1, levelAttackSpeed, baseCrit = 1, levelCrit;
         public float baseArmor, levelArmor, sprintingSpeedMultiplier = 1.45f;
-        public int baseJumpCount = 1;
         public Transform coreTransform, aimOriginTransform;
         public Texture portraitIcon;
         public BodyIndex bodyIndex = BodyIndex.None;

@@ -52,7 +52,6 @@ namespace RoR2
         }
 
         internal static GameObject BodyPrefab(string name) => LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/" + name);
-        internal static GameObject MasterPrefab(string name) => LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterMasters/" + name);
 
         static GameObject BuildBody(Info info)
         {

@@ -117,7 +117,6 @@ namespace RoR2
         public bool beginSkillCooldownOnSkillEnd => skillDef.beginSkillCooldownOnSkillEnd;
         public bool isCombatSkill => skillDef.isCombatSkill;
         public string skillNameToken => skillDef.skillNameToken;
-        public string skillDescriptionToken => skillDef.skillDescriptionToken;
         public Sprite icon => skillDef ? skillDef.icon : null;
         public SerializableEntityStateType activationState => skillDef.activationState;
         // The scaled and reduced interval, floored at half a second (or at the base, if that is shorter).

@@ -81,7 +81,6 @@ namespace R2API
             public float armorAdd, levelArmorAdd, armorMultAdd;
             public float cooldownMultAdd, cooldownReductionAdd, primaryCooldownMultAdd, secondaryCooldownMultAdd, utilityCooldownMultAdd, specialCooldownMultAdd;
             public float baseCurseAdd;
-            public int jumpCountAdd;
         }
 
         public delegate void StatHookEventHandler(CharacterBody sender, StatHookEventArgs args);

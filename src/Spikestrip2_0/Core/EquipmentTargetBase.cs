@@ -1,8 +1,8 @@
 /*
  * Targeting for equipment aimed at bodies. The behaviour sits on the body holding the equipment
  * (EquipmentBase.EquipmentBehaviour). A search looks along the equipment slot's aim ray with a
- * BullseyeSearch: within MaxDistance and MaxAngleFilter degrees of the aim, on the teams TargetType
- * picks, sorted by SortMode, leaving out the holder. Each target gets an indicator showing the prefab
+ * BullseyeSearch: within MaxDistance and MaxAngleFilter degrees of the aim, on the holder's enemy
+ * teams, sorted by SortMode, leaving out the holder. Each target gets an indicator showing the prefab
  * GetTargetIndicatorPrefab returns for it. The single-target behaviour keeps the best target every
  * update; the multi-target behaviour keeps every target found.
  */
@@ -15,11 +15,10 @@ namespace Spikestrip2_0.Core
 {
     public abstract class EquipmentTargetBase : MonoBehaviour
     {
+        // Every targeting equipment aims at enemies.
         public enum TargetOption
         {
-            Enemy,
-            Friendly,
-            Any
+            Enemy
         }
 
         public CharacterBody body;
@@ -51,25 +50,13 @@ namespace Spikestrip2_0.Core
         protected List<EquipmentSlot.UserTargetInfo> FindTargets()
         {
             Ray aimRay = GetComponent<EquipmentSlot>().GetAimRay();
-            TeamIndex team = body.teamComponent.teamIndex;
-            TeamMask teamMask = TeamMask.all;
-            if (TargetType == TargetOption.Enemy)
-            {
-                teamMask = TeamMask.GetEnemyTeams(team);
-            }
-            else if (TargetType == TargetOption.Friendly)
-            {
-                teamMask = TeamMask.none;
-                teamMask.AddTeam(team);
-            }
-
             BullseyeSearch search = new BullseyeSearch
             {
                 searchOrigin = aimRay.origin,
                 searchDirection = aimRay.direction,
                 maxDistanceFilter = MaxDistance,
                 maxAngleFilter = MaxAngleFilter,
-                teamMaskFilter = teamMask,
+                teamMaskFilter = TeamMask.GetEnemyTeams(body.teamComponent.teamIndex),
                 sortMode = SortMode,
                 filterByLoS = true
             };
