@@ -60,10 +60,8 @@ namespace RoR2
         public bool outOfCombat => outOfCombatStopwatch >= 5f;
         public bool outOfDanger => outOfDangerStopwatch >= 7f;
 
-        [NonSerialized] CharacterMaster masterCache;
-        public GameObject masterObject { get => masterCache ? masterCache.gameObject : null; set => masterCache = value ? value.FindComponent<CharacterMaster>() : null; }
-        public CharacterMaster master => masterCache;
-        public Inventory inventory => masterCache ? masterCache.inventory : gameObject.FindComponent<Inventory>();
+        public CharacterMaster master { get; internal set; }
+        public Inventory inventory => master ? master.inventory : gameObject.FindComponent<Inventory>();
         public HealthComponent healthComponent => gameObject.FindComponent<HealthComponent>();
         public TeamComponent teamComponent => gameObject.FindComponent<TeamComponent>();
         public TeamIndex teamIndex => teamComponent ? teamComponent.teamIndex : TeamIndex.None;

@@ -43,7 +43,7 @@ namespace RoR2
         {
             var bodyObject = UnityEngine.Object.Instantiate(bodyPrefab, position, rotation);
             body = bodyObject.GetComponent<CharacterBody>();
-            body.masterObject = gameObject;
+            body.master = this;
             if (body.teamComponent) body.teamComponent.teamIndex = teamIndex;
             NetworkServer.Spawn(bodyObject);
             body.OnInventoryChanged();
