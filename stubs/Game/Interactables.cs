@@ -225,12 +225,6 @@ namespace EntityStates.LunarGolem
     }
 }
 
-// The plug-in imports this namespace without using any of its types.
-namespace EntityStates.MajorConstruct
-{
-    internal class Marker { }
-}
-
 namespace HG
 {
     public static class StringBuilderPool

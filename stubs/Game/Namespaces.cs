@@ -1,8 +1,7 @@
-// Stand-in for game namespaces that the plug-in imports: their first types, which later parts of
-// the stand-in fill in.
+// Stand-in for game namespaces that the plug-in imports but none of whose types it uses.
 namespace RoR2.Networking
 {
-    public static partial class NetworkManagerSystem { }
+    internal static class NamespaceAnchor { }
 }
 
 namespace RoR2.Items
@@ -21,6 +20,11 @@ namespace RoR2.ConVar
 }
 
 namespace EntityStates.Chef
+{
+    internal static class NamespaceAnchor { }
+}
+
+namespace EntityStates.MajorConstruct
 {
     internal static class NamespaceAnchor { }
 }

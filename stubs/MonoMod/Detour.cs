@@ -1,10 +1,6 @@
-// Stand-in for the MonoMod and MonoMod.RuntimeDetour namespaces, which the plug-in imports but
-// whose members it does not call.
-namespace MonoMod
-{
-}
-
+// Stand-in for the MonoMod.RuntimeDetour namespace, which the plug-in imports but whose members it
+// does not call (the MonoMod namespace it also imports exists through MonoMod.Cil).
 namespace MonoMod.RuntimeDetour
 {
-    public class Hook { }
+    internal static class NamespaceAnchor { }
 }

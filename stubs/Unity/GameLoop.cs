@@ -28,7 +28,6 @@ namespace UnityEngine
         static readonly HashSet<Component> awoken = new HashSet<Component>();
         static readonly HashSet<Component> started = new HashSet<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly Dictionary<Coroutine, double> resumeAt = new Dictionary<Coroutine, double>();
         static readonly List<Pending> destroys = new List<Pending>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
@@ -47,9 +46,8 @@ namespace UnityEngine
             foreach (var c in Usable())
                 if (started.Add(c)) CallMessage(c, "Start");
             foreach (var c in Usable()) CallMessage(c, "FixedUpdate");
-            ResumeCoroutines(true);
             foreach (var c in Usable()) CallMessage(c, "Update");
-            ResumeCoroutines(false);
+            ResumeCoroutines();
             foreach (var c in Usable()) CallMessage(c, "LateUpdate");
             FlushDestroys();
             live.RemoveAll(c => c.isDestroyed);
@@ -195,15 +193,12 @@ namespace UnityEngine
                 }
                 switch (top.Current)
                 {
-                    case CustomYieldInstruction wait:
-                        co.waitingOn = wait;
-                        return;
                     case IEnumerator nested:
                         co.stack.Push(nested);
                         continue;
                     case WaitForSeconds wait:
                         co.waitingOn = wait;
-                        resumeAt[co] = Time.now + wait.seconds;
+                        co.resumeAt = Time.now + wait.seconds;
                         return;
                     default:
                         co.waitingOn = top.Current;
@@ -213,7 +208,7 @@ namespace UnityEngine
             co.done = true;
         }
 
-        static void ResumeCoroutines(bool fixedPhase)
+        static void ResumeCoroutines()
         {
             foreach (var co in coroutines.ToArray())
             {
@@ -224,11 +219,9 @@ namespace UnityEngine
                 }
                 bool ready = co.waitingOn switch
                 {
-                    WaitForFixedUpdate _ => fixedPhase,
-                    WaitForSeconds _ => !fixedPhase && resumeAt[co] <= Time.now + 1e-6,
-                    Coroutine other => !fixedPhase && other.done,
-                    CustomYieldInstruction wait => !fixedPhase && !wait.keepWaiting,
-                    _ => !fixedPhase,
+                    WaitForSeconds _ => co.resumeAt <= Time.now + 1e-6,
+                    Coroutine other => other.done,
+                    _ => true,
                 };
                 if (ready) Advance(co);
             }
