@@ -24,7 +24,6 @@ namespace RoR2
         }
 
         public static event Action<CharacterBody> onBodyStartGlobal, onBodyDestroyGlobal;
-        static readonly List<CharacterBody> instances = new List<CharacterBody>();
 
         public string baseNameToken = "", subtitleNameToken = "";
         public float baseMaxHealth = 100, levelMaxHealth = 30, baseRegen = 1, levelRegen = 0.2f, baseMaxShield, levelMaxShield;
@@ -76,9 +75,6 @@ namespace RoR2
         {
             global::On.RoR2.CharacterBody.awake.Chain<global::On.RoR2.CharacterBody.orig_Awake>(self => { }, (h, o) => s => h(o, s))(this);
         }
-
-        protected void OnEnable() => instances.Add(this);
-        protected void OnDisable() => instances.Remove(this);
 
         protected void Start()
         {
@@ -165,12 +161,11 @@ namespace RoR2
         public void MarkAllStatsDirty() => statsDirty = true;
 
         // Stats
-        static readonly MonoMod.Cil.ILHookedMethod<Action<CharacterBody>> recalculateStatsBody =
+        internal static readonly MonoMod.Cil.ILHookedMethod<Action<CharacterBody>> RecalculateStatsIL =
             new MonoMod.Cil.ILHookedMethod<Action<CharacterBody>>(typeof(CharacterBody).GetMethod(nameof(RecalculateStatsBody), System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
-        internal static MonoMod.Cil.ILHookedMethod<Action<CharacterBody>> RecalculateStatsIL => recalculateStatsBody;
 
         public void RecalculateStats() => global::On.RoR2.CharacterBody.recalculateStats.Chain<global::On.RoR2.CharacterBody.orig_RecalculateStats>(
-            self => recalculateStatsBody.Invoke(self), (h, o) => s => h(o, s))(this);
+            self => RecalculateStatsIL.Invoke(self), (h, o) => s => h(o, s))(this);
 
         /// <summary>Each stat is (base + level term + R2API's additions) times (1 + R2API's multiplier), as R2API documents them.</summary>
         void RecalculateStatsBody()
@@ -186,7 +181,7 @@ namespace RoR2
             // The blue affix turns half of max health into shield.
             float blueShare = HasBuff(RoR2Content.Buffs.AffixBlue) ? maxHealth * 0.5f : 0f;
             maxHealth -= blueShare;
-            maxShield = maxShield + blueShare;
+            maxShield += blueShare;
             regen = (baseRegen + levelRegen * levels + args.baseRegenAdd + args.levelRegenAdd * levels) * (1 + args.regenMultAdd);
             // Each stack of the regenerative buff heals 10% of max health a second.
             regen += maxHealth * 0.1f * GetBuffCount(RoR2Content.Buffs.CrocoRegen);

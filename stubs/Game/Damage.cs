@@ -328,7 +328,6 @@ namespace RoR2
             var attackerBody = attackerObject.FindComponent<CharacterBody>();
             float tickDamage = (attackerBody ? attackerBody.damage : 0) * def.damageCoefficient * damageMultiplier;
             if (totalDamage.HasValue && def.interval > 0) duration = totalDamage.Value / (tickDamage / def.interval);
-            var stack = new DotStack { dotIndex = dotIndex, dotDef = def, attackerObject = attackerObject, timer = duration, totalDuration = duration, damage = tickDamage };
             if (maxStacksFromAttacker.HasValue)
             {
                 var own = dotStackList.Where(s => s.dotIndex == dotIndex && s.attackerObject == attackerObject).OrderBy(s => s.timer).ToList();
@@ -339,6 +338,7 @@ namespace RoR2
                     return;
                 }
             }
+            var stack = new DotStack { dotIndex = dotIndex, dotDef = def, attackerObject = attackerObject, timer = duration, totalDuration = duration, damage = tickDamage };
             dotStackList.Add(stack);
             if (def.associatedBuff && victimBody) victimBody.AddBuff(def.associatedBuff);
             OnDotStackAddedServer(stack);

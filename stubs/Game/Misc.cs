@@ -175,12 +175,9 @@ namespace RoR2
 
     public partial class NetworkUser : NetworkBehaviour
     {
-        static readonly List<NetworkUser> instances = new List<NetworkUser>();
         public LocalUser localUser;
         public GameObject masterObject;
         public CharacterMaster master => masterObject ? masterObject.FindComponent<CharacterMaster>() : null;
-        protected void OnEnable() => instances.Add(this);
-        protected void OnDisable() => instances.Remove(this);
     }
 
     public partial class EquipmentDef : ScriptableObject

@@ -19,18 +19,9 @@ namespace UnityEngine
         public static void LogException(Exception exception) => Console.WriteLine("[Error  : Unity Log] " + exception);
     }
 
-    public class Texture : Object
-    {
-    }
-    public class Texture2D : Texture
-    {
-        public Texture2D() { }
-    }
-
-    public class Sprite : Object
-    {
-    }
-
+    public class Texture : Object { }
+    public class Texture2D : Texture { }
+    public class Sprite : Object { }
     public class Mesh : Object { }
 
     public sealed class Shader : Object
@@ -100,8 +91,8 @@ namespace UnityEngine
             var id = Canonical(key);
             if (assets.TryGetValue((id, canonical), out var existing)) return existing;
             Object asset;
-            if (builders.TryGetValue(id, out var build) && canonical.IsInstanceOfType(asset = build())) { }
-            else asset = Blank(canonical == typeof(Shader) ? key : NameOf(key), canonical); // a shader's name is its whole path
+            if (!builders.TryGetValue(id, out var build) || !canonical.IsInstanceOfType(asset = build()))
+                asset = Blank(canonical == typeof(Shader) ? key : NameOf(key), canonical); // a shader's name is its whole path
             if (asset is GameObject go && counts.TryGetValue(id, out var table)) go.placeholderCounts = table;
             return assets[(id, canonical)] = asset;
         }
@@ -207,8 +198,9 @@ namespace UnityEngine
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             var type = target.GetType();
             var field = type.GetField(member, flags);
+            var property = field == null ? type.GetProperty(member, flags) : null;
             if (field != null) field.SetValue(target, Convert(value, field.FieldType));
-            else type.GetProperty(member, flags).SetValue(target, Convert(value, type.GetProperty(member, flags).PropertyType));
+            else property.SetValue(target, Convert(value, property.PropertyType));
         }
 
         object Convert(JsonElement value, Type type)
