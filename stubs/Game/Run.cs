@@ -124,6 +124,7 @@ namespace RoR2
             "ancientloft", "arena", "artifactworld", "blackbeach", "blackbeach2", "dampcavesimple", "foggyswamp", "frozenwall",
             "goldshores", "golemplains", "golemplains2", "goolake", "moon2", "rootjungle", "shipgraveyard", "skymeadow",
             "snowyforest", "sulfurpools", "voidstage", "wispgraveyard", "itancientloft", "itgoolake", "itskymeadow",
+            "drybasin", "FBLScene", "forgottenhaven",
         }.Select(name =>
         {
             var def = ScriptableObject.CreateInstance<SceneDef>();

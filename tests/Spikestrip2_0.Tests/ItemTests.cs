@@ -13,8 +13,6 @@ namespace Spikestrip2_0.Tests
     [Collection("Game")]
     public class ItemTests : GameTest
     {
-        static ItemDef Def<T>() where T : ItemBase<T> => ItemBase<T>.instance.ItemDef;
-
         [Fact]
         public void BlessingRaisesEveryStatPerCopyAndHasNoLogbookEntry()
         {

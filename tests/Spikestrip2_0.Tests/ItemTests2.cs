@@ -17,8 +17,6 @@ namespace Spikestrip2_0.Tests
     [Collection("Game")]
     public class ItemTests2 : GameTest
     {
-        static ItemDef Def<T>() where T : ItemBase<T> => ItemBase<T>.instance.ItemDef;
-
         CharacterBody Target(string bodyName, Vector3 position)
         {
             var body = Spawn(bodyName, TeamIndex.Monster, position);

@@ -14,8 +14,6 @@ namespace Spikestrip2_0.Tests
     [Collection("Game")]
     public class ItemTests3 : GameTest
     {
-        static ItemDef Def<T>() where T : ItemBase<T> => ItemBase<T>.instance.ItemDef;
-
         CharacterBody Target(string bodyName, TeamIndex team, Vector3 position)
         {
             var body = Spawn(bodyName, team, position);

@@ -14,6 +14,8 @@ namespace Spikestrip2_0.Tests
     {
         readonly List<GameObject> spawned = new List<GameObject>();
 
+        protected static ItemDef Def<T>() where T : Spikestrip2_0.Core.ItemBase<T> => Spikestrip2_0.Core.ItemBase<T>.instance.ItemDef;
+
         protected CharacterBody Spawn(string bodyName, TeamIndex team, Vector3 position = default, string masterName = "CommandoMonsterMaster")
         {
             var master = Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterMasters/" + masterName)).GetComponent<CharacterMaster>();
