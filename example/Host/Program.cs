@@ -29,6 +29,9 @@ namespace Host
         {
             Paths.ConfigPath = configFolder;
             var loader = AssemblyLoadContext.GetLoadContext(typeof(Program).Assembly);
+            // The default context hands back the plug-in beside this program for any path, so another folder gets a context of its own.
+            if (loader == AssemblyLoadContext.Default && Path.TrimEndingDirectorySeparator(pluginFolder) != Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory))
+                loader = new AssemblyLoadContext(pluginFolder);
             var plugin = loader.LoadFromAssemblyPath(Path.Combine(pluginFolder, "Spikestrip2_0.dll"));
             Chainloader.Start(typeof(R2API.R2APIPlugin).Assembly.GetTypes().Concat(plugin.GetTypes()));
             ContentManager.LoadContent();

@@ -194,7 +194,13 @@ namespace BepInEx.Configuration
         public Type SettingType { get; }
         public object DefaultValue { get; }
         public abstract object BoxedValue { get; set; }
-        public void SetSerializedValue(string value) => BoxedValue = TypeDescriptor.GetConverter(SettingType).ConvertFromInvariantString(value.Trim());
+        /// <summary>A value that can't be converted is logged and ignored, so the setting keeps its current value.</summary>
+        public void SetSerializedValue(string value)
+        {
+            try { BoxedValue = TypeDescriptor.GetConverter(SettingType).ConvertFromInvariantString(value.Trim()); }
+            catch (Exception e) { log.LogWarning($"Config value of setting \"{Definition}\" could not be parsed and will be ignored. Reason: {e.Message}; Value: {value}"); }
+        }
+        static readonly ManualLogSource log = new ManualLogSource("BepInEx");
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase

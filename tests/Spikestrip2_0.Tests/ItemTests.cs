@@ -116,17 +116,20 @@ namespace Spikestrip2_0.Tests
         public void ConfigBindsOneEntryPerPieceAndSkipsDisabledPiecesAndTheirDependants()
         {
             var config = GameFixture.TempFolder("config");
-            File.WriteAllText(Path.Combine(config, Main.PluginGUID + ".cfg"), "[Items]\nAbyssal Cartridge = false\n");
+            File.WriteAllText(Path.Combine(config, Main.PluginGUID + ".cfg"), "[Items]\nAbyssal Cartridge = false\nBox of Agony = nope\n");
 
             var output = new IsolatedGame().RunHost(IsolatedGame.PluginFolderWithout(), config);
 
             Assert.Contains("ITEM_ARMORWOOL (Wool), Tier1", output);
             Assert.DoesNotContain("Abyssal Cartridge", output);
             Assert.DoesNotContain("Blessing", output);
+            Assert.Contains("Config value of setting \"Items.Box of Agony\" could not be parsed", output);
+            Assert.Contains("ITEM_PAINBOX (Box of Agony), Lunar", output);
             var written = File.ReadAllText(Path.Combine(config, Main.PluginGUID + ".cfg"));
             Assert.Contains("Abyssal Cartridge = false", written);
             Assert.Contains("Wool = true", written);
             Assert.Contains("Bloody Surgical Mask = true", written);
+            Assert.Contains("Box of Agony = true", written);
         }
     }
 }
