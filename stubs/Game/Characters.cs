@@ -23,7 +23,6 @@ namespace RoR2
         internal static readonly Info[] bodies =
         {
             new Info { name = "CommandoBody", token = "COMMANDO_BODY_NAME", health = 110, levelHealth = 33, damage = 12, levelDamage = 2.4f, player = true },
-            new Info { name = "HuntressBody", token = "HUNTRESS_BODY_NAME", health = 90, levelHealth = 27, damage = 12, levelDamage = 2.4f, speed = 7, player = true },
             new Info { name = "MageBody", token = "MAGE_BODY_NAME", health = 110, levelHealth = 33, damage = 12, levelDamage = 2.4f, player = true },
             new Info { name = "LoaderBody", token = "LOADER_BODY_NAME", health = 160, levelHealth = 48, damage = 12, levelDamage = 2.4f, armor = 20, player = true },
             new Info { name = "CrocoBody", token = "CROCO_BODY_NAME", health = 160, levelHealth = 48, damage = 15, levelDamage = 3, armor = 20, player = true },

@@ -73,7 +73,7 @@ namespace RoR2.ExpansionManagement
 
     public class ExpansionDef : UnityEngine.ScriptableObject
     {
-        public string nameToken, descriptionToken;
+        public string nameToken;
         public EntitlementManagement.EntitlementDef requiredEntitlement;
         [NonSerialized] public RuleChoiceDef enabledChoice;
     }

@@ -187,7 +187,6 @@ namespace RoR2
         public GameObject pickupModelPrefab;
         public float cooldown = 45;
         public bool canBeRandomlyTriggered = true;
-        public ColorCatalog.ColorIndex colorIndex;
         public ExpansionManagement.ExpansionDef requiredExpansion;
         [NonSerialized] public EquipmentIndex equipmentIndex = EquipmentIndex.None;
     }
@@ -205,11 +204,6 @@ namespace RoR2
 
         public static EquipmentDef GetEquipmentDef(EquipmentIndex index) => index >= 0 && (int)index < defs.Length ? defs[(int)index] : null;
         public static EquipmentIndex FindEquipmentIndex(string name) => defs.FirstOrDefault(d => d.name == name)?.equipmentIndex ?? EquipmentIndex.None;
-    }
-
-    public static class ColorCatalog
-    {
-        public enum ColorIndex { None, Equipment }
     }
 
     public partial class UnlockableDef : ScriptableObject

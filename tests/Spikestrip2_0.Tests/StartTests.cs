@@ -22,6 +22,24 @@ namespace Spikestrip2_0.Tests
         }
 
         [Fact]
+        public void EveryPieceIsRegisteredOnceWithItsTokensAndLoreOnlyWhereItHasOne()
+        {
+            Assert.Equal("Wool", Language.GetString("ITEM_ARMORWOOL_NAME"));
+            Assert.Equal(GarviRio.Wool.instance.ItemLore, Language.GetString("ITEM_ARMORWOOL_LORE"));
+            Assert.Equal("Arsonist's Satchel", Language.GetString("ITEM_ARSON_NAME"));
+            Assert.Equal("ITEM_ARSON_LORE", Language.GetString("ITEM_ARSON_LORE"));
+
+            var pack = RoR2.ContentManagement.ContentManager.allLoadedContentPacks.Single(p => p.identifier == "R2API");
+            var defs = typeof(Main).Assembly.GetTypes().Where(t => typeof(ContentBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                .Select(t => t.GetProperty("instance", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)!.GetValue(null))
+                .Select(piece => piece.GetType().GetField("ItemDef")?.GetValue(piece) ?? piece.GetType().GetField("EquipmentDef")?.GetValue(piece))
+                .Where(def => def != null).ToList();
+            Assert.Equal(20, defs.Count);
+            foreach (var def in defs)
+                Assert.Single(pack.itemDefs.Cast<object>().Concat(pack.equipmentDefs), def);
+        }
+
+        [Fact]
         public void AMissingHardDependencyStopsTheLoad()
         {
             var game = new IsolatedGame();

@@ -1,5 +1,5 @@
 using EntityStates;
-using DralaTo;
+using DralaTo.BaseStates;
 using R2API;
 using RoR2;
 using RoR2.Audio;

@@ -16,6 +16,7 @@ using EntityStates.MajorConstruct;
 using RoR2.Orbs;
 using System.Linq;
 using Spikestrip2_0.Core;
+using Spikestrip2_0.Modules;
 using System.Runtime.CompilerServices;
 using RoR2.Navigation;
 

@@ -71,7 +71,6 @@ namespace Spikestrip2_0.Core
             EquipmentDef.pickupModelPrefab = EquipmentPickupModel;
             EquipmentDef.cooldown = Cooldown;
             EquipmentDef.canBeRandomlyTriggered = CanBeRandomlyTriggered;
-            EquipmentDef.colorIndex = ColorCatalog.ColorIndex.Equipment;
             EquipmentDef.requiredExpansion = RequiredExpansionHolder;
 
             ItemAPI.Add(new CustomEquipment(EquipmentDef, idrs));

@@ -61,7 +61,6 @@ namespace Spikestrip2_0.Core
                 filterByLoS = true
             };
             search.RefreshCandidates();
-            search.FilterOutGameObject(gameObject);
             return search.GetResults().Select(hurtBox => new EquipmentSlot.UserTargetInfo(hurtBox)).ToList();
         }
 

@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using R2API;
 using RoR2.ExpansionManagement;
 using UnityEngine;
@@ -31,16 +30,14 @@ namespace Spikestrip2_0.Core
             ExpansionDef = ScriptableObject.CreateInstance<ExpansionDef>();
             ExpansionDef.name = Main.PluginName;
             ExpansionDef.nameToken = "SPIKESTRIP_EXPANSION_NAME";
-            ExpansionDef.descriptionToken = "SPIKESTRIP_EXPANSION_DESCRIPTION";
             LanguageAPI.Add(ExpansionDef.nameToken, Main.PluginName);
-            LanguageAPI.Add(ExpansionDef.descriptionToken, "Adds the content of " + Main.PluginName + " to the game.");
             ContentAddition.AddExpansionDef(ExpansionDef);
 
             BuffBehaviours.Init();
             TalneLin.Core.SyneRelPlugin.Init();
 
             // Pieces are created in a fixed order, by full type name.
-            var pieces = LoadableTypes()
+            var pieces = typeof(SpikestripContent).Assembly.GetTypes()
                 .Where(t => typeof(ContentBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
                 .OrderBy(t => t.FullName, StringComparer.Ordinal)
                 .Select(t => (ContentBase)Activator.CreateInstance(t, true))
@@ -66,18 +63,5 @@ namespace Spikestrip2_0.Core
         }
 
         private static string ConfigKey(string name) => string.Concat(name.Where(c => Array.IndexOf(invalidKeyCharacters, c) < 0)).Trim();
-
-        // Types whose dependencies cannot be loaded are left out.
-        private static IEnumerable<Type> LoadableTypes()
-        {
-            try
-            {
-                return typeof(SpikestripContent).Assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                return e.Types.Where(t => t != null);
-            }
-        }
     }
 }

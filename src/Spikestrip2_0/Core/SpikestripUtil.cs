@@ -70,8 +70,11 @@ namespace Spikestrip2_0.Core
             }).ToArray();
 
         /// <summary>Ties the prefab to the plug-in's expansion.</summary>
-        public static void RequireExpansion(GameObject prefab) =>
-            (prefab.GetComponent<ExpansionRequirementComponent>() ?? prefab.AddComponent<ExpansionRequirementComponent>()).requiredExpansion = SpikestripContent.ExpansionDef;
+        public static void RequireExpansion(GameObject prefab)
+        {
+            if (!prefab.TryGetComponent(out ExpansionRequirementComponent requirement)) requirement = prefab.AddComponent<ExpansionRequirementComponent>();
+            requirement.requiredExpansion = SpikestripContent.ExpansionDef;
+        }
 
         public static GameObject EmptyPrefab(string name, bool registerNetwork = true)
         {
