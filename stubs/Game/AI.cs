@@ -1,6 +1,7 @@
 // Stand-in for the game's monster AI: BaseAI on a master (its current enemy, the nearest live enemy
 // bullseye, and its leader) and the master's AISkillDrivers, tried in order every AI tick; the first
-// whose conditions hold drives the body's inputs (move, aim, sprint, its skill's button).
+// whose conditions hold drives the body's inputs (move, aim, sprint, its skill's button). When none
+// holds for the current enemy, the nearest enemy is taken instead.
 using System.Linq;
 using UnityEngine;
 
@@ -38,6 +39,12 @@ namespace RoR2.CharacterAI
             {
                 if (selectedSkillDriver && selectedSkillDriver.resetCurrentEnemyOnNextDriverSelection) currentEnemy.Reset();
                 selectedSkillDriver = skillDrivers.FirstOrDefault(d => d && d.enabled && CanSelect(body, d));
+                // With no driver for the current enemy, the nearest enemy is looked for again.
+                if (!selectedSkillDriver)
+                {
+                    currentEnemy.gameObject = FindEnemy(body);
+                    selectedSkillDriver = skillDrivers.FirstOrDefault(d => d && d.enabled && CanSelect(body, d));
+                }
                 driverTimer = selectedSkillDriver ? selectedSkillDriver.driverUpdateTimerOverride : 0;
             }
             Drive(body, selectedSkillDriver);

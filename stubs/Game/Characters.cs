@@ -24,7 +24,7 @@ namespace RoR2
         {
             new Info { name = "CommandoBody", token = "COMMANDO_BODY_NAME", health = 110, levelHealth = 33, damage = 12, levelDamage = 2.4f, player = true },
             new Info { name = "MageBody", token = "MAGE_BODY_NAME", health = 110, levelHealth = 33, damage = 12, levelDamage = 2.4f, player = true },
-            new Info { name = "LoaderBody", token = "LOADER_BODY_NAME", health = 160, levelHealth = 48, damage = 12, levelDamage = 2.4f, armor = 20, player = true },
+            new Info { name = "LoaderBody", token = "LOADER_BODY_NAME", health = 160, levelHealth = 48, damage = 12, levelDamage = 2.4f, armor = 20, player = true, modelChildren = new[] { "MuzzleLeft" } },
             new Info { name = "CrocoBody", token = "CROCO_BODY_NAME", health = 160, levelHealth = 48, damage = 15, levelDamage = 3, armor = 20, player = true },
             new Info { name = "RailgunnerBody", token = "RAILGUNNER_BODY_NAME", health = 110, levelHealth = 33, damage = 12, levelDamage = 2.4f, player = true },
             new Info { name = "LemurianBody", token = "LEMURIAN_BODY_NAME", health = 80, levelHealth = 24, damage = 11, levelDamage = 2.2f, speed = 6, regen = 0, modelChildren = new[] { "LemurianMesh" } },

@@ -370,7 +370,8 @@ namespace RoR2
             foreach (var stack in dotStackList.ToArray())
             {
                 stack.timer -= dt;
-                if (stack.timer > 0) continue;
+                // A stack ends on the step nearest its duration, so float steps add no tick: duration / interval ticks.
+                if (stack.timer > dt / 2) continue;
                 dotStackList.Remove(stack);
                 if (stack.dotDef.associatedBuff && victimBody) victimBody.RemoveBuff(stack.dotDef.associatedBuff);
             }

@@ -37,7 +37,7 @@ namespace RoR2
         {
             var body = GetComponent<CharacterBody>();
             if (!NetworkServer.active || !body || !body.healthComponent.alive || (timer -= Time.fixedDeltaTime) > 0) return;
-            timer = damageInterval;
+            timer += damageInterval;
             new OverlapAttack
             {
                 attacker = gameObject, inflictor = gameObject, teamIndex = body.teamIndex, damage = body.damage * damagePerSecondCoefficient * damageInterval,

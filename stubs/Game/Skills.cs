@@ -251,16 +251,34 @@ namespace RoR2
     {
         public float mass = 100;
         public Vector3 velocity, moveDirection;
+        // Where a body with no placed collider under it stood before it left the ground.
+        float? takeOffHeight;
 
         public void ApplyForce(Vector3 force, bool alwaysApply = false, bool disableAirControlUntilCollision = false) => velocity += force / mass;
         // Standing on a placed world collider: one within a tenth of a metre below the feet.
         public bool isGrounded => Physics.Raycast(transform.position + Vector3.up * 0.5f, Vector3.down, out _, 0.6f, LayerIndex.world.mask);
 
+        /// <summary>Moves the body; off the ground it falls under gravity until it lands on the ground it stood on.</summary>
         protected void FixedUpdate()
         {
             var body = gameObject.FindComponent<CharacterBody>();
-            transform.position += (velocity + moveDirection * (body ? body.moveSpeed : 0)) * Time.fixedDeltaTime;
-            velocity = Vector3.MoveTowards(velocity, Vector3.zero, (body ? body.acceleration : 0) * Time.fixedDeltaTime);
+            float dt = Time.fixedDeltaTime;
+            // The ground: a placed world collider under the feet, else the height the body stands or took off at.
+            float ground = Physics.Raycast(transform.position + Vector3.up * 0.5f, Vector3.down, out var hit, 1000, LayerIndex.world.mask) ? hit.point.y : takeOffHeight ?? transform.position.y;
+            if (transform.position.y > ground || velocity.y > 0)
+            {
+                takeOffHeight ??= ground;
+                velocity += Physics.gravity * dt;
+            }
+            transform.position += (velocity + moveDirection * (body ? body.moveSpeed : 0)) * dt;
+            if (transform.position.y <= ground && velocity.y <= 0)
+            {
+                transform.position = new Vector3(transform.position.x, ground, transform.position.z);
+                velocity.y = 0;
+                takeOffHeight = null;
+            }
+            var horizontal = Vector3.MoveTowards(new Vector3(velocity.x, 0, velocity.z), Vector3.zero, (body ? body.acceleration : 0) * dt);
+            velocity = new Vector3(horizontal.x, velocity.y, horizontal.z);
         }
     }
 

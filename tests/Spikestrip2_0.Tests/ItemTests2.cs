@@ -145,13 +145,14 @@ namespace Spikestrip2_0.Tests
 
             Strike(enemy, holder, 12 * 3.99f);
             Assert.Null(DotController.FindDotController(enemy.gameObject));
+            float before = enemy.healthComponent.health;
             Strike(enemy, holder, 12 * 4);
             var stack = DotController.FindDotController(enemy.gameObject).dotStackList.Single();
             Assert.Equal(DotProcs.bloodOrangeDotIndex, stack.dotIndex);
             Assert.Equal(3, stack.totalDuration, 3);
-            float before = enemy.healthComponent.health;
             GameLoop.Run(4);
-            Assert.Equal(12 * 6 * 2, before - enemy.healthComponent.health, 3);
+            // The hit, then 12 critical ticks of 0.5 × 12 from the first: 600% doubled.
+            Assert.Equal(12 * 4 + 12 * 6 * 2, before - enemy.healthComponent.health, 3);
         }
 
         class Windup : EntityState
