@@ -70,10 +70,29 @@ namespace Spikestrip2_0.Tests
             Assert.NotSame(first, Assert.IsType<ReloadingAgressive>(reload.state));
             GameLoop.Run(0.1f);
             Assert.Equal(1, secondary.stock);
+            // Untimed, the reload ends with both stocks gone: fire stays empty and the secondary cools down for its 8 s.
+            GameLoop.Run(1f);
+            Press(ref input.skill1);
+            Assert.Equal(16, hits.Count);
+            Assert.Equal(0, secondary.stock);
+            GameLoop.Run(secondary.cooldownRemaining - 0.1f);
+            Assert.Equal(0, secondary.stock);
+            GameLoop.Run(0.2f);
+            Assert.Equal(1, secondary.stock);
+
+            // Scoped again, a reload pressed outside its window empties both stocks.
+            input.skill2.PushState(false);
+            GameLoop.Run(0.5f);
+            input.skill2.PushState(true);
+            GameLoop.Tick();
+            input.skill2.PushState(true);
+            GameLoop.Run(0.2f);
+            Press(ref input.skill1);
+            GameLoop.Run(0.1f);
             Press(ref input.skill1);
             GameLoop.Run(0.5f);
             StopRecording();
-            Assert.Equal(16, hits.Count);
+            Assert.Equal(24, hits.Count);
             Assert.Equal(0, gunner.skillLocator.primary.stock);
             Assert.Equal(0, secondary.stock);
 
