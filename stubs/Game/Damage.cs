@@ -212,7 +212,7 @@ namespace RoR2
         public void OnHitEnemy(DamageInfo damageInfo, GameObject victim) => global::On.RoR2.GlobalEventManager.onHitEnemy.Chain<global::On.RoR2.GlobalEventManager.orig_OnHitEnemy>(
             (self, info, v) => self.OnHitEnemyBody(info, v), (h, o) => (s, i, v) => h(o, s, i, v))(this, damageInfo, victim);
 
-        /// <summary>The attacker's bleed chance, scaled by the proc coefficient, inflicts a bleed.</summary>
+        /// <summary>The attacker's bleed chance, scaled by the proc coefficient, inflicts a bleed; the poison and blight flags inflict their DoTs.</summary>
         void OnHitEnemyBody(DamageInfo damageInfo, GameObject victim)
         {
             if (damageInfo.procCoefficient <= 0 || damageInfo.rejected || !damageInfo.attacker || !victim) return;
@@ -224,6 +224,8 @@ namespace RoR2
                 info.procChainMask.AddProc(ProcType.BleedOnHit);
                 DotController.InflictDot(ref info);
             }
+            if (damageInfo.damageType.HasFlag(DamageType.PoisonOnHit)) DotController.InflictDot(victim, damageInfo.attacker, DotController.DotIndex.Poison, 10f * damageInfo.procCoefficient);
+            if (damageInfo.damageType.HasFlag(DamageType.BlightOnHit)) DotController.InflictDot(victim, damageInfo.attacker, DotController.DotIndex.Blight, 5f * damageInfo.procCoefficient);
         }
 
         public void OnHitAll(DamageInfo damageInfo, GameObject hitObject) { }

@@ -1,8 +1,8 @@
 // Stand-in for the game's projectiles (RoR2.Projectile): ProjectileManager fires a projectile prefab
 // as a live copy set up from FireProjectileInfo (owner, team, damage, speed); ProjectileSimple flies
 // it, falling when its rigidbody uses gravity, until it meets a collider present, where the impact
-// behaviours run and it rests; the damage zone (ProjectileDotZone) with its overlap attack; and R2API's
-// ContentAddition.AddProjectile.
+// behaviours run and it rests; the single-target impact that deals its damage to the hurt box met;
+// the damage zone (ProjectileDotZone) with its overlap attack; and R2API's ContentAddition.AddProjectile.
 using System.Linq;
 using RoR2.ContentManagement;
 using RoR2.Projectile;
@@ -135,6 +135,27 @@ namespace RoR2.Projectile
             if (body && body.useGravity) velocity += Physics.gravity * Time.fixedDeltaTime;
             var controller = gameObject.FindComponent<ProjectileController>();
             if (controller) resting = controller.Travel(velocity * Time.fixedDeltaTime);
+        }
+    }
+
+    /// <summary>The projectile's damage, from its owner and for its team, to the hurt box it meets; then the projectile ends.</summary>
+    public class ProjectileSingleTargetImpact : MonoBehaviour, IProjectileImpactBehavior
+    {
+        public void OnProjectileImpact(ProjectileImpactInfo impactInfo)
+        {
+            var victim = Attacks.Entity(impactInfo.collider, out _);
+            if (!victim) return;
+            var controller = gameObject.FindComponent<ProjectileController>();
+            var damage = gameObject.FindComponent<ProjectileDamage>();
+            var team = gameObject.FindComponent<TeamFilter>();
+            if (damage && FriendlyFireManager.ShouldDirectHitProceed(victim, team ? team.teamIndex : TeamIndex.None))
+                Attacks.Land(victim, new DamageInfo
+                {
+                    attacker = controller ? controller.owner : null, inflictor = gameObject, damage = damage.damage, crit = damage.crit,
+                    force = transform.forward * damage.force, procChainMask = controller ? controller.procChainMask : default, procCoefficient = controller ? controller.procCoefficient : 1,
+                    damageType = damage.damageType, damageColorIndex = damage.damageColorIndex, position = impactInfo.estimatedPointOfImpact,
+                });
+            Destroy(gameObject);
         }
     }
 

@@ -107,6 +107,9 @@ namespace Spikestrip2_0.Tests
         public void ChokeReleaseFiresItsDamageAndArmsVoidBoltsUntilTheLastOne()
         {
             var mage = Spawn("MageBody", TeamIndex.Player, new Vector3(-5000, 0, 300));
+            mage.baseCrit = 0;
+            mage.RecalculateStats();
+            var hits = Record(Spawn("GolemBody", TeamIndex.Monster, new Vector3(-5000, 0, 330)));
             Pick(mage, 1);
             var secondary = mage.skillLocator.secondary;
             float[] Fired() => Object.FindObjectsOfType<ProjectileController>().Where(p => p.owner == mage.gameObject).Select(p => p.GetComponent<ProjectileDamage>().damage).ToArray();
@@ -127,7 +130,10 @@ namespace Spikestrip2_0.Tests
                 Press(ref mage.inputBank.skill2);
                 GameLoop.Run(0.3f);
             }
-            Assert.Equal(new[] { 12f, 26.4f, 26.4f, 26.4f, 26.4f }, Fired().OrderBy(d => d).Select(d => (float)Math.Round(d, 3)));
+            GameLoop.Run(0.5f);
+            StopRecording();
+            Assert.Empty(Fired());
+            Assert.Equal(new[] { 12f, 26.4f, 26.4f, 26.4f, 26.4f }, hits.OrderBy(d => d).Select(d => (float)Math.Round(d, 3)));
             Assert.Same(MageChokeArea.instance.SkillDef, secondary.skillDef);
             Assert.Equal(0, secondary.stock);
 
@@ -149,10 +155,16 @@ namespace Spikestrip2_0.Tests
             victim.levelMaxHealth = victim.baseRegen = victim.levelRegen = 0;
             victim.RecalculateStats();
             var data = DeepRot.scriptableObject;
-            void Bite() => new BlastAttack { attacker = croco.gameObject, teamIndex = TeamIndex.Player, position = victim.corePosition, radius = 2, baseDamage = 1,
-                falloffModel = BlastAttack.FalloffModel.None, damageType = croco.GetComponent<CrocoDamageTypeController>().GetDamageType() }.Fire();
+            void Bite(CharacterBody by = null, CharacterBody on = null) => new BlastAttack { attacker = (by ??= croco).gameObject, teamIndex = TeamIndex.Player, position = (on ?? victim).corePosition,
+                radius = 2, baseDamage = 1, falloffModel = BlastAttack.FalloffModel.None, damageType = by.GetComponent<CrocoDamageTypeController>().GetDamageType() }.Fire();
 
             for (int i = 0; i < 3; i++) Bite();
+            // Deeprot's blight lands without the poison; Acrid's own passive still poisons.
+            Assert.True(DotController.FindDotController(victim.gameObject).HasDotActive(DotController.DotIndex.Blight));
+            Assert.False(DotController.FindDotController(victim.gameObject).HasDotActive(DotController.DotIndex.Poison));
+            var other = Spawn("CommandoBody", TeamIndex.Monster, at + new Vector3(20, 0, 3));
+            Bite(Spawn("CrocoBody", TeamIndex.Player, at + new Vector3(20, 0, 0)), other);
+            Assert.True(DotController.FindDotController(other.gameObject).HasDotActive(DotController.DotIndex.Poison));
             Assert.Equal(3, victim.GetBuffCount(data.buffs[1]));
             Assert.Equal(1.9f, victim.skillLocator.secondary.cooldownScale, 3);
             Assert.Equal(0.7f, victim.attackSpeed, 3);
