@@ -246,7 +246,7 @@ namespace RoR2
         public Ray GetAimRay() => new Ray(aimOrigin, aimDirection);
     }
 
-    /// <summary>Moves the body by its velocity plus its move direction at the body's speed; forces change the velocity by force / mass, and the body's acceleration brings it back to rest.</summary>
+    /// <summary>Moves the body by its velocity plus its move direction at the body's speed; forces change the velocity by force / mass, and the body's acceleration brings it back to rest. Off the ground it falls under gravity until it lands on the ground it stood on.</summary>
     public class CharacterMotor : MonoBehaviour
     {
         public float mass = 100;
@@ -258,7 +258,6 @@ namespace RoR2
         // Standing on a placed world collider: one within a tenth of a metre below the feet.
         public bool isGrounded => Physics.Raycast(transform.position + Vector3.up * 0.5f, Vector3.down, out _, 0.6f, LayerIndex.world.mask);
 
-        /// <summary>Moves the body; off the ground it falls under gravity until it lands on the ground it stood on.</summary>
         protected void FixedUpdate()
         {
             var body = gameObject.FindComponent<CharacterBody>();
