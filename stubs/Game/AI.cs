@@ -38,12 +38,13 @@ namespace RoR2.CharacterAI
             if (driverTimer <= 0 || !selectedSkillDriver)
             {
                 if (selectedSkillDriver && selectedSkillDriver.resetCurrentEnemyOnNextDriverSelection) currentEnemy.Reset();
-                selectedSkillDriver = skillDrivers.FirstOrDefault(d => d && d.enabled && CanSelect(body, d));
+                AISkillDriver FirstSelectable() => skillDrivers.FirstOrDefault(d => d && d.enabled && CanSelect(body, d));
+                selectedSkillDriver = FirstSelectable();
                 // With no driver for the current enemy, the nearest enemy is looked for again.
                 if (!selectedSkillDriver)
                 {
                     currentEnemy.gameObject = FindEnemy(body);
-                    selectedSkillDriver = skillDrivers.FirstOrDefault(d => d && d.enabled && CanSelect(body, d));
+                    selectedSkillDriver = FirstSelectable();
                 }
                 driverTimer = selectedSkillDriver ? selectedSkillDriver.driverUpdateTimerOverride : 0;
             }
