@@ -22,7 +22,7 @@ public class LoadMaterialFromAdress : MonoBehaviour
         if (targetRenderer)
         {
             List<Material> list = new List<Material>();
-            for (int i = matAddresses.Length - 1; i >= 0; i--)
+            for (int i = 0; i < matAddresses.Length; i++)
             {
                 list.Add(SpikestripUtil.AddressablesLoad<Material>(matAddresses[i]));
             }

@@ -155,7 +155,7 @@ namespace DralaTo
         private void PreGameController_onPreGameControllerSetRuleBookGlobal(PreGameController preGameController, RuleBook ruleBook)
         {
             MPEventSystem mPEventSystem = EventSystem.current as MPEventSystem;
-            LocalUser localUser = mPEventSystem.localUser;
+            LocalUser localUser = mPEventSystem ? mPEventSystem.localUser : null;
 
             bool isEnabled = ruleBook?.IsChoiceActive(RequiredExpansionHolder.enabledChoice) ?? false;
             bool ownsEntitlement = !RequiredExpansionHolder.requiredEntitlement || EntitlementManager.localUserEntitlementTracker.UserHasEntitlement(localUser, RequiredExpansionHolder.requiredEntitlement);

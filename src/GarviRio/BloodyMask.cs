@@ -309,9 +309,9 @@ namespace GarviRio
                // and stacks are kept.
                if(!body.outOfCombat && !body.HasBuff(bloodycd))
                {
-                    // The timer keeps counting down while at the cap. The next stack then comes as
-                    // soon as there is room for it.
-                    Timer -= Time.fixedDeltaTime;
+                    // At the cap the timer counts down no further than 0. The next stack then
+                    // comes as soon as there is room for it, and the rest follow every 2 seconds.
+                    if (buffcount < amnt || Timer > 0f) Timer -= Time.fixedDeltaTime;
                     if (Timer <= 0f && buffcount < amnt)
                     {
                             // The timer is raised by 2 rather than set to 2, so leftover time
@@ -365,7 +365,7 @@ namespace GarviRio
                 if (body && body.healthComponent)
                 {
                     RemoveFromArray<IOnIncomingDamageServerReceiver>(ref body.healthComponent.onIncomingDamageReceivers, this);
-                    for (int num = body.GetBuffCount(bloody); num >= 0; num--)
+                    for (int num = body.GetBuffCount(bloody); num > 0; num--)
                     {
                         body.RemoveBuff(bloody);
                     }

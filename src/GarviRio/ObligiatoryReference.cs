@@ -599,9 +599,10 @@ namespace GarviRio
             }
             });
 
-            // The turret rule sets no ruleType or followerPrefab, unlike the rules above.
             itemDisplayRuleDict.Add("mdlEngiTurret", new[] { new ItemDisplayRule
             {
+                ruleType = ItemDisplayRuleType.ParentedPrefab,
+                followerPrefab = ItemDisplayModel,
                 childName = "Base",
                 localPos = new Vector3(1.609668f, 4.901429f, 1.037993f),
                 localAngles = new Vector3(359.6393f, 12.06022f, 359.9229f),

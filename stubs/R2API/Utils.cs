@@ -8,8 +8,6 @@ namespace R2API.Utils
     {
         public static T GetFieldValue<T>(this object instance, string fieldName) =>
             (T)instance.GetType().GetField(fieldName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).GetValue(instance);
-        public static void SetPropertyValue<TValue>(this object instance, string propName, TValue value) =>
-            instance.GetType().GetProperty(propName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).SetValue(instance, value);
     }
 }
 

@@ -37,7 +37,7 @@ namespace Spikestrip2_0.Tests
         }
 
         [Fact]
-        public void MeteorControllerDropsOneShardOnANodeNearEachPlayerEveryTenSeconds()
+        public void MeteorControllerDropsOneShardOnANodeNearEachPlayerEveryTenSecondsAlsoOverAPit()
         {
             Run.Begin(5);
             var feet = new[] { new Vector3(6000, 0, 0), new Vector3(6000, 0, 1000) };
@@ -48,6 +48,7 @@ namespace Spikestrip2_0.Tests
             foreach (var f in feet)
             {
                 Spawn("CommandoBody", TeamIndex.Player, f, "PlayerMaster");
+                if (f.z > 0) continue; // the second player stands over a pit
                 var ground = new GameObject("Ground", typeof(BoxCollider)) { layer = LayerIndex.world.intVal };
                 ground.transform.SetParent(world.transform);
                 ground.transform.position = f + Vector3.down * 0.5f;
@@ -155,7 +156,7 @@ namespace Spikestrip2_0.Tests
             model.SetActive(true);
             var glass = SpikestripUtil.infusionGlassMaterial;
             Assert.Equal((glass, glass, 1), (loader.targetTrail.trailMaterial, loader.targetCharacterModel.baseRendererInfos[0].defaultMaterial, ran));
-            Assert.Equal(new[] { "matWispGlassDistortion", "matInfusionGlass" }, loader.targetRenderer.sharedMaterials.Select(m => m.name));
+            Assert.Equal(new[] { "matInfusionGlass", "matWispGlassDistortion" }, loader.targetRenderer.sharedMaterials.Select(m => m.name));
             Object.Destroy(go);
             Object.Destroy(model);
         }

@@ -4,6 +4,7 @@ using DralaTo.Content;
 using RoR2;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Spikestrip2_0.Tests
 {
@@ -49,6 +50,26 @@ namespace Spikestrip2_0.Tests
             GameLoop.Run(0.46f);
             Assert.Equal(EquipmentIndex.None, holder.inventory.currentEquipmentIndex);
             GameLoop.Run(0.06f);
+            Assert.Equal(Sphere, holder.inventory.currentEquipmentIndex);
+        }
+
+        [Fact]
+        public void CourierSphereGoesOnToTheNextTargetsWhenItsTargetDiesInFlight()
+        {
+            var at = new Vector3(3000, 0, 3000);
+            var holder = Holder(at);
+            var inView = new[] { new Vector3(0, 0, 10), new Vector3(20, 0, 40), new Vector3(-30, 0, 100) }
+                .Select(offset => Spawn("CommandoBody", TeamIndex.Monster, at + offset)).ToArray();
+
+            var hit = new List<CharacterBody>();
+            void Record(DamageReport report) => hit.Add(report.victimBody);
+            GlobalEventManager.onServerDamageDealt += Record;
+
+            Press(holder);
+            Object.Destroy(inView[0].gameObject);
+            GameLoop.Run(3);
+            GlobalEventManager.onServerDamageDealt -= Record;
+            Assert.Equal(inView.Skip(1), hit);
             Assert.Equal(Sphere, holder.inventory.currentEquipmentIndex);
         }
 

@@ -61,7 +61,7 @@ namespace Spikestrip2_0.Tests
             GameLoop.Tick();
             Assert.True(near.HasBuff(GasolineGup.gooBuffDef));
             Assert.False(far.HasBuff(GasolineGup.gooBuffDef));
-            Assert.Equal(6 / 1.5f, near.moveSpeed, 3);
+            Assert.Equal(6 / 2f, near.moveSpeed, 3);
             Assert.Equal(-20, near.armor, 3);
             Assert.Contains(GasolineGup.overlayMaterial, model.currentOverlays.Take(model.activeOverlayCount));
             Assert.True(near.healthComponent.health < near.maxHealth);

@@ -411,6 +411,17 @@ namespace DralaTo.Content
 				}
 			}
 
+            private void Start()
+            {
+				// A client that joins mid-run, or gets this behaviour after the day was sent, tells
+				// the server the day it holds; the server answers when that day is not its own.
+				var networkIdentity = GetComponent<NetworkIdentity>();
+				if (!NetworkServer.active && networkIdentity)
+				{
+					new SyncDayOfWeek(networkedCurrentDay, networkIdentity.netId).Send(NetworkDestination.Server);
+				}
+            }
+
             private void FixedUpdate()
             {
 				// Polling each physics tick picks up midnight rollover while the item is held; a
@@ -491,13 +502,19 @@ namespace DralaTo.Content
 
 			public void OnReceived()
 			{
-				// The host already set the value in SetDayOfWeek, so it ignores its own broadcast.
+				var gameObject = Util.FindNetworkObject(GameObjectID);
+				// The host already set the value in SetDayOfWeek, so its own broadcast matches and is
+				// ignored; a client's day that differs gets the server's day sent back.
 				if (NetworkServer.active)
 				{
+					var serverBehaviour = gameObject ? gameObject.GetComponent<SyncedCalendarBehaviour>() : null;
+					if (serverBehaviour && serverBehaviour.networkedCurrentDay != NewDayOfWeek)
+					{
+						new SyncDayOfWeek(serverBehaviour.networkedCurrentDay, GameObjectID).Send(NetworkDestination.Clients);
+					}
 					return;
 				}
 
-				var gameObject = Util.FindNetworkObject(GameObjectID);
 				// The body may not exist yet, or may already be gone, on this client; the update
 				// is then dropped.
 				if (!gameObject)

@@ -64,9 +64,9 @@ namespace DralaTo.Content
         {
             if (sender.HasBuff(gooBuffDef))
             {
-                // Adds 0.5 to the movement speed reduction multiplier, which halves base speed
-                // when nothing else reduces it.
-                args.moveSpeedReductionMultAdd += 0.5f;
+                // Adds 1 to the movement speed reduction divisor, which halves base speed when
+                // nothing else reduces it.
+                args.moveSpeedReductionMultAdd += 1f;
                 args.armorAdd += -20;
                 // A negative cooldown reduction lengthens skill cooldowns rather than shortening
                 // them.

@@ -87,8 +87,8 @@ namespace DralaTo.Content
             GasolineEffectPrefab = PrefabAPI.InstantiateClone(igniteExplosionVFX, "pressureExplosionVFX", false);
             // The ignite particles are stripped. DestroyOnParticleEnd goes too, since with no
             // particle system left it would no longer set the effect's lifetime.
-            UnityEngine.Object.DestroyImmediate(GasolineEffectPrefab.GetComponent<ParticleSystemRenderer>());
             UnityEngine.Object.DestroyImmediate(GasolineEffectPrefab.GetComponent<ParticleSystem>());
+            UnityEngine.Object.DestroyImmediate(GasolineEffectPrefab.GetComponent<ParticleSystemRenderer>());
             UnityEngine.Object.DestroyImmediate(GasolineEffectPrefab.GetComponent<DestroyOnParticleEnd>());
             // The timer matches the indicator curve's 0.2s, so the effect ends just as the sphere
             // finishes shrinking.

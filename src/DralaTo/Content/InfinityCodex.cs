@@ -31,7 +31,7 @@ namespace DralaTo.Content {
 		public override string ItemLore =>
 			"\"...His conquest was unrivaled, for none could hope to rival him. He knew everything; nothing was outside his reach. Every traitorious plot, every political subtlety, and every nuance of battle, understood in a singular instant of serenity. Some tried of course. They burned him 'till nothing but his bones remained. They stabbed him through the heart with a poisonous blade. But he could not die, and he did not forget. As his empire grew, from horizon to horizon, planet to planet, universe to universe, it became clear that only one other could challenge him - infinity herself...\"\n\n- Galactic Fables, Volume XXV";
 		public override ItemTier Tier => ItemTier.Tier2;
-		public override ItemTag[] ItemTags => new ItemTag[] {ItemTag.Damage, ItemTag.OnKillEffect};
+		public override ItemTag[] ItemTags => new ItemTag[] {ItemTag.Damage};
 		public override Sprite ItemIconSprite => SpikestripContent.GrooveBundle.LoadAsset<Sprite>("texInfinityCodexIcon.png");
 
 		public override void Init() {

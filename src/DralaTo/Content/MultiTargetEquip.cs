@@ -377,43 +377,43 @@ namespace DralaTo.Content
                         GlobalEventManager.instance.OnHitEnemy(info, healthComponent.gameObject);
                         GlobalEventManager.instance.OnHitAll(info, healthComponent.gameObject);
                     }
-                    // Targets that no longer have a hurtbox (for example, they died while the orb
-                    // was in flight) are dropped from the front until a live one is found. Only
-                    // one follow-up orb is queued per arrival, so the chain visits targets one at
-                    // a time.
-                    while (safeTargetsList.Count > 0)
+                }
+                // Targets that no longer have a hurtbox (for example, they died while the orb
+                // was in flight) are dropped from the front until a live one is found. Only
+                // one follow-up orb is queued per arrival, so the chain visits targets one at
+                // a time. A current target that is gone sends the next orb from this orb's
+                // origin.
+                while (safeTargetsList.Count > 0)
+                {
+                    HurtBox hurtBox = safeTargetsList[0].hurtBox;
+                    if (hurtBox)
                     {
-                        HurtBox hurtBox = safeTargetsList[0].hurtBox;
-                        if (hurtBox)
+                        OrbManager.instance.AddOrb(new CourierOrb
                         {
-                            OrbManager.instance.AddOrb(new CourierOrb
-                            {
-                                attacker = attacker,
-                                damageColorIndex = damageColorIndex,
-                                damageValue = damageValue,
-                                effectPrefab = effectPrefab,
-                                isCrit = isCrit,
-                                origin = target.transform.position,
-                                procChainMask = procChainMask,
-                                procCoefficient = procCoefficient,
-                                safeTargetsList = safeTargetsList,
-                                scale = scale,
-                                speed = speed,
-                                teamIndex = teamIndex,
-                            });
-                            // Returning here leaves the equipment return to whichever orb ends the
-                            // chain, so it runs once per activation.
-                            return;
-                        }
-                        else
-                        {
-                            safeTargetsList.RemoveAt(0);
-                        }
+                            attacker = attacker,
+                            damageColorIndex = damageColorIndex,
+                            damageValue = damageValue,
+                            effectPrefab = effectPrefab,
+                            isCrit = isCrit,
+                            origin = target ? target.transform.position : origin,
+                            procChainMask = procChainMask,
+                            procCoefficient = procCoefficient,
+                            safeTargetsList = safeTargetsList,
+                            scale = scale,
+                            speed = speed,
+                            teamIndex = teamIndex,
+                        });
+                        // Returning here leaves the equipment return to whichever orb ends the
+                        // chain, so it runs once per activation.
+                        return;
+                    }
+                    else
+                    {
+                        safeTargetsList.RemoveAt(0);
                     }
                 }
-                // This is reached when the list is used up, when every remaining hurtbox is gone,
-                // or when the current target was destroyed in flight. In the last case the
-                // remaining targets are skipped and the sphere goes home early.
+                // This is reached when the list is used up or when every remaining hurtbox is
+                // gone.
                 EquipmentSlot attackerSlot = attacker ? attacker.GetComponent<EquipmentSlot>() : null;
                 if (attackerSlot)
                 {
@@ -475,9 +475,7 @@ namespace DralaTo.Content
 
             public void Update()
             {
-                // The fixed timestep is used even inside Update, so real fade time depends on
-                // frame rate against fixedDeltaTime.
-                age += Time.fixedDeltaTime;
+                age += Time.deltaTime;
                 if (age >= timeMax)
                 {
                     // Destroy takes effect at the end of the frame, so the alpha update below

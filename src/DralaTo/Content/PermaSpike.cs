@@ -371,13 +371,13 @@ namespace DralaTo.Content
             // generated from the finished model.
             RotateAroundAxis rotateAroundGear1 = ItemPickupModel.transform.Find("Gear1").gameObject.AddComponent<RotateAroundAxis>();
             rotateAroundGear1.fastRotationSpeed = 120;
-            rotateAroundGear1.fastRotationSpeed = 60;
+            rotateAroundGear1.slowRotationSpeed = 60;
             rotateAroundGear1.relativeTo = Space.Self;
             rotateAroundGear1.rotateAroundAxis = RotateAroundAxis.RotationAxis.Y;
             rotateAroundGear1.speed = RotateAroundAxis.Speed.Slow;
             RotateAroundAxis rotateAroundGear2 = ItemPickupModel.transform.Find("Gear2").gameObject.AddComponent<RotateAroundAxis>();
             rotateAroundGear2.fastRotationSpeed = -120;
-            rotateAroundGear2.fastRotationSpeed = -60;
+            rotateAroundGear2.slowRotationSpeed = -60;
             rotateAroundGear2.relativeTo = Space.Self;
             rotateAroundGear2.rotateAroundAxis = RotateAroundAxis.RotationAxis.Y;
             rotateAroundGear2.speed = RotateAroundAxis.Speed.Slow;

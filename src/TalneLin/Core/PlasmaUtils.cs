@@ -42,7 +42,7 @@ namespace TalneLin.Core
             {
 				return raycastHit.point;
 			}
-			return placeToCast - Vector3.down * topOfCylinderHeight * 3f;
+			return placeToCast + Vector3.down * topOfCylinderHeight * 3f;
 		}
 
 		/// <summary>

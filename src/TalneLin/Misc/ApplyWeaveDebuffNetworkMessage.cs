@@ -25,7 +25,7 @@ namespace TalneLin.Misc
         {
             if (!NetworkServer.active) return;
 
-            CharacterBody targetBody = target.GetComponent<CharacterBody>();
+            CharacterBody targetBody = target ? target.GetComponent<CharacterBody>() : null;
             if (!targetBody)
                 return;
 
@@ -41,7 +41,7 @@ namespace TalneLin.Misc
                     orb.damage = damage;
                     orb.origin = target.transform.position;
                     orb.target = hurtbox;
-                    orb.attackerBody = attacker.GetComponent<CharacterBody>();
+                    orb.attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null;
                     OrbManager.instance.AddOrb(orb);
                     hcList.Add(hurtbox.healthComponent);
                 }

@@ -37,7 +37,7 @@ namespace TalneLin.Misc
                 {
                     if (chokeMainZone.allCharacters[i])
                     {
-                        if ((chokeMainZone.allCharacters[i].gameObject.transform.position.sqrMagnitude - target.transform.position.sqrMagnitude) > (chokeMainZone.crushRange * chokeMainZone.crushRange))
+                        if ((chokeMainZone.allCharacters[i].gameObject.transform.position - target.transform.position).sqrMagnitude <= (chokeMainZone.crushRange * chokeMainZone.crushRange))
                         {
                             characterCount++;
                         }

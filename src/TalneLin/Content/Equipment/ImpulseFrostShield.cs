@@ -82,6 +82,10 @@ namespace TalneLin.Content.Equipment
                 // Registers under GetInstanceID() once the base setup has run.
                 instances.Add(GetInstanceID(), this);
             }
+            public void OnDestroy()
+            {
+                instances.Remove(GetInstanceID());
+            }
             public override GameObject GetTargetIndicatorPrefab(EquipmentSlot.UserTargetInfo info)
             {
                 // All three links are required. If the hurt box has no health component or body,

@@ -111,7 +111,8 @@ namespace TalneLin.Content.Skills
             // is left as it was.
             coreThing.material = UnityEngine.Object.Instantiate(coreThing.material);
             coreThing.material.SetTexture("_RemapTex", scriptableObject.MiscTextures[2]);
-            particleSystemRenderers[1].GetComponent<ParticleSystem>().main.startColor.SetPropertyValue("color", (Color)new Color32(249, 23, 255, 255));
+            var lightningMain = particleSystemRenderers[1].GetComponent<ParticleSystem>().main;
+            lightningMain.startColor = (Color)new Color32(249, 23, 255, 255);
 
             var excessSparks = particleSystemRenderers[2];
             excessSparks.material = UnityEngine.Object.Instantiate(excessSparks.material);

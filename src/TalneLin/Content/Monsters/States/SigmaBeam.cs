@@ -35,12 +35,11 @@ namespace TalneLin.Content.Monsters.States
         public static float laserEnd = 4.5f;
         public static float baseDuration = 5f;
         /// <summary>
-        /// duration and fireDuration are static yet rewritten in OnEnter from this body's attack
-        /// speed, so every instance shares the last value written.
+        /// duration and fireDuration are set in OnEnter from this body's attack speed.
         /// </summary>
-        public static float duration = 5f;
+        public float duration = 5f;
         public static float baseFireDuration = 0.1f;
-        public static float fireDuration = 0.025f;
+        public float fireDuration = 0.025f;
 
         public static LoopSoundDef loopSoundDef;
         public LoopSoundManager.SoundLoopPtr loopPtr;

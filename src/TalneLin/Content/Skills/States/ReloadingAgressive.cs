@@ -33,9 +33,10 @@ namespace TalneLin.Content.Skills.States
 			boostGracePeriod = 0.015f;
 			baseDuration = 1f;
 			crosshairOverridePrefab = Torpor.overrideCrosshair;
-            // The primary override is removed before base setup so the reload override in
-            // primaryOverride takes over.
-            if (skillLocator.primary) skillLocator.primary.UnsetSkillOverride(this, Torpor.scriptableObject.MiscSkillDefs[0], GenericSkill.SkillOverridePriority.Contextual);
+            // The scope state's primary override is removed before base setup so the reload
+            // override in primaryOverride takes over.
+            var scopeMachine = EntityStateMachine.FindByCustomName(gameObject, "Scope");
+            if (skillLocator.primary && scopeMachine) skillLocator.primary.UnsetSkillOverride(scopeMachine.state, Torpor.scriptableObject.MiscSkillDefs[0], GenericSkill.SkillOverridePriority.Contextual);
 
 			base.OnEnter();
 			if (!crosshairOverridePrefab) return;
