@@ -20,13 +20,13 @@ public class ChokeProjectileImpactExplosionTagger : MonoBehaviour, IProjectileIm
         }
         if (!zoneInstance) return;
 
-        Collider[] array = Physics.OverlapSphere(gameObject.transform.position, radius, LayerIndex.entityPrecise.mask);
-        for (int i = 0; i < array.Length; i++)
+        Collider[] colliders = Physics.OverlapSphere(gameObject.transform.position, radius, LayerIndex.entityPrecise.mask);
+        for (int i = 0; i < colliders.Length; i++)
         {
-            HurtBox component = array[i].GetComponent<HurtBox>();
-            if (!component) continue;
+            HurtBox hurtBox = colliders[i].GetComponent<HurtBox>();
+            if (!hurtBox) continue;
             
-            HealthComponent healthComponent = component.healthComponent;
+            HealthComponent healthComponent = hurtBox.healthComponent;
             if (healthComponent)
             {
                 if (PC.owner &&

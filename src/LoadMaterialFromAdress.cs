@@ -21,12 +21,12 @@ public class LoadMaterialFromAdress : MonoBehaviour
         }
         if (targetRenderer)
         {
-            List<Material> list = new List<Material>();
+            List<Material> materials = new List<Material>();
             for (int i = 0; i < matAddresses.Length; i++)
             {
-                list.Add(SpikestripUtil.AddressablesLoad<Material>(matAddresses[i]));
+                materials.Add(SpikestripUtil.AddressablesLoad<Material>(matAddresses[i]));
             }
-            targetRenderer.SetMaterials(list);
+            targetRenderer.SetMaterials(materials);
         }
         action.Invoke();
     }

@@ -23,11 +23,11 @@ namespace VelvaNix.utils
                 {
                     // Health multiplier: 1 plus 0.1 for each BoostHp, Pearl and ShinyPearl. Two
                     // BoostHp and one Pearl give 1.3.
-                    float num = 1f + (float)sender.inventory.GetItemCountEffective(RoR2Content.Items.BoostHp) * 0.1f + (float)(sender.inventory.GetItemCountEffective(RoR2Content.Items.Pearl) + sender.inventory.GetItemCountEffective(RoR2Content.Items.ShinyPearl)) * 0.1f;
+                    float healthMultiplier = 1f + sender.inventory.GetItemCountEffective(RoR2Content.Items.BoostHp) * 0.1f + (sender.inventory.GetItemCountEffective(RoR2Content.Items.Pearl) + sender.inventory.GetItemCountEffective(RoR2Content.Items.ShinyPearl)) * 0.1f;
                     // Base plus level health, plus 40 per Knurl, plus the infusion bonus only when
                     // an Infusion is held, times the multiplier, divided by CutHp count + 1, and
                     // times 10 when InvadingDoppelganger is present.
-                    float shieldTotal = ((sender.baseMaxHealth + sender.levelMaxHealth * ((float)sender.level - 1f) + (float)sender.inventory.GetItemCountEffective(RoR2Content.Items.Knurl) * 40f + (float)((sender.inventory.GetItemCountEffective(RoR2Content.Items.Infusion) <= 0) ? 0u : sender.inventory.infusionBonus)) * num / (float)(sender.inventory.GetItemCountEffective(RoR2Content.Items.CutHp) + 1) * (float)((sender.inventory.GetItemCountEffective(RoR2Content.Items.InvadingDoppelganger) > 0) ? 10 : 1));
+                    float shieldTotal = (sender.baseMaxHealth + sender.levelMaxHealth * (sender.level - 1f) + sender.inventory.GetItemCountEffective(RoR2Content.Items.Knurl) * 40f + (sender.inventory.GetItemCountEffective(RoR2Content.Items.Infusion) <= 0 ? 0u : sender.inventory.infusionBonus)) * healthMultiplier / (sender.inventory.GetItemCountEffective(RoR2Content.Items.CutHp) + 1) * (sender.inventory.GetItemCountEffective(RoR2Content.Items.InvadingDoppelganger) > 0 ? 10 : 1);
 
                     args.baseShieldAdd += ((shieldTotal * baseStackHPPercent) + (shieldTotal * addStackHPPercent * (inventoryCount - 1)));
                 }
