@@ -62,9 +62,9 @@ internal static class LookingGlassCompat
     private static float ChanceWithLuck(float chance, float luck)
     {
         chance = System.Math.Min(chance, 1f);
-        int sign = (int)System.Math.Ceiling(luck);
-        if (sign > 0) return 1 - (float)System.Math.Pow(1 - chance, sign + 1);
-        if (sign < 0) return (float)System.Math.Pow(chance, -sign + 1);
+        int trueLuck = (int)System.Math.Ceiling(luck);
+        if (trueLuck > 0) return 1 - (float)System.Math.Pow(1 - chance, trueLuck + 1);
+        if (trueLuck < 0) return (float)System.Math.Pow(chance, -trueLuck + 1);
         return chance;
     }
 
@@ -119,7 +119,7 @@ internal static class LookingGlassCompat
     {
         AddItem(GarviRio.Wool.instance?.ItemDef, count => new System.Collections.Generic.List<float> { 5 * count }, new Line("Armor per Enemy: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Armor, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Number));
         AddItem(GarviRio.BloodyMask.instance?.ItemDef, count => new System.Collections.Generic.List<float> { SpikestripUtil.StackScaling(5, 3, count), 0.05f * SpikestripUtil.StackScaling(5, 3, count) }, new Line("Max Buff Stacks: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Utility, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Number), new Line("Max Bleed Chance: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Damage, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Percentage));
-        AddItem(GarviRio.ObligiatoryReference.instance?.ItemDef, count => new System.Collections.Generic.List<float> { 0.4f * UnityEngine.Mathf.Pow(0.9f, count - 1), 75 * UnityEngine.Mathf.Pow(0.85f, count - 1) }, new Line("Health to Shield: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Health, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Percentage), new Line("Damage per Recharge: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Damage, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Percentage));
+        AddItem(GarviRio.ObligiatoryReference.instance?.ItemDef, count => new System.Collections.Generic.List<float> { GarviRio.ObligiatoryReference.Shield * UnityEngine.Mathf.Pow(0.9f, count - 1), 75 * UnityEngine.Mathf.Pow(0.85f, count - 1) }, new Line("Health to Shield: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Health, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Percentage), new Line("Damage per Recharge: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Damage, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Percentage));
         AddChanceItem(GarviRio.Voiditem.instance?.ItemDef, (luck, count) => new System.Collections.Generic.List<float> { 10, ChanceWithLuck(0.10f, luck) }, new Line("Debuffs Prevented: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Other, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Number), new Line("Blessing Chance: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Other, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Percentage));
         AddItem(GarviRio.BLESSING.instance?.ItemDef, count => new System.Collections.Generic.List<float> { 0.03f * count }, new Line("All Stats: ", LookingGlass.ItemStatsNameSpace.ItemStatsDef.ValueType.Other, LookingGlass.ItemStatsNameSpace.ItemStatsDef.MeasurementUnits.Percentage));
     }

@@ -232,7 +232,7 @@ namespace Spikestrip2_0.Core {
                 new Line("Max Bleed Chance: ", ItemStatsDef.ValueType.Scaled, ItemStatsDef.MeasurementUnits.Percentage));
 
             AddItem(GarviRio.ObligiatoryReference.instance?.ItemDef,
-                count => [40f / 100 * Mathf.Pow(0.9f, count - 1), 75f * Mathf.Pow(0.85f, count - 1)],
+                count => [GarviRio.ObligiatoryReference.Shield * Mathf.Pow(0.9f, count - 1), 75f * Mathf.Pow(0.85f, count - 1)],
                 new Line("Health to Shield: ", ItemStatsDef.ValueType.Stack20, ItemStatsDef.MeasurementUnits.Percentage),
                 new Line("Damage per Recharge: ", ItemStatsDef.ValueType.Scaled, ItemStatsDef.MeasurementUnits.Percentage));
 
