@@ -37,7 +37,7 @@ namespace TalneLin.Core
 			Ray ray = new Ray(placeToCast, Vector3.down);
 			// The ray is three times the cylinder height long and hits only world-layer colliders,
 			// ignoring triggers.
-			if (Physics.Raycast(ray, out RaycastHit raycastHit, topOfCylinderHeight * 3f, (int)LayerIndex.world.mask, 
+			if (Physics.Raycast(ray, out RaycastHit raycastHit, topOfCylinderHeight * 3f, LayerIndex.world.mask, 
 				QueryTriggerInteraction.Ignore))
             {
 				return raycastHit.point;

@@ -70,9 +70,9 @@ namespace TalneLin.Core
 			// the first material of the renderer found there; the two lines below put that
 			// material on renderers at fixed paths inside two bundle prefabs. If any of these
 			// hierarchies changes, GetChild throws and Init stops here.
-			Material proj5 = ((MeshRenderer)UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("e478bf9d9eb031246b7262dd8171c63e").WaitForCompletion().transform.GetChild(4).GetChild(0).GetChild(2).GetChild(0).GetComponent<MeshRenderer>()).materials[0];
-			((MeshRenderer)bundle.LoadAsset<GameObject>("SkyShardImpactEffect").transform.GetChild(1).GetChild(1).GetComponent<MeshRenderer>()).material = proj5;
-			((MeshRenderer)bundle.LoadAsset<GameObject>("SkyShardWarningGhost").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<MeshRenderer>()).material = proj5;
+			Material proj5 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("e478bf9d9eb031246b7262dd8171c63e").WaitForCompletion().transform.GetChild(4).GetChild(0).GetChild(2).GetChild(0).GetComponent<MeshRenderer>().materials[0];
+			bundle.LoadAsset<GameObject>("SkyShardImpactEffect").transform.GetChild(1).GetChild(1).GetComponent<MeshRenderer>().material = proj5;
+			bundle.LoadAsset<GameObject>("SkyShardWarningGhost").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material = proj5;
 
 			// Loads the impact prefab by name again, so the effect added here is the same bundle
 			// asset whose renderer material was set just above.

@@ -87,7 +87,7 @@ namespace TalneLin.Content.Skills.States
             EntityStateMachine entityStateMachine = EntityStateMachine.FindByCustomName(base.gameObject, "Reload");
             // Reload machine handling: a boosted reload adds its bonus damage once and is consumed
             // by this shot.
-            if ((bool)entityStateMachine)
+            if (entityStateMachine)
             {
                 Boosted boosted = entityStateMachine.state as Boosted;
                 if (boosted != null)

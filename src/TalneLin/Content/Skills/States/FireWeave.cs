@@ -46,7 +46,7 @@ namespace TalneLin.Content.Skills.States
 		{
 			// Sound and muzzle flash come from FirePistol2's static fields, not from this class.
 			Util.PlaySound(FirePistol2.firePistolSoundString, base.gameObject);
-			if ((bool)FirePistol2.muzzleEffectPrefab)
+			if (FirePistol2.muzzleEffectPrefab)
 			{
 				EffectManager.SimpleMuzzleFlash(FirePistol2.muzzleEffectPrefab, base.gameObject, targetMuzzle, false);
 			}
@@ -78,7 +78,7 @@ namespace TalneLin.Content.Skills.States
 					HealthComponent healthComponent = info.hitHurtBox ? info.hitHurtBox.healthComponent : null;
 					// The debuff is only requested for living targets that friendly-fire rules
 					// allow to be hit directly.
-					if ((bool)healthComponent && healthComponent.alive && FriendlyFireManager.ShouldDirectHitProceed(healthComponent, GetTeam()))
+					if (healthComponent && healthComponent.alive && FriendlyFireManager.ShouldDirectHitProceed(healthComponent, GetTeam()))
 					{
 						// The debuff is applied by the server through a network message because
 						// this callback runs on the authority.
