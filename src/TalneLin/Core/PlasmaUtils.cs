@@ -131,9 +131,8 @@ namespace TalneLin.Core
         {
 			MD5 md5Hash = MD5.Create();
 			StringBuilder stringBuilder = new StringBuilder();
-			byte[] array = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(s));
-			byte[] array2 = array;
-			foreach (byte b in array2)
+			byte[] hash = md5Hash.ComputeHash(Encoding.UTF8.GetBytes(s));
+			foreach (byte b in hash)
 			{
 				// "x2" writes each byte as two lowercase hex digits, keeping leading zeros, so
 				// byte 10 becomes "0a".
