@@ -70,9 +70,9 @@ namespace TalneLin.Core
 			// the first material of the renderer found there; the two lines below put that
 			// material on renderers at fixed paths inside two bundle prefabs. If any of these
 			// hierarchies changes, GetChild throws and Init stops here.
-			Material proj5 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("e478bf9d9eb031246b7262dd8171c63e").WaitForCompletion().transform.GetChild(4).GetChild(0).GetChild(2).GetChild(0).GetComponent<MeshRenderer>().materials[0];
-			bundle.LoadAsset<GameObject>("SkyShardImpactEffect").transform.GetChild(1).GetChild(1).GetComponent<MeshRenderer>().material = proj5;
-			bundle.LoadAsset<GameObject>("SkyShardWarningGhost").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material = proj5;
+			Material skyShardMaterial = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>("e478bf9d9eb031246b7262dd8171c63e").WaitForCompletion().transform.GetChild(4).GetChild(0).GetChild(2).GetChild(0).GetComponent<MeshRenderer>().materials[0];
+			bundle.LoadAsset<GameObject>("SkyShardImpactEffect").transform.GetChild(1).GetChild(1).GetComponent<MeshRenderer>().material = skyShardMaterial;
+			bundle.LoadAsset<GameObject>("SkyShardWarningGhost").transform.GetChild(0).GetChild(0).GetChild(0).GetChild(1).GetComponent<MeshRenderer>().material = skyShardMaterial;
 
 			// Loads the impact prefab by name again, so the effect added here is the same bundle
 			// asset whose renderer material was set just above.
@@ -84,61 +84,61 @@ namespace TalneLin.Core
 			PlasmaLog.Log("Getting all ItemBaseSOs", true);
 			// LoadAllAssets returns an empty array when the bundle holds no asset of this type,
 			// and the loop then adds nothing.
-			SSItemBaseSO[] ItemBaseSO = bundle.LoadAllAssets<SSItemBaseSO>();
-			foreach (SSItemBaseSO ItemBaseSOObject in ItemBaseSO)
+			SSItemBaseSO[] itemBaseSOs = bundle.LoadAllAssets<SSItemBaseSO>();
+			foreach (SSItemBaseSO itemBaseSO in itemBaseSOs)
 			{
-				PlasmaLog.Log("Adding ItemBaseSO with name " + ItemBaseSOObject.ItemName, true);
+				PlasmaLog.Log("Adding ItemBaseSO with name " + itemBaseSO.ItemName, true);
 				// Dictionary.Add throws on a duplicate key, so two item assets with the same
 				// ItemName stop Init at this point and leave every later dictionary unfilled.
-				itemBaseScriptableObjects.Add(ItemBaseSOObject.ItemName, ItemBaseSOObject);
+				itemBaseScriptableObjects.Add(itemBaseSO.ItemName, itemBaseSO);
 			}
 
 			PlasmaLog.Log("Getting all EquipBaseSOs", true);
-			SSEquipBaseSO[] EquipBaseSO = bundle.LoadAllAssets<SSEquipBaseSO>();
-			foreach (SSEquipBaseSO EquipBaseSOObject in EquipBaseSO)
+			SSEquipBaseSO[] equipBaseSOs = bundle.LoadAllAssets<SSEquipBaseSO>();
+			foreach (SSEquipBaseSO equipBaseSO in equipBaseSOs)
 			{
-				PlasmaLog.Log("Adding EquipBaseSO with name " + EquipBaseSOObject.EquipName, true);
-				equipBaseScriptableObjects.Add(EquipBaseSOObject.EquipName, EquipBaseSOObject);
+				PlasmaLog.Log("Adding EquipBaseSO with name " + equipBaseSO.EquipName, true);
+				equipBaseScriptableObjects.Add(equipBaseSO.EquipName, equipBaseSO);
 			}
 
 			PlasmaLog.Log("Getting all ArtifactBaseSOs", true);
-			SSArtifactBaseSO[] ArtifactBaseSO = bundle.LoadAllAssets<SSArtifactBaseSO>();
-			foreach (SSArtifactBaseSO ArtifactBaseSOObject in ArtifactBaseSO)
+			SSArtifactBaseSO[] artifactBaseSOs = bundle.LoadAllAssets<SSArtifactBaseSO>();
+			foreach (SSArtifactBaseSO artifactBaseSO in artifactBaseSOs)
 			{
-				PlasmaLog.Log("Adding ArtifactBaseSO with name " + ArtifactBaseSOObject.Name, true);
-				artifactBaseScriptableObjects.Add(ArtifactBaseSOObject.Name, ArtifactBaseSOObject);
+				PlasmaLog.Log("Adding ArtifactBaseSO with name " + artifactBaseSO.Name, true);
+				artifactBaseScriptableObjects.Add(artifactBaseSO.Name, artifactBaseSO);
 			}
 
 			PlasmaLog.Log("Getting all InteractibleBaseSOs", true);
-			SSInteractibleBaseSO[] InteractibleBaseSO = bundle.LoadAllAssets<SSInteractibleBaseSO>();
-			foreach (SSInteractibleBaseSO InteractibleBaseSOOject in InteractibleBaseSO)
+			SSInteractibleBaseSO[] interactibleBaseSOs = bundle.LoadAllAssets<SSInteractibleBaseSO>();
+			foreach (SSInteractibleBaseSO interactibleBaseSO in interactibleBaseSOs)
 			{
-				PlasmaLog.Log("Adding InteractibleBaseSO with name " + InteractibleBaseSOOject.InteractableName, true);
-				interactibleBaseScriptableObjects.Add(InteractibleBaseSOOject.InteractableName, InteractibleBaseSOOject);
+				PlasmaLog.Log("Adding InteractibleBaseSO with name " + interactibleBaseSO.InteractableName, true);
+				interactibleBaseScriptableObjects.Add(interactibleBaseSO.InteractableName, interactibleBaseSO);
 			}
 
 			PlasmaLog.Log("Getting all SkillBaseSOs", true);
-			SSSkillBaseSO[] SkillBaseSO = bundle.LoadAllAssets<SSSkillBaseSO>();
-			foreach (SSSkillBaseSO SkillBaseSOObject in SkillBaseSO)
+			SSSkillBaseSO[] skillBaseSOs = bundle.LoadAllAssets<SSSkillBaseSO>();
+			foreach (SSSkillBaseSO skillBaseSO in skillBaseSOs)
 			{
-				PlasmaLog.Log("Adding SkillBaseSO with name " + SkillBaseSOObject.Name, true);
-				skillBaseScriptableObjects.Add(SkillBaseSOObject.Name, SkillBaseSOObject);
+				PlasmaLog.Log("Adding SkillBaseSO with name " + skillBaseSO.Name, true);
+				skillBaseScriptableObjects.Add(skillBaseSO.Name, skillBaseSO);
 			}
 
 			PlasmaLog.Log("Getting all EnemyBaseSOs", true);
-			SSEnemyBaseSO[] EnemyBaseSO = bundle.LoadAllAssets<SSEnemyBaseSO>();
-			foreach (SSEnemyBaseSO EnemyBaseSOObject in EnemyBaseSO)
+			SSEnemyBaseSO[] enemyBaseSOs = bundle.LoadAllAssets<SSEnemyBaseSO>();
+			foreach (SSEnemyBaseSO enemyBaseSO in enemyBaseSOs)
 			{
-				PlasmaLog.Log("Adding EnemyBaseSO with name " + EnemyBaseSOObject.Name, true);
-				enemyBaseScriptableObjects.Add(EnemyBaseSOObject.Name, EnemyBaseSOObject);
+				PlasmaLog.Log("Adding EnemyBaseSO with name " + enemyBaseSO.Name, true);
+				enemyBaseScriptableObjects.Add(enemyBaseSO.Name, enemyBaseSO);
 			}
 
 			PlasmaLog.Log("Getting all EnemyBaseSOs", true);
-			SSEliteBaseSO[] EliteBaseSO = bundle.LoadAllAssets<SSEliteBaseSO>();
-			foreach (SSEliteBaseSO EliteBaseSOObject in EliteBaseSO)
+			SSEliteBaseSO[] eliteBaseSOs = bundle.LoadAllAssets<SSEliteBaseSO>();
+			foreach (SSEliteBaseSO eliteBaseSO in eliteBaseSOs)
 			{
-				PlasmaLog.Log("Adding EnemyBaseSO with name " + EliteBaseSOObject.Name, true);
-				eliteBaseScriptableObjects.Add(EliteBaseSOObject.Name, EliteBaseSOObject);
+				PlasmaLog.Log("Adding EnemyBaseSO with name " + eliteBaseSO.Name, true);
+				eliteBaseScriptableObjects.Add(eliteBaseSO.Name, eliteBaseSO);
 			}
 		}
 
@@ -150,29 +150,29 @@ namespace TalneLin.Core
 		{
 			// All ten loads are started before any wait below, so they can progress together
 			// instead of one after another.
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel1 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("48dca5b99d113b8d11006bab44295342");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel2 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("bbffe49749c91724d819563daf91445d");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel3 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("a035a371a79a19c468ec4e6dc40911c5");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel4 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("43a6c7a9084ef9743ab45ee8d5f3c4e9");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel5 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("f6bd449dcf2a4496da3d2ad0c3881450");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel6 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("302e1057ea9d0e74dab5a0de5cbf611c");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel7 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("94b2ede73cf555f4f8549dc24b957446");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel8 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("d48a4aa52cd665f45a89801d053c38de");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel9 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("cd44d5076b47fbc4d8872b2a500b78f8");
-			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handel10 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("ec2c273472427df41846b25c110155c2");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle1 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("48dca5b99d113b8d11006bab44295342");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle2 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("bbffe49749c91724d819563daf91445d");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle3 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("a035a371a79a19c468ec4e6dc40911c5");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle4 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("43a6c7a9084ef9743ab45ee8d5f3c4e9");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle5 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("f6bd449dcf2a4496da3d2ad0c3881450");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle6 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("302e1057ea9d0e74dab5a0de5cbf611c");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle7 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("94b2ede73cf555f4f8549dc24b957446");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle8 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("d48a4aa52cd665f45a89801d053c38de");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle9 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("cd44d5076b47fbc4d8872b2a500b78f8");
+			UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<Shader> handle10 = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<Shader>("ec2c273472427df41846b25c110155c2");
 
 			// Each WaitForCompletion blocks until its shader is loaded, so StubShaders returns
 			// only when all ten shaders are in hand.
-			Shader shader1 = handel1.WaitForCompletion();
-			Shader shader2 = handel2.WaitForCompletion();
-			Shader shader3 = handel3.WaitForCompletion();
-			Shader shader4 = handel4.WaitForCompletion();
-			Shader shader5 = handel5.WaitForCompletion();
-			Shader shader6 = handel6.WaitForCompletion();
-			Shader shader7 = handel7.WaitForCompletion();
-			Shader shader8 = handel8.WaitForCompletion();
-			Shader shader9 = handel9.WaitForCompletion();
-			Shader shader10 = handel10.WaitForCompletion();
+			Shader shader1 = handle1.WaitForCompletion();
+			Shader shader2 = handle2.WaitForCompletion();
+			Shader shader3 = handle3.WaitForCompletion();
+			Shader shader4 = handle4.WaitForCompletion();
+			Shader shader5 = handle5.WaitForCompletion();
+			Shader shader6 = handle6.WaitForCompletion();
+			Shader shader7 = handle7.WaitForCompletion();
+			Shader shader8 = handle8.WaitForCompletion();
+			Shader shader9 = handle9.WaitForCompletion();
+			Shader shader10 = handle10.WaitForCompletion();
 
 			foreach (Material mat in materials)
 			{
