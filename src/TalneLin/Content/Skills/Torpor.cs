@@ -129,12 +129,12 @@ namespace TalneLin.Content.Skills
         /// Nothing is cut while the secondary key is held, so using the scope does not shorten its
         /// own cooldown.
         /// </summary>
-        public void CharacterBody_onSkillActivatedAuthority([NotNull] GenericSkill obj)
+        public void CharacterBody_onSkillActivatedAuthority([NotNull] GenericSkill skill)
         {
-            SkillLocator skillLocator = obj.GetComponent<SkillLocator>();
+            SkillLocator skillLocator = skill.GetComponent<SkillLocator>();
             if (skillLocator && skillLocator.secondary && skillLocator.secondary.skillDef.skillName == SkillDef.skillName)
             {
-                InputBankTest input = obj.GetComponent<InputBankTest>();
+                InputBankTest input = skill.GetComponent<InputBankTest>();
                 if (!input || !input.skill2.down)
                 {
                     skillLocator.secondary.RunRecharge(1.5f);

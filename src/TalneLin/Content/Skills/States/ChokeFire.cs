@@ -31,7 +31,7 @@ namespace TalneLin.Content.Skills.States
             // fire twice.
             if (base.isAuthority)
             {
-                var projectile = new FireProjectileInfo
+                var fireProjectileInfo = new FireProjectileInfo
                 {
                     crit = RollCrit(),
                     owner = gameObject,
@@ -41,7 +41,7 @@ namespace TalneLin.Content.Skills.States
                     damage = damageStat,
                     damageColorIndex = DamageColorIndex.Void,
                 };
-                ProjectileManager.instance.FireProjectile(projectile);
+                ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                 // The buff is the first entry of the buffs list, while the armor hook in
                 // SigmaConstruct reads its own Buffs list; they belong to different objects.
                 characterBody.AddBuff(MageChokeArea.scriptableObject.buffs[0]);

@@ -121,12 +121,12 @@ namespace TalneLin.Content.Skills.States
                 }
             };
 
-            var BackpackMachine = EntityStateMachine.FindByCustomName(gameObject, "Backpack");
-            var BackpackState = InstantiateBackpackState();
+            var backpackMachine = EntityStateMachine.FindByCustomName(gameObject, "Backpack");
+            var backpackState = InstantiateBackpackState();
             // A backpack state is pushed only when the body has a machine named "Backpack" and the
             // base provides a state.
-            if (BackpackMachine && BackpackState != null)
-                BackpackMachine.SetNextState(BackpackState);
+            if (backpackMachine && backpackState != null)
+                backpackMachine.SetNextState(backpackState);
         }
 
         public override void OnExit()

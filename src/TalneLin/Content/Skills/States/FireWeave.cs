@@ -53,26 +53,26 @@ namespace TalneLin.Content.Skills.States
 			AddRecoil(-0.4f * FireWeave.recoilAmplitude, -0.8f * FireWeave.recoilAmplitude, -0.3f * FireWeave.recoilAmplitude, 0.3f * FireWeave.recoilAmplitude);
 			if (base.isAuthority)
 			{
-				BulletAttack obj = new BulletAttack();
-				obj.owner = base.gameObject;
-				obj.weapon = base.gameObject;
-				obj.origin = this.aimRay.origin;
-				obj.aimVector = this.aimRay.direction;
-				obj.minSpread = 0f;
+				BulletAttack bulletAttack = new BulletAttack();
+				bulletAttack.owner = base.gameObject;
+				bulletAttack.weapon = base.gameObject;
+				bulletAttack.origin = this.aimRay.origin;
+				bulletAttack.aimVector = this.aimRay.direction;
+				bulletAttack.minSpread = 0f;
 				// Spread grows with the accumulated bloom, which each shot raises by
 				// spreadBloomValue.
-				obj.maxSpread = characterBody.spreadBloomAngle;
-				obj.damage = FireWeave.damageCoefficient * this.damageStat;
-				obj.force = force;
-				obj.tracerEffectPrefab = TalneLin.Content.Skills.Weave.scriptableObject.Effects[0];
-				obj.muzzleName = targetMuzzle;
-				obj.hitEffectPrefab = TalneLin.Content.Skills.Weave.scriptableObject.Effects[2];
-				obj.isCrit = RoR2.Util.CheckRoll(this.critStat, base.characterBody.master);
-				obj.radius = 0.1f;
-				obj.smartCollision = true;
+				bulletAttack.maxSpread = characterBody.spreadBloomAngle;
+				bulletAttack.damage = FireWeave.damageCoefficient * this.damageStat;
+				bulletAttack.force = force;
+				bulletAttack.tracerEffectPrefab = TalneLin.Content.Skills.Weave.scriptableObject.Effects[0];
+				bulletAttack.muzzleName = targetMuzzle;
+				bulletAttack.hitEffectPrefab = TalneLin.Content.Skills.Weave.scriptableObject.Effects[2];
+				bulletAttack.isCrit = RoR2.Util.CheckRoll(this.critStat, base.characterBody.master);
+				bulletAttack.radius = 0.1f;
+				bulletAttack.smartCollision = true;
 				// The default hit handling runs first, and its result is returned so piercing and
 				// stopping behave as usual.
-				obj.hitCallback = delegate (BulletAttack _bulletAttack, ref BulletAttack.BulletHit info)
+				bulletAttack.hitCallback = delegate (BulletAttack _bulletAttack, ref BulletAttack.BulletHit info)
 				{
 					bool result = BulletAttack.defaultHitCallback(_bulletAttack, ref info);
 					HealthComponent healthComponent = info.hitHurtBox ? info.hitHurtBox.healthComponent : null;
@@ -92,7 +92,7 @@ namespace TalneLin.Content.Skills.States
 					return result;
 				};
 
-				obj.Fire();
+				bulletAttack.Fire();
 			}
 			characterBody.AddSpreadBloom(FireWeave.spreadBloomValue);
 		}

@@ -66,13 +66,13 @@ namespace TalneLin.Content.Skills.States
 			// Progress is calculated here instead of in base.FixedUpdate, so a reload that reaches
 			// 1 ends in Waiting with the fail sound.
 			fixedAge += Time.fixedDeltaTime;
-			float num = ((duration > 0f) ? (fixedAge / duration) : 0f);
+			float progress = ((duration > 0f) ? (fixedAge / duration) : 0f);
 			foreach (ActiveReloadBarController reloadUi in reloadUiList)
 			{
-				reloadUi.SetTValue(num);
+				reloadUi.SetTValue(progress);
 				reloadUi.SetIsWindowActive(IsInBoostWindow());
 			}
-			if (duration <= 0f || num >= 1f)
+			if (duration <= 0f || progress >= 1f)
 			{
 				Util.PlaySound(endNoBoostSoundString, base.gameObject);
 				outer.SetNextState(new Waiting());
