@@ -141,11 +141,11 @@ namespace TalneLin.Content.Skills
 
         private void GlobalEventManager_OnHitEnemy(On.RoR2.GlobalEventManager.orig_OnHitEnemy orig, GlobalEventManager self, DamageInfo damageInfo, GameObject victim)
         {
-            const RoR2.DamageType weakpointAffectingDamageTypes = DamageType.PoisonOnHit;
+            const RoR2.DamageType poisonDamageType = DamageType.PoisonOnHit;
 
             // Needs the full poison flag, a proc coefficient above zero, a hit that was not
             // rejected, an attacker, and a victim that has a body.
-            if ((damageInfo.damageType & weakpointAffectingDamageTypes) == weakpointAffectingDamageTypes && damageInfo.procCoefficient > 0 && !damageInfo.rejected && damageInfo.attacker && victim.GetComponent<CharacterBody>())
+            if ((damageInfo.damageType & poisonDamageType) == poisonDamageType && damageInfo.procCoefficient > 0 && !damageInfo.rejected && damageInfo.attacker && victim.GetComponent<CharacterBody>())
             {
                 CrocoDamageTypeController crocoDamageTypeController = damageInfo.attacker.GetComponent<CrocoDamageTypeController>();
 
@@ -155,7 +155,7 @@ namespace TalneLin.Content.Skills
                 {
                     // Removes the poison flag before orig runs, so the normal poison is not
                     // applied on top of the slow.
-                    damageInfo.damageType &= ~weakpointAffectingDamageTypes;
+                    damageInfo.damageType &= ~poisonDamageType;
                     CharacterBody victimBody = victim.GetComponent<CharacterBody>();
 
                     // With no damage-over-time on the target, each hit adds a 12s slow stack.
