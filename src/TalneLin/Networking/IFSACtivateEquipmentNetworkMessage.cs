@@ -20,9 +20,9 @@ namespace TalneLin.Networking
         {
             if (NetworkServer.active && targeterInstance != null && targeterInstance.GetComponent<ImpulseFrostTargeter>())
             {
-                ImpulseFrostTargeter component = targeterInstance.GetComponent<ImpulseFrostTargeter>();
-                component.targetIsValid = isValid;
-                component.forceTargetIsValid = isValid;
+                ImpulseFrostTargeter targeter = targeterInstance.GetComponent<ImpulseFrostTargeter>();
+                targeter.targetIsValid = isValid;
+                targeter.forceTargetIsValid = isValid;
                 targeterInstance.GetComponent<EquipmentSlot>().ExecuteIfReady();
             }
         }

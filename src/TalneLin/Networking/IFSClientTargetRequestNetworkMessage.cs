@@ -26,11 +26,11 @@ namespace TalneLin.Networking
             if (!NetworkServer.active) return;
             if (bodyGameObject)
             {
-                bool value = bodyGameObject.GetComponent<CharacterBody>().GetFieldValue<float>("outOfCombatStopwatch") <= 0.75f;
+                bool targetIsValid = bodyGameObject.GetComponent<CharacterBody>().GetFieldValue<float>("outOfCombatStopwatch") <= 0.75f;
                 new IFSTargetConfirmRequestNetworkMessage()
                 {
                     targeterInstance = targeterInstance,
-                    isValid = value
+                    isValid = targetIsValid
                 }.Send(NetworkDestination.Clients);
             }
             else

@@ -155,14 +155,14 @@ namespace TalneLin.Content.Equipment
             // Only this equipment is diverted; every other equipment falls through to orig.
             if (self.equipmentIndex == EquipmentDef.equipmentIndex)
             {
-                var _Instance = self.GetComponent<ImpulseFrostTargeter>();
+                var targeter = self.GetComponent<ImpulseFrostTargeter>();
 
                 // Sends the client's current targetIsValid along with the slot's identity, so the
                 // server sees the client's view of validity.
                 var msg = new IFSACtivateEquipmentNetworkMessage()
                 {
                     targeterInstance = self.gameObject.GetComponent<NetworkIdentity>(),
-                    isValid = _Instance.targetIsValid
+                    isValid = targeter.targetIsValid
                 };
                 msg.Send(NetworkDestination.Server);
                 // Returning here skips orig, so for this equipment the built-in execute command is
