@@ -56,9 +56,9 @@ namespace TalneLin.Content.Monsters
             {
                 ContentAddition.AddSkillDef(skill);
             }
-            foreach (GameObject gameObject in scriptableObject.Effects)
+            foreach (GameObject effect in scriptableObject.Effects)
             {
-                ContentAddition.AddEffect(gameObject);
+                ContentAddition.AddEffect(effect);
             }
             foreach (GameObject projectile in scriptableObject.Projectiles)
             {
@@ -89,8 +89,8 @@ namespace TalneLin.Content.Monsters
 
             // OnValidate is called by hand, presumably to rebuild hurtbox indexing on a prefab
             // built at runtime; this needs a HurtBoxGroup under the body.
-            var bodyResult = BodyPrefab.GetComponentInChildren<HurtBoxGroup>();
-            bodyResult.OnValidate();
+            var hurtBoxGroup = BodyPrefab.GetComponentInChildren<HurtBoxGroup>();
+            hurtBoxGroup.OnValidate();
 
             // Stages are added here with the category taken from the instance, and more are added
             // in ModifyDirectorCardAndAddInteractable.

@@ -76,15 +76,15 @@ namespace TalneLin.Content.Monsters.States
                 return;
             }
 
-            ChildLocator component = modelTransform.GetComponent<ChildLocator>();
+            ChildLocator childLocator = modelTransform.GetComponent<ChildLocator>();
 
             // With no ChildLocator or laserEffect, the muzzles stay null and FixedUpdate then
             // neither fires nor draws any beam.
-            if (!component || !laserEffect)
+            if (!childLocator || !laserEffect)
             {
                 return;
             }
-            muzzle1 = component.FindChild("Muzzle1");
+            muzzle1 = childLocator.FindChild("Muzzle1");
 
             if (muzzle1)
             {
@@ -99,7 +99,7 @@ namespace TalneLin.Content.Monsters.States
                 laserEffectInstance1.transform.position = muzzle1.transform.position;
                 laserEffectInstance1.transform.rotation = muzzle1.transform.rotation;
             }
-            muzzle2 = component.FindChild("Muzzle2");
+            muzzle2 = childLocator.FindChild("Muzzle2");
 
             if (muzzle2)
             {
@@ -112,7 +112,7 @@ namespace TalneLin.Content.Monsters.States
                 laserEffectInstance2.transform.position = muzzle2.transform.position;
                 laserEffectInstance2.transform.rotation = muzzle2.transform.rotation;
             }
-            muzzle3 = component.FindChild("Muzzle3");
+            muzzle3 = childLocator.FindChild("Muzzle3");
 
             if (muzzle3)
             {
@@ -240,7 +240,7 @@ namespace TalneLin.Content.Monsters.States
             }
 
         }
-        public void FireBullet(Transform modelTransform, Ray laserRay, string targetMuzzle)
+        public void FireBullet(Transform muzzle, Ray laserRay, string targetMuzzle)
         {
             if (isAuthority)
             {
