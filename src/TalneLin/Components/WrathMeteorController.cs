@@ -52,12 +52,12 @@ namespace TalneLin.Components
                 // becomes 10, not 9.99.
                 timer = timerMax;
 
-                foreach (var item in PlayerCharacterMasterController.instances)
+                foreach (var playerController in PlayerCharacterMasterController.instances)
                 {
                     // Players that are dead or have no body are skipped for this volley.
-                    if (item.master && item.master.GetBody())
+                    if (playerController.master && playerController.master.GetBody())
                     {
-                        Vector3 pos = item.master.GetBody().footPosition;
+                        Vector3 pos = playerController.master.GetBody().footPosition;
                         pos = PlasmaUtils.GetNearestNode(PlasmaUtils.RandomTerrainPositionInCylinder(pos, 7f, 20f), 50f, HullClassification.Human, false);
 
 
