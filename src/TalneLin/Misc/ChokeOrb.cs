@@ -55,14 +55,14 @@ namespace TalneLin.Misc
 
                 if (FriendlyFireManager.ShouldDirectHitProceed(target.healthComponent, chokeMainZone.attackerBody.teamComponent.teamIndex))
                 {
-                    Vector3 vector = chokeMainZone.transform.position - target.gameObject.transform.position;
+                    Vector3 toZone = chokeMainZone.transform.position - target.gameObject.transform.position;
                     DamageInfo damageInfo = new DamageInfo
                     {
                         damage = chokeMainZone.attackerBody.damage * damageCoef * (1 + characterCount * 0.25f),
                         crit = chokeMainZone.attackerBody.RollCrit(),
                         inflictor = chokeMainZone.attackerBody.gameObject,
                         attacker = chokeMainZone.attackerBody.gameObject,
-                        force = vector.normalized * (Mathf.Min(vector.magnitude, 20) * baseForce * mass * massForceBonusMult),
+                        force = toZone.normalized * (Mathf.Min(toZone.magnitude, 20) * baseForce * mass * massForceBonusMult),
                         position = target.transform.position,
                         procCoefficient = 1f,
                         damageType = DamageType.Generic,
@@ -77,9 +77,9 @@ namespace TalneLin.Misc
                     if (target.healthComponent.body.HasBuff(MageChokeArea.scriptableObject.buffs[0]))
                     {
                         target.healthComponent.body.RemoveBuff(MageChokeArea.scriptableObject.buffs[0]);
-                        Vector3 vector = chokeMainZone.transform.position - target.gameObject.transform.position;
+                        Vector3 toZone = chokeMainZone.transform.position - target.gameObject.transform.position;
 
-                        target.healthComponent.TakeDamageForce(vector.normalized * (Mathf.Min(vector.magnitude, 20) * baseForce * mass * massForceBonusMult),true);
+                        target.healthComponent.TakeDamageForce(toZone.normalized * (Mathf.Min(toZone.magnitude, 20) * baseForce * mass * massForceBonusMult),true);
                     }
                 }
 
