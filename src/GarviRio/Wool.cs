@@ -191,36 +191,34 @@ namespace GarviRio
             // Cloned as a networked prefab so that NetworkedBodyAttachment can spawn it on
             // clients.
             FocusClone = PrefabAPI.InstantiateClone(SpikestripUtil.LegacyLoad<GameObject>("Prefabs/NetworkedObjects/NearbyDamageBonusIndicator"), "WoolEffect", true);
-            var fl = FocusClone.transform.Find("Radius, Spherical");
+            var radiusSphere = FocusClone.transform.Find("Radius, Spherical");
 
 
 
             // The sphere is scaled to a diameter of 20 * 2 = 40, so its edge matches the 20m
             // counting radius; the two numbers must change together.
-            fl.localScale = Vector3.one * 20 * 2;
+            radiusSphere.localScale = Vector3.one * 20 * 2;
             // The intersection controller and the renderer are given the same material instance,
             // so edits to it reach both.
-            var hit = fl.gameObject.AddComponent<HGIntersectionController>();
-            var mr = fl.GetComponent<MeshRenderer>();
+            var intersectionController = radiusSphere.gameObject.AddComponent<HGIntersectionController>();
+            var meshRenderer = radiusSphere.GetComponent<MeshRenderer>();
 
-            Renderer r = mr;
-            hit.renderer = mr;
-            MeshRenderer mship = (MeshRenderer)r;
-            Material mat = SpikestripUtil.AddressablesLoad<Material>("d0eb35f70367cdc4882f3bb794b65f2b");
+            intersectionController.renderer = meshRenderer;
+            Material baseMaterial = SpikestripUtil.AddressablesLoad<Material>("d0eb35f70367cdc4882f3bb794b65f2b");
 
            // The loaded material is copied before retinting, so the shared asset used elsewhere
            // keeps its look.
-           Material _material = UnityEngine.Object.Instantiate<Material>(mat);
+           Material material = UnityEngine.Object.Instantiate<Material>(baseMaterial);
 
-            _material.SetTexture("_RemapTex", SpikestripUtil.AddressablesLoad<Texture>("385005992afbfce4089807386adc07b0"));
-            _material.SetColor("_TintColor", SpikestripUtil.ColorRGB(50, 82, 115));
+            material.SetTexture("_RemapTex", SpikestripUtil.AddressablesLoad<Texture>("385005992afbfce4089807386adc07b0"));
+            material.SetColor("_TintColor", SpikestripUtil.ColorRGB(50, 82, 115));
 
-            mship.material = _material;
-            hit.material = _material;
+            meshRenderer.material = material;
+            intersectionController.material = material;
 
             // Set after assignment; this still applies because the renderer and the controller
             // hold the same instance.
-            _material.SetFloat("_BrightnessBoost", 0.1f);
+            material.SetFloat("_BrightnessBoost", 0.1f);
         }
 
         private void RecalculateStatsAPI_GetStatCoefficients(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
@@ -253,7 +251,7 @@ namespace GarviRio
             // Every bone of the three fabric strands, from the tip up to the root, gets its own
             // DynamicBone; each path must exist in the prefab or Find returns null and the loop
             // throws.
-            List<string> fabricstr = new List<string>
+            List<string> fabricBonePaths = new List<string>
             {
                 "NeedleRig/needle/fabric1.1/fabric1.2/fabric1.3/fabric1.4/fabric1.4_end",
                 "NeedleRig/needle/fabric1.1/fabric1.2/fabric1.3/fabric1.4",
@@ -273,17 +271,17 @@ namespace GarviRio
                 "NeedleRig/needle/fabric3.1/fabric3.2",
                 "NeedleRig/needle/fabric3.1",
             };
-            for (int a = 0; a < fabricstr.Count; a++) {
-                var fabric = ItemDisplayModel.transform.Find(fabricstr[a]).gameObject.AddComponent<DynamicBone>();
+            for (int a = 0; a < fabricBonePaths.Count; a++) {
+                var dynamicBone = ItemDisplayModel.transform.Find(fabricBonePaths[a]).gameObject.AddComponent<DynamicBone>();
                 // Zero elasticity and stiffness with light damping and a small downward gravity
                 // let the fabric hang loose and swing freely.
-                fabric.m_UpdateRate = 60;
-                fabric.enabled = true;
-                fabric.m_Damping = 0.05f;
-                fabric.m_Elasticity = 0f;
-                fabric.m_Stiffness = 0f;
-                fabric.m_Root = ItemDisplayModel.transform.Find(fabricstr[a]);
-                fabric.m_Gravity = new Vector3(0, -0.3f, 0);
+                dynamicBone.m_UpdateRate = 60;
+                dynamicBone.enabled = true;
+                dynamicBone.m_Damping = 0.05f;
+                dynamicBone.m_Elasticity = 0f;
+                dynamicBone.m_Stiffness = 0f;
+                dynamicBone.m_Root = ItemDisplayModel.transform.Find(fabricBonePaths[a]);
+                dynamicBone.m_Gravity = new Vector3(0, -0.3f, 0);
             }
         }
 
