@@ -40,10 +40,10 @@ namespace GarviRio
         /// </summary>
         public override void AssignItemModels()
         {
-            GameObject Loaded = SpikestripContent.TalberiaBundle.LoadAsset<GameObject>("Cartridge.prefab");
-            ItemPickupModel = SpikestripUtil.UpdateGameObjectShader(Loaded, true);
+            GameObject prefab = SpikestripContent.TalberiaBundle.LoadAsset<GameObject>("Cartridge.prefab");
+            ItemPickupModel = SpikestripUtil.UpdateGameObjectShader(prefab, true);
 
-            ItemDisplayModel = PrefabAPI.InstantiateClone(Loaded, "CartDisplay", false);
+            ItemDisplayModel = PrefabAPI.InstantiateClone(prefab, "CartDisplay", false);
             ItemDisplay itemDisplayComp = ItemDisplayModel.AddComponent<ItemDisplay>();
 
             itemDisplayComp.rendererInfos = SpikestripUtil.GenerateRendererInfos(ItemDisplayModel, false);
@@ -74,15 +74,13 @@ namespace GarviRio
             woolieEffect.AddComponent<EffectComponent>();
             woolieEffect.AddComponent<DestroyOnTimer>();
 
-            EffectComponent woolieComponent = woolieEffect.GetComponent<EffectComponent>();
-
             DestroyOnTimer destroyComponent = woolieEffect.GetComponent<DestroyOnTimer>();
             destroyComponent.enabled = true;
             destroyComponent.duration = 4;
 
-            ParticleSystemRenderer particleSystem = woolieEffect.GetComponent<ParticleSystemRenderer>();
+            ParticleSystemRenderer particleRenderer = woolieEffect.GetComponent<ParticleSystemRenderer>();
             // The second argument limits the override to one material slot.
-            particleSystem.SetSharedMaterials(new Material[] { SpikestripUtil.AddressablesLoad<Material>("40c323c18bdbce445a02361e3c26cedf") }, 1);
+            particleRenderer.SetSharedMaterials(new Material[] { SpikestripUtil.AddressablesLoad<Material>("40c323c18bdbce445a02361e3c26cedf") }, 1);
             R2API.ContentAddition.AddEffect(woolieEffect);
             // Clones an existing effect so the original asset is left untouched. The PP and
             // TextCamScaler children are removed from the clone only.
@@ -90,15 +88,15 @@ namespace GarviRio
             GameObject.Destroy(Blessed.transform.Find("PP").gameObject);
             GameObject.Destroy(Blessed.transform.Find("TextCamScaler").gameObject);
 
-            Light lightlight = Blessed.transform.GetComponentInChildren<Light>();
+            Light light = Blessed.transform.GetComponentInChildren<Light>();
             // Tints the light purple, as 216, 0, 255 in RGB.
-            lightlight.color = SpikestripUtil.ColorRGB(216, 0, 255);
+            light.color = SpikestripUtil.ColorRGB(216, 0, 255);
 
-            ParticleSystemRenderer particleSystem2 = Blessed.transform.Find("Big Feathers").GetComponent<ParticleSystemRenderer>();
-            particleSystem2.SetSharedMaterials(new Material[] { SpikestripUtil.AddressablesLoad<Material>("7eee3c438f4dd364c97a6118a6dafda9") }, 1);
+            ParticleSystemRenderer featherRenderer = Blessed.transform.Find("Big Feathers").GetComponent<ParticleSystemRenderer>();
+            featherRenderer.SetSharedMaterials(new Material[] { SpikestripUtil.AddressablesLoad<Material>("7eee3c438f4dd364c97a6118a6dafda9") }, 1);
 
-            SkinnedMeshRenderer particleSystem3 = Blessed.transform.Find("WingEffect/HippoEffectWingsMesh").GetComponent<SkinnedMeshRenderer>();
-            particleSystem3.SetSharedMaterials(new Material[] { SpikestripUtil.AddressablesLoad<Material>("420aca1cbdc52ed45a8e01255b66f01f") }, 1);
+            SkinnedMeshRenderer wingRenderer = Blessed.transform.Find("WingEffect/HippoEffectWingsMesh").GetComponent<SkinnedMeshRenderer>();
+            wingRenderer.SetSharedMaterials(new Material[] { SpikestripUtil.AddressablesLoad<Material>("420aca1cbdc52ed45a8e01255b66f01f") }, 1);
 
             R2API.ContentAddition.AddEffect(Blessed);
         }
