@@ -29,7 +29,7 @@ namespace GarviRio
         /// </summary>
         public override ItemDef[] ItemsToCorrupt => new ItemDef[] { SpikestripUtil.LegacyLoad<ItemDef>("ItemDefs/Medkit") };
 
-        public static GameObject woolieEffect;
+        public static GameObject cartridgeEffect;
         public BuffDef ticktick;
         public static GameObject Blessed;
 
@@ -67,21 +67,21 @@ namespace GarviRio
             ticktick.canStack = true;
             R2API.ContentAddition.AddBuffDef(ticktick);
 
-            woolieEffect = SpikestripContent.TalberiaBundle.LoadAsset<GameObject>("CartridgeEffect.prefab");
+            cartridgeEffect = SpikestripContent.TalberiaBundle.LoadAsset<GameObject>("CartridgeEffect.prefab");
 
             // EffectManager needs an EffectComponent on a prefab before it can spawn it as an
             // effect; DestroyOnTimer cleans each spawned instance up after 4 seconds.
-            woolieEffect.AddComponent<EffectComponent>();
-            woolieEffect.AddComponent<DestroyOnTimer>();
+            cartridgeEffect.AddComponent<EffectComponent>();
+            cartridgeEffect.AddComponent<DestroyOnTimer>();
 
-            DestroyOnTimer destroyComponent = woolieEffect.GetComponent<DestroyOnTimer>();
+            DestroyOnTimer destroyComponent = cartridgeEffect.GetComponent<DestroyOnTimer>();
             destroyComponent.enabled = true;
             destroyComponent.duration = 4;
 
-            ParticleSystemRenderer particleRenderer = woolieEffect.GetComponent<ParticleSystemRenderer>();
+            ParticleSystemRenderer particleRenderer = cartridgeEffect.GetComponent<ParticleSystemRenderer>();
             // The second argument limits the override to one material slot.
             particleRenderer.SetSharedMaterials(new Material[] { SpikestripUtil.AddressablesLoad<Material>("40c323c18bdbce445a02361e3c26cedf") }, 1);
-            R2API.ContentAddition.AddEffect(woolieEffect);
+            R2API.ContentAddition.AddEffect(cartridgeEffect);
             // Clones an existing effect so the original asset is left untouched. The PP and
             // TextCamScaler children are removed from the clone only.
             Blessed = R2API.PrefabAPI.InstantiateClone(SpikestripUtil.AddressablesLoad<GameObject>("732a7bd18ca8d9e4ca6019c217e6b694"), "Blessing");
@@ -201,7 +201,7 @@ namespace GarviRio
                          origin = position
                     }, true);
                 }
-                EffectManager.SpawnEffect(Voiditem.woolieEffect, new EffectData
+                EffectManager.SpawnEffect(Voiditem.cartridgeEffect, new EffectData
                 {
                     origin = position
                 }, true);
