@@ -88,18 +88,18 @@ namespace GarviRio
         public static int FetchTotalItemCount(TeamIndex index, bool requiresAlive, bool requiresConnected = true)
         {
             ReadOnlyCollection<CharacterMaster> list = CharacterMaster.readOnlyInstancesList;
-            int num = 0;
+            int total = 0;
             for (int i = 0; i < list.Count; i++)
             {
-                CharacterMaster cm = list[i];
+                CharacterMaster master = list[i];
                 // Non-player masters have no playerCharacterMasterController, so the connection
                 // filter never excludes them.
-                if (cm.teamIndex == index && (!requiresAlive || cm.hasBody) && !(requiresConnected && cm.playerCharacterMasterController && !cm.playerCharacterMasterController.isConnected))
+                if (master.teamIndex == index && (!requiresAlive || master.hasBody) && !(requiresConnected && master.playerCharacterMasterController && !master.playerCharacterMasterController.isConnected))
                 {
-                    num += cm.inventory.GetTotalItemCount();
+                    total += master.inventory.GetTotalItemCount();
                 }
             }
-            return num;
+            return total;
         }
         private void RecalculateStatsAPI_GetStatCoefficients(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
         {
@@ -365,7 +365,7 @@ namespace GarviRio
                 if (body && body.healthComponent)
                 {
                     RemoveFromArray<IOnIncomingDamageServerReceiver>(ref body.healthComponent.onIncomingDamageReceivers, this);
-                    for (int num = body.GetBuffCount(bloody); num > 0; num--)
+                    for (int stacks = body.GetBuffCount(bloody); stacks > 0; stacks--)
                     {
                         body.RemoveBuff(bloody);
                     }
