@@ -91,10 +91,10 @@ namespace GarviRio
                 {
                     damageCount = value;
                     // Bodies without a NetworkIdentity keep the value locally and send nothing.
-                    var component = GetComponent<NetworkIdentity>();
-                    if (component)
+                    var networkIdentity = GetComponent<NetworkIdentity>();
+                    if (networkIdentity)
                     {
-                        new SyncDamageCount(value, component.netId).Send(NetworkDestination.Clients);
+                        new SyncDamageCount(value, networkIdentity.netId).Send(NetworkDestination.Clients);
                     }
                 }
             }
@@ -291,10 +291,10 @@ namespace GarviRio
                     var ghost = Util.FindNetworkObject(GameObjectID);
                     if (ghost)
                     {
-                        var component = ghost.GetComponent<ReferenceBehavior>();
-                        if (component)
+                        var behavior = ghost.GetComponent<ReferenceBehavior>();
+                        if (behavior)
                         {
-                            component.damageCount = NewDamageCount;
+                            behavior.damageCount = NewDamageCount;
                         }
                     }
                 }
@@ -320,13 +320,13 @@ namespace GarviRio
         {
             float? shield = null;
             Inventory inventory = self.body.inventory;
-            int Count = 0;
+            int count = 0;
             if (inventory)
             {
-                Count = inventory.GetItemCountEffective(ItemDef);
+                count = inventory.GetItemCountEffective(ItemDef);
             }
             // Bodies without an inventory, or without the item, pass through untouched.
-            if (Count > 0)
+            if (count > 0)
             {
                 shield = self.shield;
                 self.shield = self.body.maxShield;
@@ -352,13 +352,13 @@ namespace GarviRio
                 return;
             }
 
-            ReferenceBehavior component = damageInfo.attacker.GetComponent<ReferenceBehavior>();
-            CharacterBody component2 = damageInfo.attacker.GetComponent<CharacterBody>();
-            if (component != null && component2 != null)
+            ReferenceBehavior behavior = damageInfo.attacker.GetComponent<ReferenceBehavior>();
+            CharacterBody attackerBody = damageInfo.attacker.GetComponent<CharacterBody>();
+            if (behavior != null && attackerBody != null)
             {
                 // Converts damage into multiples of the attacker's base damage. For example, 300
                 // damage from a body with 15 base damage adds 20 toward the threshold.
-                component.AddNetworkDamage((damageInfo.damage / component2.damage));
+                behavior.AddNetworkDamage((damageInfo.damage / attackerBody.damage));
             }
         }
 
@@ -383,13 +383,13 @@ namespace GarviRio
                 cursor.EmitDelegate<Action<CharacterBody>>(body =>
                 {
                     if (body.inventory) {
-                        int Count = body.inventory.GetItemCountEffective(ItemDef);
-                        if (Count > 0)
+                        int count = body.inventory.GetItemCountEffective(ItemDef);
+                        if (count > 0)
                         {
                             // The share moved is 40% at one stack and 36% at two stacks. With 100
                             // max health and two stacks, 36 moves from health to shield, leaving
                             // 64 health and 36 added shield.
-                            float swap = body.maxHealth * 0.4f * Mathf.Pow(0.9f, Count - 1);
+                            float swap = body.maxHealth * 0.4f * Mathf.Pow(0.9f, count - 1);
                             body.maxHealth = body.maxHealth - swap;
                             body.maxShield = body.maxShield + swap;
                         }
