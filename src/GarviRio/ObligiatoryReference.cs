@@ -389,7 +389,7 @@ namespace GarviRio
                             // The share moved is 40% at one stack and 36% at two stacks. With 100
                             // max health and two stacks, 36 moves from health to shield, leaving
                             // 64 health and 36 added shield.
-                            float swap = body.maxHealth * 0.4f * Mathf.Pow(0.9f, count - 1);
+                            float swap = body.maxHealth * Shield * Mathf.Pow(0.9f, count - 1);
                             body.maxHealth = body.maxHealth - swap;
                             body.maxShield = body.maxShield + swap;
                         }
