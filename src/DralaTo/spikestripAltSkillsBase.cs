@@ -262,12 +262,12 @@ namespace DralaTo
         {
             Loadout.BodyLoadoutManager.BodyLoadout bodyLoadout = self;
             SkillFamily skillFamily = bodyLoadout.GetSkillFamily(skillSlotIndex);
-            if ((bool)skillFamily)
+            if (skillFamily)
             {
                 uint skillVariant = bodyLoadout.GetSkillVariant(skillSlotIndex);
                 // Only variants that are this skill get the extra lock; everything else falls
                 // through to the original result.
-                if ((bool)SkillDef && skillFamily.variants[skillVariant].skillDef == SkillDef)
+                if (SkillDef && skillFamily.variants[skillVariant].skillDef == SkillDef)
                 {
                     RuleBook ruleBook = PreGameController.instance ? PreGameController.instance.readOnlyRuleBook : RoR2.Run.instance ? RoR2.Run.instance.ruleBook : null;
                     bool isEnabled = ruleBook?.IsChoiceActive(RequiredExpansionHolder.enabledChoice) ?? false;

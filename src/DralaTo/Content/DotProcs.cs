@@ -125,7 +125,7 @@ namespace DralaTo.Content
                         {
                             // The rate grows with stacks. For example, 1 stack adds 0.5 and 3
                             // stacks add 1.5.
-                            damageInfo.procCoefficient += 0.5f * (float)stackCount;
+                            damageInfo.procCoefficient += 0.5f * stackCount;
                             damageInfo.crit = iAttacker.RollCrit();
                             // Damage-over-time stacks applied before the behaviour existed have no
                             // entry. Those ticks keep the mask they already carry.

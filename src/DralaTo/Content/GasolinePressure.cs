@@ -47,11 +47,11 @@ namespace DralaTo.Content
                 // Force is scaled by mass so heavy and light enemies move about the same distance.
                 // Bodies with neither a motor nor a rigidbody keep mass 0 and are skipped.
                 float mass = 0f;
-                if ((bool)body.characterMotor)
+                if (body.characterMotor)
                 {
                     mass = body.characterMotor.mass;
                 }
-                else if ((bool)body.rigidbody)
+                else if (body.rigidbody)
                 {
                     mass = body.rigidbody.mass;
                 }
