@@ -415,14 +415,14 @@ namespace DralaTo.Content
                 }
                 
                 this.localTime += Time.fixedDeltaTime;
-                if ((double)this.localTime >= (double)this.nextTrailPointUpdate)
+                if (this.localTime >= this.nextTrailPointUpdate)
                 {
                     // The next time is advanced by a fixed step rather than reset, so on average
                     // ticks happen at the set rate even if frames are late.
                     this.nextTrailPointUpdate += this.pointUpdateInterval;
                     this.UpdateTrail(this.active);
                 }
-                if ((double)this.localTime >= (double)this.nextTrailDamageUpdate)
+                if (this.localTime >= this.nextTrailDamageUpdate)
                 {
                     this.nextTrailDamageUpdate += this.damageUpdateInterval;
                     this.DoDamage();
@@ -436,9 +436,9 @@ namespace DralaTo.Content
                     if (this.active)
                         point.localEndTime = this.localTime + this.pointLifetime;
                     this.pointsList[this.pointsList.Count - 1] = point;
-                    if ((bool)(UnityEngine.Object)point.segmentTransform)
+                    if (point.segmentTransform)
                         point.segmentTransform.position = this.lastGroundedPosition;
-                    if ((bool)(UnityEngine.Object)this.lineRenderer)
+                    if (this.lineRenderer)
                         this.lineRenderer.SetPosition(this.pointsList.Count - 1, point.position);
                     Vector3 vector3 = this.lastGroundedPosition;
                     // Walks from the newest point to the oldest, stretching each segment between
@@ -450,7 +450,7 @@ namespace DralaTo.Content
                         // This assumes every point has a segmentTransform, which holds only
                         // because segmentPrefab is assigned.
                         segmentTransform.LookAt(vector3, Vector3.up);
-                        Vector3 vector = (Vector3)this.pointsList[index].position - vector3;
+                        Vector3 vector = this.pointsList[index].position - vector3;
                         segmentTransform.position = vector3 + vector * 0.5f;
                         float num = Mathf.Clamp01(Mathf.InverseLerp(this.pointsList[index].localStartTime, this.pointsList[index].localEndTime, this.localTime));
                         Vector3 localScale = new Vector3(this.radius * (1f - num), this.radius * (1f - num), vector.magnitude);
@@ -467,11 +467,11 @@ namespace DralaTo.Content
             {
                 // Points expire in the order they were added, so removing from the front is
                 // enough.
-                while (this.pointsList.Count > 0 && (double)this.pointsList[0].localEndTime <= (double)this.localTime)
+                while (this.pointsList.Count > 0 && this.pointsList[0].localEndTime <= this.localTime)
                     this.RemovePoint(0);
                 if (addPoint)
                     this.AddPoint();
-                if ((bool)(UnityEngine.Object)this.lineRenderer)
+                if (this.lineRenderer)
                     this.UpdateLineRenderer(this.lineRenderer);
             }
 
@@ -482,7 +482,7 @@ namespace DralaTo.Content
                     return;
                 Vector3 position = this.pointsList[this.pointsList.Count - 1].position;
                 HashSet<GameObject> gameObjectSet = new HashSet<GameObject>();
-                if ((bool)(UnityEngine.Object)this.owner)
+                if (this.owner)
                 {
                     // The owner goes into the hit set first so that the trail never damages the
                     // pot that left it.
@@ -510,14 +510,14 @@ namespace DralaTo.Content
                     Vector3 halfExtents = new Vector3(this.radius, this.height, vector3.magnitude);
                     Vector3 center = Vector3.Lerp(from, position, 0.5f);
                     Quaternion orientation = Util.QuaternionSafeLookRotation(vector3);
-                    Collider[] colliderArray = Physics.OverlapBox(center, halfExtents, orientation, (int)LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal);
+                    Collider[] colliderArray = Physics.OverlapBox(center, halfExtents, orientation, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal);
                     for (int i = 0; i < colliderArray.Length; i++)
                     {
                         HurtBox component = colliderArray[i].GetComponent<HurtBox>();
-                        if (!(bool)(UnityEngine.Object)component)
+                        if (!component)
                             continue;
                         HealthComponent healthComponent = component.healthComponent;
-                        if (!(bool)(UnityEngine.Object)healthComponent)
+                        if (!healthComponent)
                             continue;
                         GameObject gameObject = healthComponent.gameObject;
                         if (!gameObjectSet.Contains(gameObject))
@@ -548,15 +548,15 @@ namespace DralaTo.Content
                 trailPoint.position = lastGroundedPosition;
                 trailPoint.localStartTime = this.localTime;
                 trailPoint.localEndTime = this.localTime + this.pointLifetime;
-                if ((bool)(UnityEngine.Object)this.segmentPrefab)
+                if (this.segmentPrefab)
                     trailPoint.segmentTransform = UnityEngine.Object.Instantiate<GameObject>(this.segmentPrefab, this.transform).transform;
                 this.pointsList.Add(trailPoint);
             }
 
             private void RemovePoint(int pointIndex)
             {
-                if (this.destroyTrailSegments && (bool)(UnityEngine.Object)this.pointsList[pointIndex].segmentTransform)
-                    UnityEngine.Object.Destroy((UnityEngine.Object)this.pointsList[pointIndex].segmentTransform.gameObject);
+                if (this.destroyTrailSegments && this.pointsList[pointIndex].segmentTransform)
+                    UnityEngine.Object.Destroy(this.pointsList[pointIndex].segmentTransform.gameObject);
                 this.pointsList.RemoveAt(pointIndex);
             }
 
