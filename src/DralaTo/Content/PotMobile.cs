@@ -440,7 +440,7 @@ namespace DralaTo.Content
                         point.segmentTransform.position = this.lastGroundedPosition;
                     if (this.lineRenderer)
                         this.lineRenderer.SetPosition(this.pointsList.Count - 1, point.position);
-                    Vector3 vector3 = this.lastGroundedPosition;
+                    Vector3 newerPosition = this.lastGroundedPosition;
                     // Walks from the newest point to the oldest, stretching each segment between
                     // neighbours and shrinking its width as it ages. A point halfway through its
                     // life gets a width of radius × 0.5.
@@ -449,13 +449,13 @@ namespace DralaTo.Content
                         Transform segmentTransform = this.pointsList[index].segmentTransform;
                         // This assumes every point has a segmentTransform, which holds only
                         // because segmentPrefab is assigned.
-                        segmentTransform.LookAt(vector3, Vector3.up);
-                        Vector3 vector = this.pointsList[index].position - vector3;
-                        segmentTransform.position = vector3 + vector * 0.5f;
-                        float num = Mathf.Clamp01(Mathf.InverseLerp(this.pointsList[index].localStartTime, this.pointsList[index].localEndTime, this.localTime));
-                        Vector3 localScale = new Vector3(this.radius * (1f - num), this.radius * (1f - num), vector.magnitude);
+                        segmentTransform.LookAt(newerPosition, Vector3.up);
+                        Vector3 segment = this.pointsList[index].position - newerPosition;
+                        segmentTransform.position = newerPosition + segment * 0.5f;
+                        float ageFraction = Mathf.Clamp01(Mathf.InverseLerp(this.pointsList[index].localStartTime, this.pointsList[index].localEndTime, this.localTime));
+                        Vector3 localScale = new Vector3(this.radius * (1f - ageFraction), this.radius * (1f - ageFraction), segment.magnitude);
                         segmentTransform.localScale = localScale;
-                        vector3 = this.pointsList[index].position;
+                        newerPosition = this.pointsList[index].position;
                     }
                 }
                 // Destroys itself only after it is inactive and every point has expired.
@@ -491,12 +491,12 @@ namespace DralaTo.Content
                 }
                 // The damage per tick is damagePerSecond × interval. For 3 per second every 0.2 s,
                 // that is 0.6 per tick.
-                float num = this.damagePerSecond * this.damageUpdateInterval;
+                float damagePerTick = this.damagePerSecond * this.damageUpdateInterval;
                 DamageInfo damageInfo = new DamageInfo();
                 damageInfo.attacker = this.owner;
                 damageInfo.inflictor = this.gameObject;
                 damageInfo.crit = false;
-                damageInfo.damage = num;
+                damageInfo.damage = damagePerTick;
                 damageInfo.damageColorIndex = DamageColorIndex.Default;
                 damageInfo.damageType = DamageType.ClayGoo;
                 damageInfo.force = Vector3.zero;
@@ -506,17 +506,17 @@ namespace DralaTo.Content
                 for (int index = this.pointsList.Count - 2; index >= 0; --index)
                 {
                     Vector3 from = this.pointsList[index].position;
-                    Vector3 vector3 = from - position;
-                    Vector3 halfExtents = new Vector3(this.radius, this.height, vector3.magnitude);
+                    Vector3 segment = from - position;
+                    Vector3 halfExtents = new Vector3(this.radius, this.height, segment.magnitude);
                     Vector3 center = Vector3.Lerp(from, position, 0.5f);
-                    Quaternion orientation = Util.QuaternionSafeLookRotation(vector3);
+                    Quaternion orientation = Util.QuaternionSafeLookRotation(segment);
                     Collider[] colliderArray = Physics.OverlapBox(center, halfExtents, orientation, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.UseGlobal);
                     for (int i = 0; i < colliderArray.Length; i++)
                     {
-                        HurtBox component = colliderArray[i].GetComponent<HurtBox>();
-                        if (!component)
+                        HurtBox hurtBox = colliderArray[i].GetComponent<HurtBox>();
+                        if (!hurtBox)
                             continue;
-                        HealthComponent healthComponent = component.healthComponent;
+                        HealthComponent healthComponent = hurtBox.healthComponent;
                         if (!healthComponent)
                             continue;
                         GameObject gameObject = healthComponent.gameObject;
@@ -571,9 +571,9 @@ namespace DralaTo.Content
                     Vector3 position = this.pointsList[index].position;
                     Vector3 direction = position - to;
                     Vector3 size = new Vector3(this.radius, 0.5f, direction.magnitude);
-                    Vector3 position1 = Vector3.Lerp(position, to, 0.5f);
-                    Quaternion q = Util.QuaternionSafeLookRotation(direction);
-                    Gizmos.matrix = Matrix4x4.TRS(position1, q, size);
+                    Vector3 center = Vector3.Lerp(position, to, 0.5f);
+                    Quaternion orientation = Util.QuaternionSafeLookRotation(direction);
+                    Gizmos.matrix = Matrix4x4.TRS(center, orientation, size);
                     Gizmos.color = Color.blue;
                     Gizmos.DrawWireCube(Vector3.zero, Vector3.one);
                     Gizmos.matrix = Matrix4x4.identity;
