@@ -139,8 +139,8 @@ namespace DralaTo.Content
             GameObject.DestroyImmediate(rancorClone.transform.Find("BackWheel.L").gameObject);
             GameObject.DestroyImmediate(rancorClone.transform.Find("BackWheel.R").gameObject);
             GameObject.DestroyImmediate(rancorClone.transform.Find("Collider").gameObject);
-            var ga = rancorClone.AddComponent<Animator>();
-            var dou = rancorClone.AddComponent<DestroyOnUnseen>();
+            rancorClone.AddComponent<Animator>();
+            rancorClone.AddComponent<DestroyOnUnseen>();
             var model = rancorClone.transform.Find("PotMobileBaseMesh");
             // Flips the mesh upside down and raises it by 0.3 so that it sits on the ground after
             // the flip.
@@ -188,7 +188,7 @@ namespace DralaTo.Content
             BodyPrefab = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/characterbodies/LemurianBody"), "PotMobileMonsterBody", true);
             var cameraPivot = BodyPrefab.transform.Find("CameraPivot");
             cameraPivot.localPosition = Vector3.zero;
-            var gooTrail = BodyPrefab.AddComponent<InstantiatePotMobileDamageTrail>();
+            BodyPrefab.AddComponent<InstantiatePotMobileDamageTrail>();
             // The hurtbox belongs to the new model and still points to the original body, so it is
             // re-pointed at this body's HealthComponent.
             var hurtbox2 = hurtbox.GetComponent<HurtBox>();
