@@ -121,37 +121,37 @@ namespace DralaTo.Content
             gooTrailComponent.radius = 2;
             gooTrailComponent.segmentPrefab = GooTrailSegment;
 
-            var origbeetlejets = LegacyResourcesAPI.Load<GameObject>("prefabs/characterbodies/MageBody").GetComponent<ModelLocator>()
+            var sourceJets = LegacyResourcesAPI.Load<GameObject>("prefabs/characterbodies/MageBody").GetComponent<ModelLocator>()
                 .modelTransform.Find("MageArmature/ROOT/base/stomach/chest/JetsOn").gameObject;
-            var beetlejets = PrefabAPI.InstantiateClone(origbeetlejets, "PotMobileJetsOn", false);
-            var beetleDrips = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/temporaryvisualeffects/CrippleEffect").transform
+            var jets = PrefabAPI.InstantiateClone(sourceJets, "PotMobileJetsOn", false);
+            var drips = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/temporaryvisualeffects/CrippleEffect").transform
                 .Find("Visual/Drips").gameObject, "PotMobileDrip", false);
-            var rancorObj = LegacyResourcesAPI.Load<GameObject>("prefabs/characterbodies/PotMobile2Body").transform
+            var sourceModel = LegacyResourcesAPI.Load<GameObject>("prefabs/characterbodies/PotMobile2Body").transform
                 .Find("Model Base/mdlPotMobile").gameObject;
-            var rancorClone = PrefabAPI.InstantiateClone(rancorObj, "mdlPotMobileMonster", false);
+            var modelClone = PrefabAPI.InstantiateClone(sourceModel, "mdlPotMobileMonster", false);
             // The skin has to be baked from the source model before any of the clone's children
             // are removed.
-            SpikestripUtil.BakeDefaultSkin(rancorObj, rancorClone);
+            SpikestripUtil.BakeDefaultSkin(sourceModel, modelClone);
             // The wheels and the original collider are stripped so the pot looks like it is
             // rolling. The body's own CapsuleCollider handles collisions.
-            GameObject.DestroyImmediate(rancorClone.transform.Find("FrontWheel.L").gameObject);
-            GameObject.DestroyImmediate(rancorClone.transform.Find("FrontWheel.R").gameObject);
-            GameObject.DestroyImmediate(rancorClone.transform.Find("BackWheel.L").gameObject);
-            GameObject.DestroyImmediate(rancorClone.transform.Find("BackWheel.R").gameObject);
-            GameObject.DestroyImmediate(rancorClone.transform.Find("Collider").gameObject);
-            rancorClone.AddComponent<Animator>();
-            rancorClone.AddComponent<DestroyOnUnseen>();
-            var model = rancorClone.transform.Find("PotMobileBaseMesh");
+            GameObject.DestroyImmediate(modelClone.transform.Find("FrontWheel.L").gameObject);
+            GameObject.DestroyImmediate(modelClone.transform.Find("FrontWheel.R").gameObject);
+            GameObject.DestroyImmediate(modelClone.transform.Find("BackWheel.L").gameObject);
+            GameObject.DestroyImmediate(modelClone.transform.Find("BackWheel.R").gameObject);
+            GameObject.DestroyImmediate(modelClone.transform.Find("Collider").gameObject);
+            modelClone.AddComponent<Animator>();
+            modelClone.AddComponent<DestroyOnUnseen>();
+            var model = modelClone.transform.Find("PotMobileBaseMesh");
             // Flips the mesh upside down and raises it by 0.3 so that it sits on the ground after
             // the flip.
             model.Rotate(Vector3.back, 180);
             model.localPosition = new Vector3(0, 0.3f, 0);
-            var hurtbox = rancorClone.transform.Find("Hurtbox");
+            var hurtbox = modelClone.transform.Find("Hurtbox");
             hurtbox.localPosition = new Vector3(0, 1.1f, 0);
-            var characterModel = rancorClone.GetComponent<CharacterModel>();
-            characterModel.baseRendererInfos = SpikestripUtil.GenerateRendererInfos(rancorClone, false);
+            var characterModel = modelClone.GetComponent<CharacterModel>();
+            characterModel.baseRendererInfos = SpikestripUtil.GenerateRendererInfos(modelClone, false);
             characterModel.itemDisplayRuleSet = PotMobileIDRS.GetIDRS();
-            var childLocator = rancorClone.GetComponent<ChildLocator>();
+            var childLocator = modelClone.GetComponent<ChildLocator>();
             // Replaces every locator entry with a single "Base" entry. Any lookup by another child
             // name will find nothing.
             childLocator.transformPairs = new ChildLocator.NameTransformPair[]
@@ -162,27 +162,27 @@ namespace DralaTo.Content
                     transform = model
                 }
             };
-            beetlejets.transform.SetParent(model);
-            var bjm = beetlejets.transform;
+            jets.transform.SetParent(model);
+            var jetsTransform = jets.transform;
             // The jets sit under the flipped mesh, so these offsets are in the flipped space.
             // Down-facing nozzles spread 6 units left and right, then get scaled by 0.2.
-            bjm.localPosition = new Vector3(0,-3.1f,0.6f);
-            bjm.localRotation = Util.QuaternionSafeLookRotation(Vector3.down);
-            bjm.localScale = new Vector3(0.2f, 0.2f, 2);
-            var bjl = bjm.Find("JetsL");
-            bjl.localRotation = Util.QuaternionSafeLookRotation(Vector3.forward);
-            bjl.localPosition = new Vector3(6f, 0, 0);
-            var bjr = bjm.Find("JetsR");
-            bjr.localRotation = Util.QuaternionSafeLookRotation(Vector3.forward);
-            bjr.localPosition = new Vector3(-6f, 0, 0);
-            rancorClone.transform.localScale = Vector3.one * 0.4f;
-            beetleDrips.transform.SetParent(rancorClone.transform);
-            beetleDrips.transform.localPosition = Vector3.zero;
-            var rd = beetleDrips.GetComponent<ParticleSystemRenderer>();
+            jetsTransform.localPosition = new Vector3(0,-3.1f,0.6f);
+            jetsTransform.localRotation = Util.QuaternionSafeLookRotation(Vector3.down);
+            jetsTransform.localScale = new Vector3(0.2f, 0.2f, 2);
+            var jetsL = jetsTransform.Find("JetsL");
+            jetsL.localRotation = Util.QuaternionSafeLookRotation(Vector3.forward);
+            jetsL.localPosition = new Vector3(6f, 0, 0);
+            var jetsR = jetsTransform.Find("JetsR");
+            jetsR.localRotation = Util.QuaternionSafeLookRotation(Vector3.forward);
+            jetsR.localPosition = new Vector3(-6f, 0, 0);
+            modelClone.transform.localScale = Vector3.one * 0.4f;
+            drips.transform.SetParent(modelClone.transform);
+            drips.transform.localPosition = Vector3.zero;
+            var dripsRenderer = drips.GetComponent<ParticleSystemRenderer>();
             // The drip particles are emitted from the pot's own mesh, so the goo appears to run
             // off its surface.
-            rd.mesh = rancorClone.GetComponentInChildren<MeshFilter>().mesh;
-            rd.material = matGooTrail;
+            dripsRenderer.mesh = modelClone.GetComponentInChildren<MeshFilter>().mesh;
+            dripsRenderer.material = matGooTrail;
             // The Lemurian body is the base. It is networked because bodies are spawned across
             // clients.
             BodyPrefab = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/characterbodies/LemurianBody"), "PotMobileMonsterBody", true);
@@ -191,10 +191,10 @@ namespace DralaTo.Content
             BodyPrefab.AddComponent<InstantiatePotMobileDamageTrail>();
             // The hurtbox belongs to the new model and still points to the original body, so it is
             // re-pointed at this body's HealthComponent.
-            var hurtbox2 = hurtbox.GetComponent<HurtBox>();
-            hurtbox2.healthComponent = BodyPrefab.GetComponent<HealthComponent>();
-            hurtbox2.isSniperTarget = true;
-            hurtbox2.isBullseye = true;
+            var hurtBoxComponent = hurtbox.GetComponent<HurtBox>();
+            hurtBoxComponent.healthComponent = BodyPrefab.GetComponent<HealthComponent>();
+            hurtBoxComponent.isSniperTarget = true;
+            hurtBoxComponent.isBullseye = true;
             var body = BodyPrefab.GetComponent<CharacterBody>();
             body.baseNameToken = $"POTMOBILEMONSTER_BODY_NAME";
             LanguageAPI.Add(body.baseNameToken, MonsterName);
@@ -207,7 +207,7 @@ namespace DralaTo.Content
             body.levelMaxHealth = 36;
             body.portraitIcon = SpikestripContent.GrooveBundle.LoadAsset<Texture>("PotMobileBody.png");
             characterModel.body = body;
-            var overlay = rancorClone.AddComponent<TemporaryOverlay>();
+            var overlay = modelClone.AddComponent<TemporaryOverlay>();
             overlay.originalMaterial = LegacyResourcesAPI.Load<Material>("materials/matClayGooDebuff");
             overlay.animateShaderAlpha = true;
             // The overlay alpha fades from 0.7 to 0.1 over 4 s. It is kept after it ends rather
@@ -217,9 +217,9 @@ namespace DralaTo.Content
             overlay.destroyComponentOnEnd = false;
             overlay.inspectorCharacterModel = characterModel;
 
-            var chill = BodyPrefab.GetComponent<CapsuleCollider>();
-            chill.height = 1f;
-            chill.radius = 1f;
+            var capsuleCollider = BodyPrefab.GetComponent<CapsuleCollider>();
+            capsuleCollider.height = 1f;
+            capsuleCollider.radius = 1f;
             var sfx = BodyPrefab.GetComponent<SfxLocator>();
             sfx.aliveLoopStart = "Play_clayboss_R_mulch_loop";
             sfx.aliveLoopStop = "Stop_clayboss_R_mulch_loop";
@@ -229,10 +229,10 @@ namespace DralaTo.Content
             // The Lemurian model is destroyed before the clone is attached, so the ModelLocator
             // only ever refers to the new model.
             GameObject.DestroyImmediate(old.gameObject);
-            rancorClone.transform.SetParent(ml.modelBaseTransform);
-            ml.modelTransform = rancorClone.transform;
-            var conj = BodyPrefab.AddComponent<EnableJetsFromSpeed>();
-            conj.targetTransform = beetlejets.transform;
+            modelClone.transform.SetParent(ml.modelBaseTransform);
+            ml.modelTransform = modelClone.transform;
+            var enableJets = BodyPrefab.AddComponent<EnableJetsFromSpeed>();
+            enableJets.targetTransform = jets.transform;
             PotMobileSkills.RegisterSkills(BodyPrefab);
             var unlockableDef = ScriptableObject.CreateInstance<UnlockableDef>();
             // The name has to be unique among unlockables. The log entry is granted through
@@ -255,7 +255,7 @@ namespace DralaTo.Content
             go.transform.localScale = Vector3.one * 4f;
             var hitBox = go.AddComponent<HitBox>();
 
-            var hitBoxGroup = rancorClone.AddComponent<HitBoxGroup>();
+            var hitBoxGroup = modelClone.AddComponent<HitBoxGroup>();
             hitBoxGroup.groupName = "Contact";
             hitBoxGroup.hitBoxes = new HitBox[1] { hitBox };
 
