@@ -229,11 +229,9 @@ namespace DralaTo
 
             SkillFamily skillFamily = skillSlot.skillFamily;
 
-            LoadoutPanelController.Row row = result;
-
-            if (row != null)
+            if (result != null)
             {
-                Transform buttonContainerTransform = row.buttonContainerTransform;
+                Transform buttonContainerTransform = result.buttonContainerTransform;
 
                 // Buttons are matched to variants by child index, bounded by both counts so a
                 // mismatch cannot go out of range.
@@ -260,11 +258,10 @@ namespace DralaTo
         // Makes this skill unselectable when expansion is disabled
         private bool BodyLoadout_IsSkillVariantLocked(On.RoR2.Loadout.BodyLoadoutManager.BodyLoadout.orig_IsSkillVariantLocked orig, Loadout.BodyLoadoutManager.BodyLoadout self, int skillSlotIndex, UserProfile userProfile)
         {
-            Loadout.BodyLoadoutManager.BodyLoadout bodyLoadout = self;
-            SkillFamily skillFamily = bodyLoadout.GetSkillFamily(skillSlotIndex);
+            SkillFamily skillFamily = self.GetSkillFamily(skillSlotIndex);
             if (skillFamily)
             {
-                uint skillVariant = bodyLoadout.GetSkillVariant(skillSlotIndex);
+                uint skillVariant = self.GetSkillVariant(skillSlotIndex);
                 // Only variants that are this skill get the extra lock; everything else falls
                 // through to the original result.
                 if (SkillDef && skillFamily.variants[skillVariant].skillDef == SkillDef)

@@ -69,7 +69,7 @@ namespace DralaTo.Content
             // Both the master and body clones are registered as network prefabs below, because the
             // spawn card sends the ally over the network.
             blueLemurianMasterObject = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/charactermasters/LemurianMaster"), "BlueLemurianMaster", true);
-            var deployable = blueLemurianMasterObject.AddComponent<Deployable>();
+            blueLemurianMasterObject.AddComponent<Deployable>();
 
             blueLemurianBodyObject = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/characterbodies/LemurianBody"), "BlueLemurianBody", true);
 

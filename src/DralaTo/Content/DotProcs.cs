@@ -227,11 +227,10 @@ namespace DralaTo.Content
             // orig runs first, so the new stack is already in dotStackList when the masks are
             // merged.
             orig(self, dotStack);
-            DotController.DotStack dotStack2 = dotStack;
-            DotProcsBehaviourServer iAttackerBehaviour = dotStack2.attackerObject ? dotStack2.attackerObject.GetComponent<DotProcsBehaviourServer>() : null;
+            DotProcsBehaviourServer iAttackerBehaviour = dotStack.attackerObject ? dotStack.attackerObject.GetComponent<DotProcsBehaviourServer>() : null;
             if (iAttackerBehaviour)
             {
-                iAttackerBehaviour.AddProcChainMask(self, dotStack2);
+                iAttackerBehaviour.AddProcChainMask(self, dotStack);
             }
         }
 

@@ -355,7 +355,7 @@ namespace DralaTo.Content
 
             // The visual spawner is added to the networked prefab, so every client creates its own
             // local visual in Start.
-            var instantiatePermaSpikeVisual = projectilePrefab.AddComponent<InstantiatePermaSpikeVisual>();
+            projectilePrefab.AddComponent<InstantiatePermaSpikeVisual>();
 
             ContentAddition.AddProjectile(projectilePrefab);
 
