@@ -198,10 +198,10 @@ namespace DralaTo
 
             // The slot index is the position among the prefab's GenericSkill components, which is
             // the order loadout slot indices follow.
-            GenericSkill[] array = OwnerBodyPrefab.GetComponents<GenericSkill>();
-            for (int i = 0; i < array.Length; i++)
+            GenericSkill[] genericSkills = OwnerBodyPrefab.GetComponents<GenericSkill>();
+            for (int i = 0; i < genericSkills.Length; i++)
             {
-                GenericSkill genericSkill = array[i];
+                GenericSkill genericSkill = genericSkills[i];
                 for (int j = 0; j < SkillFamilies.Length; j++)
                 {
                     SkillFamily skillFamily = SkillFamilies[j];

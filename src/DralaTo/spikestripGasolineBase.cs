@@ -62,15 +62,15 @@ namespace DralaTo
         {
             // Chances of 100 or more, or of 0 or less, skip the roll, so no luck-based roll
             // happens at those extremes.
-            float procCoef = SpikestripUtil.StackScaling(ProcChanceBase, ProcChanceStack, stack);
+            float procChance = SpikestripUtil.StackScaling(ProcChanceBase, ProcChanceStack, stack);
 
-            if(procCoef >= 100)
+            if(procChance >= 100)
                 return true;
 
-            if(procCoef <= 0)
+            if(procChance <= 0)
                 return false;
 
-            return Util.CheckRoll(procCoef, master);
+            return Util.CheckRoll(procChance, master);
         }
 
         public override void Init()
