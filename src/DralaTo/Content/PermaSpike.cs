@@ -36,10 +36,10 @@ namespace DralaTo.Content
                 // of 2.0 gives 2.5 s between piles. Subtracting the interval instead of zeroing
                 // the timer carries the leftover time into the next cycle, but at most one pile is
                 // fired per physics step.
-                float i = baseFireInterval / body.attackSpeed;
-                if (fireTimer >= i)
+                float fireInterval = baseFireInterval / body.attackSpeed;
+                if (fireTimer >= fireInterval)
                 {
-                    fireTimer -= i;
+                    fireTimer -= fireInterval;
                     FireSingle();
                 }
             }
@@ -331,27 +331,27 @@ namespace DralaTo.Content
             // zone's limits are what end the pile.
             projectileSimple.lifetime = 999f;
 
-            ProjectileDotZone originalSporeGrenadeDotZone = projectilePrefab.GetComponent<ProjectileDotZone>();
+            ProjectileDotZone originalDotZone = projectilePrefab.GetComponent<ProjectileDotZone>();
             // The inherited dot zone is removed so that only PermaSpikeDotZone fires and counts
             // hits. Two zones would deal double damage.
-            UnityEngine.Object.Destroy(originalSporeGrenadeDotZone);
+            UnityEngine.Object.Destroy(originalDotZone);
 
-            PermaSpikeDotZone vinewrapProjectileDotZone = projectilePrefab.AddComponent<PermaSpikeDotZone>();
+            PermaSpikeDotZone permaSpikeDotZone = projectilePrefab.AddComponent<PermaSpikeDotZone>();
             // With a coefficient of 1, each tick deals the full projectile damage set in
             // FireSingle.
-            vinewrapProjectileDotZone.damageCoefficient = 1f;
-            vinewrapProjectileDotZone.destroyEffect = destroyEffectPrefab;
-            vinewrapProjectileDotZone.destroyEffectScale = 2f;
-            vinewrapProjectileDotZone.fireFrequency = 10f;
-            vinewrapProjectileDotZone.forceVector = Vector3.zero;
-            vinewrapProjectileDotZone.impactEffect = impactEffectPrefab;
-            vinewrapProjectileDotZone.lifetime = 120f;
-            vinewrapProjectileDotZone.maxHits = maximumHitCount;
+            permaSpikeDotZone.damageCoefficient = 1f;
+            permaSpikeDotZone.destroyEffect = destroyEffectPrefab;
+            permaSpikeDotZone.destroyEffectScale = 2f;
+            permaSpikeDotZone.fireFrequency = 10f;
+            permaSpikeDotZone.forceVector = Vector3.zero;
+            permaSpikeDotZone.impactEffect = impactEffectPrefab;
+            permaSpikeDotZone.lifetime = 120f;
+            permaSpikeDotZone.maxHits = maximumHitCount;
 
-            vinewrapProjectileDotZone.overlapProcCoefficient = 1f;
+            permaSpikeDotZone.overlapProcCoefficient = 1f;
             // Resetting at the same 10 per second as firing lets every tick hit the same enemies
             // again.
-            vinewrapProjectileDotZone.resetFrequency = 10f;
+            permaSpikeDotZone.resetFrequency = 10f;
 
             // The visual spawner is added to the networked prefab, so every client creates its own
             // local visual in Start.
