@@ -257,11 +257,11 @@ public class LoaderVoidBeam : SpikestripVoidAltSkillsBase<LoaderVoidBeam>
             if (beamVFXInstance)
             {
                 Ray beamRay = GetBeamRay(out float distance);
-                float num = distance / maxDistance;
+                float lengthFraction = distance / maxDistance;
                 beamVFXInstance.transform.SetPositionAndRotation(beamRay.origin, Util.QuaternionSafeLookRotation(beamRay.direction));
                 // Only the length axis is scaled, by the fraction of max range reached. A wall 25
                 // units away on a 50-unit beam gives half the original z scale.
-                beamVFXInstance.transform.localScale = new Vector3(initialBeamScale.x, initialBeamScale.y, initialBeamScale.z * num);
+                beamVFXInstance.transform.localScale = new Vector3(initialBeamScale.x, initialBeamScale.y, initialBeamScale.z * lengthFraction);
             }
         }
 

@@ -460,19 +460,19 @@ namespace DralaTo.Content
                 base.Update();
                 // Clamped so that visuals stop at the end even if chargingAge slightly exceeds the
                 // duration.
-                float num = Mathf.Clamp01(this.chargingAge / LunarVaultOpening.duration);
+                float progress = Mathf.Clamp01(this.chargingAge / LunarVaultOpening.duration);
                 if (this.materialInstance)
                 {
                     // Up to 95% of the duration (85.5 s of 90), the bubble alpha follows the curve
                     // from 1 down to 0.4. After that it switches to flashing.
-                    float externalAlpha = num <= LunarVaultOpening.flashAlphaFraction ? LunarVaultOpening.alphaCurve.Evaluate(num) : this.GetFlashingAlpha();
+                    float externalAlpha = progress <= LunarVaultOpening.flashAlphaFraction ? LunarVaultOpening.alphaCurve.Evaluate(progress) : this.GetFlashingAlpha();
                     this.materialInstance.SetFloat("_ExternalAlpha", externalAlpha);
                 }
                 if (pickupDisplay)
                 {
                     // Spin speed rises from 30 to 90 as the vault opens, for example 60 at the
                     // halfway point.
-                    this.pickupDisplay.spinSpeed = Mathf.Lerp(30f, 90f, num);
+                    this.pickupDisplay.spinSpeed = Mathf.Lerp(30f, 90f, progress);
                 }
             }
 

@@ -354,8 +354,8 @@ namespace DralaTo.Content
                 {
                     // Uses fixedAge inside Update, so the motion moves in physics-tick steps. Past
                     // the duration, the 0 to 1 ease curve clamps at 1.
-                    float num = PotMobileSkills.PotMobileSpawn.curve.Evaluate(base.fixedAge / PotMobileSkills.PotMobileSpawn.duration);
-                    this.mdlTransform.localPosition = Vector3.Lerp(this.startPositionVector, this.endPositionVector, num);
+                    float progress = PotMobileSkills.PotMobileSpawn.curve.Evaluate(base.fixedAge / PotMobileSkills.PotMobileSpawn.duration);
+                    this.mdlTransform.localPosition = Vector3.Lerp(this.startPositionVector, this.endPositionVector, progress);
                 }
             }
 
