@@ -122,10 +122,10 @@ namespace DralaTo.Content
             // Clearing the log unlockable means killing this ally grants no logbook entry.
             deathRewards.logUnlockableDef = null;
 
-            CharacterMaster blueLemuriansade = blueLemurianMasterObject.GetComponent<CharacterMaster>();
+            CharacterMaster blueLemurianMaster = blueLemurianMasterObject.GetComponent<CharacterMaster>();
             // The master must point at the cloned body, or it would spawn the plain Lemurian body
             // without the marker or the tint.
-            blueLemuriansade.bodyPrefab = blueLemurianBodyObject;
+            blueLemurianMaster.bodyPrefab = blueLemurianBodyObject;
             CreateAI();
 
             ContentAddition.AddMaster(blueLemurianMasterObject);
@@ -155,20 +155,20 @@ namespace DralaTo.Content
 
         public void CreateAI()
         {
-            var aiInspector = blueLemurianMasterObject.GetComponents<AISkillDriver>();
+            var skillDrivers = blueLemurianMasterObject.GetComponents<AISkillDriver>();
             // The loop runs backwards while destroying. Only the two off-nodegraph bite drivers
             // are kept, and they are limited to health at or above 30%.
-            for (int i = aiInspector.Length - 1; i >= 0; i--)
+            for (int i = skillDrivers.Length - 1; i >= 0; i--)
             {
-                if (aiInspector[i].customName != "ChaseAndBiteOffNodegraphWhileSlowingDown" && aiInspector[i].customName != "ChaseAndBiteOffNodegraph")
+                if (skillDrivers[i].customName != "ChaseAndBiteOffNodegraphWhileSlowingDown" && skillDrivers[i].customName != "ChaseAndBiteOffNodegraph")
                 {
-                    MonoBehaviour.Destroy(aiInspector[i]);
+                    MonoBehaviour.Destroy(skillDrivers[i]);
                 }
                 else
                 {
                     // Setting the minimum health to 0.3 leaves the band below 30% to
                     // FleeLowHealth, which has a matching maximum of 0.3.
-                    aiInspector[i].minUserHealthFraction = 0.3f;
+                    skillDrivers[i].minUserHealthFraction = 0.3f;
                 }
             }
 
@@ -253,10 +253,10 @@ namespace DralaTo.Content
             // Pickup droplets are created only by the server, so clients ignore the death event.
             if (NetworkServer.active)
             {
-                GameObject gameObject = damageReport.attacker;
+                GameObject attackerObject = damageReport.attacker;
                 // Unity's null check on attacker also covers an attacker that has already been
                 // destroyed, such as an ally that died before its damage resolved.
-                if (gameObject && gameObject.GetComponent<BlueLemurianController>())
+                if (attackerObject && attackerObject.GetComponent<BlueLemurianController>())
                 {
                     // The droplet spawns at the victim and is launched upward, and it drops on
                     // every kill by the ally with no chance roll.
@@ -557,26 +557,26 @@ namespace DralaTo.Content
                 if (!spawnedInstance)
                     return;
 
-                CharacterMaster summonedComponent = spawnedInstance.GetComponent<CharacterMaster>();
+                CharacterMaster summonedMaster = spawnedInstance.GetComponent<CharacterMaster>();
 
-                if (summonedComponent)
+                if (summonedMaster)
                 {
                     // Stack arithmetic runs before the cast, and the cast truncates before the
                     // multiply by 10. With one stack the damage value is (1*1 + 0) = 1, giving 10
                     // BoostDamage. Health is (1*1 + 2) = 3, giving 30 BoostHp. Each extra stack
                     // adds 10 of each.
-                    summonedComponent.inventory.GiveItemPermanent(RoR2Content.Items.BoostDamage, (int)(stack * damageBonusPerStack + damageBonusBase) * 10);
-                    summonedComponent.inventory.GiveItemPermanent(RoR2Content.Items.BoostHp, (int)(stack * healthBonusPerStack + healthBonusBase) * 10);
+                    summonedMaster.inventory.GiveItemPermanent(RoR2Content.Items.BoostDamage, (int)(stack * damageBonusPerStack + damageBonusBase) * 10);
+                    summonedMaster.inventory.GiveItemPermanent(RoR2Content.Items.BoostHp, (int)(stack * healthBonusPerStack + healthBonusBase) * 10);
 
 
-                    deployableInstance = summonedComponent.GetComponent<Deployable>();
+                    deployableInstance = summonedMaster.GetComponent<Deployable>();
 
                     if (deployableInstance)
                     {
                         // A fresh event replaces any listeners the prefab carried, so undeploying
                         // runs only TrueKill on this master.
                         deployableInstance.onUndeploy = new UnityEngine.Events.UnityEvent();
-                        deployableInstance.onUndeploy.AddListener(summonedComponent.TrueKill);
+                        deployableInstance.onUndeploy.AddListener(summonedMaster.TrueKill);
                         // Adding the ally to the slot makes the count non-zero, which stops
                         // resummoning until the ally dies or is undeployed.
                         body.master.AddDeployable(deployableInstance, BlueLemurianDeployableSlot);
