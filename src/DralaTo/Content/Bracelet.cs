@@ -69,14 +69,14 @@ namespace DralaTo.Content {
         {
             // Only bodies holding the item carry this behaviour, so bodies without it get no
             // bonus.
-            BraceletBehaviourServer component = sender.GetComponent<BraceletBehaviourServer>();
-            if (component)
+            BraceletBehaviourServer braceletBehaviour = sender.GetComponent<BraceletBehaviourServer>();
+            if (braceletBehaviour)
             {
                 // Crit damage bonus grows linearly: stored hits × stacks × 0.10. Example: 5 stored
                 // hits with 3 stacks adds 1.5 to the crit multiplier, so the next crit deals 150%
                 // more than its base crit damage. There is no cap, so a long run of non-crit hits
                 // keeps raising it.
-                args.critDamageMultAdd += component.StoredHitAmount * component.stack * 0.10f;
+                args.critDamageMultAdd += braceletBehaviour.StoredHitAmount * braceletBehaviour.stack * 0.10f;
             }
         }
 

@@ -120,22 +120,22 @@ namespace DralaTo.Content
                 Transform modelTransform = body.modelLocator.modelTransform;
                 if (modelTransform)
                 {
-                    CharacterModel component = modelTransform.GetComponent<CharacterModel>();
-                    if (component)
+                    CharacterModel characterModel = modelTransform.GetComponent<CharacterModel>();
+                    if (characterModel)
                     {
                         EquipmentIndex equipmentIndex = EquipmentDef.equipmentIndex;
                         // Scans the model's parented displays for this equipment's entry and uses
                         // the first follower instance found. Iteration runs from the end of the
                         // list.
-                        for (int i = component.parentedPrefabDisplays.Count - 1; i >= 0; i--)
+                        for (int i = characterModel.parentedPrefabDisplays.Count - 1; i >= 0; i--)
                         {
-                            CharacterModel.ParentedPrefabDisplay itemDisplay = component.parentedPrefabDisplays[i];
+                            CharacterModel.ParentedPrefabDisplay itemDisplay = characterModel.parentedPrefabDisplays[i];
                             if (itemDisplay.equipmentIndex == equipmentIndex)
                             {
-                                GameObject gameObject = itemDisplay.instance;
-                                if (gameObject)
+                                GameObject displayInstance = itemDisplay.instance;
+                                if (displayInstance)
                                 {
-                                    ItemFollower followerScript = gameObject.GetComponentInChildren<ItemFollower>();
+                                    ItemFollower followerScript = displayInstance.GetComponentInChildren<ItemFollower>();
                                     if (followerScript && followerScript.followerInstance)
                                     {
                                         return followerScript.followerInstance.transform.position;
