@@ -36,10 +36,10 @@ namespace DralaTo.Content
 
 		public override void AssignPrefab()
 		{
-			Material ert = SpikestripUtil.AddressablesLoad<Material>("a5ae4f63a7fc9654b966c7fbde82d6a9");
+			Material baseSymbolMaterial = SpikestripUtil.AddressablesLoad<Material>("a5ae4f63a7fc9654b966c7fbde82d6a9");
 			// Copies the loaded material so that changing its texture and tint does not alter the
 			// shared asset.
-			matShrineAegisSymbol = Object.Instantiate<Material>(ert);
+			matShrineAegisSymbol = Object.Instantiate<Material>(baseSymbolMaterial);
 			matShrineAegisSymbol.SetTexture("_MainTex", SpikestripContent.GrooveBundle.LoadAsset<Texture>("texShrineAegisSymbol.png"));
 			matShrineAegisSymbol.SetColor("_TintColor", SpikestripUtil.ColorRGB(155, 20, 20));
 			LanguageAPI.Add("SHRINE_AEGIS_NAME", InteractableName);
@@ -94,10 +94,10 @@ namespace DralaTo.Content
 			dropTable.tier2Weight = 0f;
 			dropTable.tier3Weight = 1f;
 			shrineChance.dropTable = dropTable;
-			MeshRenderer componentInChildren = interactablePrefab.GetComponentInChildren<MeshRenderer>();
+			MeshRenderer shrineRenderer = interactablePrefab.GetComponentInChildren<MeshRenderer>();
 			// Copies the renderer's material, since reading .material would otherwise tie these
 			// edits to that renderer's instance.
-			Material matShrine = Object.Instantiate(componentInChildren.material);
+			Material matShrine = Object.Instantiate(shrineRenderer.material);
 			matShrine.shader = SpikestripUtil.hopoothegames;
 			matShrine.EnableKeyword("FORCE_SPEC");
 			matShrine.color = SpikestripUtil.ColorRGB(252, 200, 194);
@@ -107,11 +107,11 @@ namespace DralaTo.Content
 			newMaterial.SetTexture("_EmTex", SpikestripContent.GrooveBundle.LoadAsset<Texture>("ShrineAegisEmissive.png"));
 			newMaterial.SetFloat("_EmPower", 5f);
 			newMaterial.SetColor("_EmColor", Color.red);
-			componentInChildren.material = newMaterial;
+			shrineRenderer.material = newMaterial;
 			
 			// The prefab must have a child named "Symbol", or Find returns null and this throws.
-			MeshRenderer componentInChildren2 = interactablePrefab.transform.Find("Symbol").GetComponent<MeshRenderer>();
-			componentInChildren2.material = matShrineAegisSymbol;
+			MeshRenderer symbolRenderer = interactablePrefab.transform.Find("Symbol").GetComponent<MeshRenderer>();
+			symbolRenderer.material = matShrineAegisSymbol;
 			GameObject pframeEye = SpikestripUtil.LegacyLoad<GameObject>("Prefabs/CharacterBodies/GolemBody").GetComponent<ModelLocator>().modelTransform.GetComponent<ChildLocator>().FindChild("Eye").gameObject;
 			GameObject eyeLight = PrefabAPI.InstantiateClone(pframeEye, "ShrineAegisEyeLight", false);
 			eyeLight.transform.SetParent(interactablePrefab.transform);
@@ -126,7 +126,7 @@ namespace DralaTo.Content
 			pai.disabledIndicatorObject = eyeBeam.gameObject;
 			ShrineAegisVisuals sav = interactablePrefab.AddComponent<ShrineAegisVisuals>();
 			sav.flashEffect = fireParticles.gameObject;
-			sav.shrineRenderer = componentInChildren;
+			sav.shrineRenderer = shrineRenderer;
 			sav.emissiveMat = newMaterial;
 			sav.dullMat = matShrine;
 			isc = ScriptableObject.CreateInstance<InteractableSpawnCard>();
