@@ -219,9 +219,9 @@ namespace DralaTo.Content
 
             GameObject particleObject = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/networkedobjects/MoonBatteryMass").transform.Find("Model/mdlMoonBattery/ChargingFX/InnerParticles").gameObject, "LunarVaultParticleObject", false);
             ParticleSystemRenderer particleSystemRenderer = particleObject.GetComponent<ParticleSystemRenderer>();
-            Material material1 = UnityEngine.Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("prefabs/effects/tracers/TracerCaptainDefenseMatrix").transform.Find("TracerHead/Flash").GetComponent<ParticleSystemRenderer>().material);
-            material1.SetColor("_TintColor", new Color(15f/255f, 45f/255f, 255f/255f));
-            particleSystemRenderer.material = material1;
+            Material particleMaterial = UnityEngine.Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("prefabs/effects/tracers/TracerCaptainDefenseMatrix").transform.Find("TracerHead/Flash").GetComponent<ParticleSystemRenderer>().material);
+            particleMaterial.SetColor("_TintColor", new Color(15f/255f, 45f/255f, 255f/255f));
+            particleSystemRenderer.material = particleMaterial;
             particleObject.transform.SetParent(InteractablePrefab.transform);
             // The particles are rotated to point downward and placed 6 units above the vault's
             // origin.
@@ -292,8 +292,8 @@ namespace DralaTo.Content
 
             public void Awake()
             {
-                PurchaseInteraction component = GetComponent<PurchaseInteraction>();
-                component.onPurchase.AddListener(OnUse);
+                PurchaseInteraction purchaseInteraction = GetComponent<PurchaseInteraction>();
+                purchaseInteraction.onPurchase.AddListener(OnUse);
             }
 
             /// <summary>
@@ -315,17 +315,17 @@ namespace DralaTo.Content
 
             private void Start()
             {
-                ShopTerminalBehavior component = GetComponent<ShopTerminalBehavior>();
+                ShopTerminalBehavior shopTerminalBehavior = GetComponent<ShopTerminalBehavior>();
                 // Every vault offers a single lunar coin.
-                component.SetPickupIndex(PickupCatalog.FindPickupIndex("LunarCoin.Coin0"), false);
+                shopTerminalBehavior.SetPickupIndex(PickupCatalog.FindPickupIndex("LunarCoin.Coin0"), false);
                 for (int i = 0; i < bubbles.Count; i++)
                 {
-                    ObjectScaleCurve component2 = bubbles[i].GetComponent<ObjectScaleCurve>();
-                    if (component2)
+                    ObjectScaleCurve objectScaleCurve = bubbles[i].GetComponent<ObjectScaleCurve>();
+                    if (objectScaleCurve)
                     {
                         // Each bubble gets a random scale-in time between 1 s and duration *
                         // flashAlphaFraction, which is 85.5 s with the defaults.
-                        component2.timeMax = UnityEngine.Random.Range(1f, LunarVaultOpening.duration * LunarVaultOpening.flashAlphaFraction);
+                        objectScaleCurve.timeMax = UnityEngine.Random.Range(1f, LunarVaultOpening.duration * LunarVaultOpening.flashAlphaFraction);
                     }
                 }
             }
@@ -537,11 +537,11 @@ namespace DralaTo.Content
         {
             public override string GenerateString()
             {
-                LunarVaultBehaviour component = ((GameObject)base.sourceDescriptor.source).GetComponent<LunarVaultBehaviour>();
-                string text = string.Format(Language.GetString("OBJECTIVE_LUNARVAULT_OPEN"), component.currentPercent);
+                LunarVaultBehaviour lunarVaultBehaviour = ((GameObject)base.sourceDescriptor.source).GetComponent<LunarVaultBehaviour>();
+                string text = string.Format(Language.GetString("OBJECTIVE_LUNARVAULT_OPEN"), lunarVaultBehaviour.currentPercent);
                 // While locked, the lunar style toggles on and off eight times per second, so the
                 // objective line flashes.
-                if (component.locked && (int)(Time.time * 8f) % 2 == 0)
+                if (lunarVaultBehaviour.locked && (int)(Time.time * 8f) % 2 == 0)
                 {
                     text = "<style=cLunarObjective>" + text + "</style>";
                 }
