@@ -224,17 +224,17 @@ namespace DralaTo.Content
         {
             ItemPickupModel = SpikestripUtil.UpdateGameObjectShader(SpikestripContent.GrooveBundle.LoadAsset<GameObject>("Smoothie.prefab"), true);
 
-            var HuntressGun = ItemPickupModel.transform.Find("mdlSmoothie");
+            var smoothieTransform = ItemPickupModel.transform.Find("mdlSmoothie");
             var BaseClearMaterial = LegacyResourcesAPI.Load<GameObject>("prefabs/pickupmodels/PickupBauble").transform.Find("BaubleSand").GetComponent<MeshRenderer>().material;
 
-            var meshRendererAlaska = HuntressGun.GetComponent<MeshRenderer>();
+            var smoothieRenderer = smoothieTransform.GetComponent<MeshRenderer>();
             // A copy of the shared material is made so that changing its color and keywords
             // affects only this model and not the source pickup.
-            meshRendererAlaska.material = UnityEngine.Object.Instantiate(BaseClearMaterial);
-            var materialAlaska = meshRendererAlaska.material;
-            materialAlaska.mainTexture = null;
-            materialAlaska.color = SpikestripUtil.ColorRGB(94, 94, 62);
-            materialAlaska.DisableKeyword("FLOWMAP");
+            smoothieRenderer.material = UnityEngine.Object.Instantiate(BaseClearMaterial);
+            var smoothieMaterial = smoothieRenderer.material;
+            smoothieMaterial.mainTexture = null;
+            smoothieMaterial.color = SpikestripUtil.ColorRGB(94, 94, 62);
+            smoothieMaterial.DisableKeyword("FLOWMAP");
 
             var glassTransform = ItemPickupModel.transform.Find("Glass");
             var glassRenderer = glassTransform.GetComponent<MeshRenderer>();

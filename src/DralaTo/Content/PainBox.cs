@@ -203,10 +203,10 @@ namespace DralaTo.Content
 
             Shader hgWavyClothShader = SpikestripUtil.LegacyLoad<Shader>("Shaders/Deferred/HGWavyCloth");
 
-            MeshRenderer shadowMat = shadow.GetComponent<MeshRenderer>();
+            MeshRenderer shadowRenderer = shadow.GetComponent<MeshRenderer>();
             // Reading .material gives this renderer its own material instance, so changing its
             // shader and color here touches only this shadow.
-            Material ShadowMaterial = shadowMat.material;
+            Material ShadowMaterial = shadowRenderer.material;
             ShadowMaterial.shader = hgWavyClothShader;
             ShadowMaterial.color = SpikestripUtil.ColorRGB(78, 123, 108);
             ShadowMaterial.EnableKeyword("DITHER");
@@ -234,19 +234,19 @@ namespace DralaTo.Content
 
             // Add my button
 
-            GameObject button2 = PrefabAPI.InstantiateClone(button.gameObject, "mdlDisplayPainBox", false);
-            UnityEngine.Object.DestroyImmediate(button2.transform.Find("shadow").gameObject);
+            GameObject displayButton = PrefabAPI.InstantiateClone(button.gameObject, "mdlDisplayPainBox", false);
+            UnityEngine.Object.DestroyImmediate(displayButton.transform.Find("shadow").gameObject);
 
             // Parented to the dagger bone of the right hand, so the button follows that hand's
             // animation.
-            button2.transform.SetParent(ItemDisplayModel.transform.Find("mdlDaggerDisplay/DaggerArmature/upper_arm.r/lower_arm.r/hand.r/dagger"));
-            button2.transform.localPosition = Vector3.zero;
+            displayButton.transform.SetParent(ItemDisplayModel.transform.Find("mdlDaggerDisplay/DaggerArmature/upper_arm.r/lower_arm.r/hand.r/dagger"));
+            displayButton.transform.localPosition = Vector3.zero;
             // Zeroed position and a small scale place the button at the bone's origin; the two
             // world-space rotations below are applied in order and would give a different pose if
             // swapped.
-            button2.transform.localScale = Vector3.one * 0.045f;
-            button2.transform.Rotate(Vector3.up, 150f, Space.World);
-            button2.transform.Rotate(Vector3.forward, 50f, Space.World);
+            displayButton.transform.localScale = Vector3.one * 0.045f;
+            displayButton.transform.Rotate(Vector3.up, 150f, Space.World);
+            displayButton.transform.Rotate(Vector3.forward, 50f, Space.World);
 
             // Rendererinfos
 
