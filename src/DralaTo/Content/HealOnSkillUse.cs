@@ -166,10 +166,10 @@ namespace DralaTo.Content
                         return;
                     }
 
-                    var hurtBoxNetworkedGameObject = Util.FindNetworkObject(GameObjectID);
-                    if (hurtBoxNetworkedGameObject)
+                    var bodyObject = Util.FindNetworkObject(GameObjectID);
+                    if (bodyObject)
                     {
-                        var healOnBehaviour = hurtBoxNetworkedGameObject.GetComponent<HealOnSkillUseBehaviour>();
+                        var healOnBehaviour = bodyObject.GetComponent<HealOnSkillUseBehaviour>();
                         // A body without the item, or with zero stacks, gets no heal even if a
                         // client asks for one.
                         if (!healOnBehaviour || healOnBehaviour.stack <= 0)
@@ -177,7 +177,7 @@ namespace DralaTo.Content
                             return;
                         }
 
-                        var HealthComp = hurtBoxNetworkedGameObject.GetComponent<HealthComponent>();
+                        var HealthComp = bodyObject.GetComponent<HealthComponent>();
                         if (HealthComp)
                         {
                             var maxHealAmount = 0.01f * HealthComp.fullHealth * healOnBehaviour.stack + 4;

@@ -268,8 +268,6 @@ namespace DralaTo.Content
             contactDamage.pushForcePerSecond = 4000;
             contactDamage.hitBoxGroup = hitBoxGroup;
 
-            var SetStateOnHurt = BodyPrefab.GetComponent<SetStateOnHurt>();
-
             // Cloned from the Lemurian master and pointed at the new body. Its skill drivers are
             // replaced in CreateAI.
             MasterPrefab = PrefabAPI.InstantiateClone(LegacyResourcesAPI.Load<GameObject>("prefabs/charactermasters/LemurianMaster"), "PotMobileMonsterMaster", true);
@@ -519,10 +517,10 @@ namespace DralaTo.Content
                         HealthComponent healthComponent = hurtBox.healthComponent;
                         if (!healthComponent)
                             continue;
-                        GameObject gameObject = healthComponent.gameObject;
-                        if (!gameObjectSet.Contains(gameObject))
+                        GameObject victimObject = healthComponent.gameObject;
+                        if (!gameObjectSet.Contains(victimObject))
                         {
-                            gameObjectSet.Add(gameObject);
+                            gameObjectSet.Add(victimObject);
                             if (FriendlyFireManager.ShouldSplashHitProceed(healthComponent, this.attackerTeamIndex))
                             {
                                 damageInfo.position = colliderArray[i].transform.position;

@@ -112,8 +112,8 @@ namespace DralaTo.Content
 			// The prefab must have a child named "Symbol", or Find returns null and this throws.
 			MeshRenderer symbolRenderer = interactablePrefab.transform.Find("Symbol").GetComponent<MeshRenderer>();
 			symbolRenderer.material = matShrineAegisSymbol;
-			GameObject pframeEye = SpikestripUtil.LegacyLoad<GameObject>("Prefabs/CharacterBodies/GolemBody").GetComponent<ModelLocator>().modelTransform.GetComponent<ChildLocator>().FindChild("Eye").gameObject;
-			GameObject eyeLight = PrefabAPI.InstantiateClone(pframeEye, "ShrineAegisEyeLight", false);
+			GameObject golemEye = SpikestripUtil.LegacyLoad<GameObject>("Prefabs/CharacterBodies/GolemBody").GetComponent<ModelLocator>().modelTransform.GetComponent<ChildLocator>().FindChild("Eye").gameObject;
+			GameObject eyeLight = PrefabAPI.InstantiateClone(golemEye, "ShrineAegisEyeLight", false);
 			eyeLight.transform.SetParent(interactablePrefab.transform);
 			eyeLight.transform.localPosition = new Vector3(0f, 4.6f, 0.2f);
 			Transform fireParticles = eyeLight.transform.Find("FireParticles");
