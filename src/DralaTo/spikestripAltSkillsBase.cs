@@ -198,10 +198,10 @@ namespace DralaTo
 
             // The slot index is the position among the prefab's GenericSkill components, which is
             // the order loadout slot indices follow.
-            GenericSkill[] genericSkills = OwnerBodyPrefab.GetComponents<GenericSkill>();
-            for (int i = 0; i < genericSkills.Length; i++)
+            GenericSkill[] array = OwnerBodyPrefab.GetComponents<GenericSkill>();
+            for (int i = 0; i < array.Length; i++)
             {
-                GenericSkill genericSkill = genericSkills[i];
+                GenericSkill genericSkill = array[i];
                 for (int j = 0; j < SkillFamilies.Length; j++)
                 {
                     SkillFamily skillFamily = SkillFamilies[j];
@@ -229,9 +229,11 @@ namespace DralaTo
 
             SkillFamily skillFamily = skillSlot.skillFamily;
 
-            if (result != null)
+            LoadoutPanelController.Row row = result;
+
+            if (row != null)
             {
-                Transform buttonContainerTransform = result.buttonContainerTransform;
+                Transform buttonContainerTransform = row.buttonContainerTransform;
 
                 // Buttons are matched to variants by child index, bounded by both counts so a
                 // mismatch cannot go out of range.
@@ -258,13 +260,14 @@ namespace DralaTo
         // Makes this skill unselectable when expansion is disabled
         private bool BodyLoadout_IsSkillVariantLocked(On.RoR2.Loadout.BodyLoadoutManager.BodyLoadout.orig_IsSkillVariantLocked orig, Loadout.BodyLoadoutManager.BodyLoadout self, int skillSlotIndex, UserProfile userProfile)
         {
-            SkillFamily skillFamily = self.GetSkillFamily(skillSlotIndex);
-            if (skillFamily)
+            Loadout.BodyLoadoutManager.BodyLoadout bodyLoadout = self;
+            SkillFamily skillFamily = bodyLoadout.GetSkillFamily(skillSlotIndex);
+            if ((bool)skillFamily)
             {
-                uint skillVariant = self.GetSkillVariant(skillSlotIndex);
+                uint skillVariant = bodyLoadout.GetSkillVariant(skillSlotIndex);
                 // Only variants that are this skill get the extra lock; everything else falls
                 // through to the original result.
-                if (SkillDef && skillFamily.variants[skillVariant].skillDef == SkillDef)
+                if ((bool)SkillDef && skillFamily.variants[skillVariant].skillDef == SkillDef)
                 {
                     RuleBook ruleBook = PreGameController.instance ? PreGameController.instance.readOnlyRuleBook : RoR2.Run.instance ? RoR2.Run.instance.ruleBook : null;
                     bool isEnabled = ruleBook?.IsChoiceActive(RequiredExpansionHolder.enabledChoice) ?? false;
